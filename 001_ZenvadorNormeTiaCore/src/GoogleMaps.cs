@@ -1,0 +1,9 @@
+using System.Net.Http;
+
+namespace Zenvador.NormeTia.Core
+{
+    class GoogleMaps
+    {
+
+    }
+}

@@ -1,0 +1,41 @@
+namespace Zenvador.NormeTia.Core.ViewModels
+{
+    using Zenvador.NormeTia.Core.Models;
+    using Zenvador.NormeTia.Core.Services;
+    using System.Threading.Tasks;
+
+    /// <summary>
+    /// Holds one campsite record loaded by asset id; Item is never left null so bindings always
+    /// have an object to read.
+    /// </summary>
+    public class CampsiteDetailPageViewModel : ViewModelBaseModel
+    {
+        private LocalDocCampsiteEntity _Item;
+
+        private int _AssetId;
+
+        public LocalDocCampsiteEntity Item
+        {
+            get => _Item;
+
+            set => SetProperty(ref _Item, value);
+        }
+
+        public CampsiteDetailPageViewModel(int assetId)
+        {
+            Item = new LocalDocCampsiteEntity();
+            _AssetId = assetId;
+        }
+
+        public async Task OnAppearing()
+        {
+            Item = await AppService.Database.GetLocalDocampsiteEntityByAssetIdAsync(_AssetId);
+            // The lookup can return null for an unknown asset id; an empty entity keeps the page
+            // bindable instead of failing on null.
+            if (Item == null)
+            {
+                Item = new LocalDocCampsiteEntity();
+            }
+        }
+    }
+}
