@@ -6,6 +6,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.GoogleMaps.Extensions;
+using Xamarin.Forms.Xaml;
 using NormeTia.Core.Skia.Helpers;
 using System.Collections.ObjectModel;
 

@@ -525,21 +525,14 @@ namespace Zenvador.NormeTia.Core.Services
         }
 
         /// <summary>
-        /// The by-date deletes compare CreatedAt against this value, so they only remove the
-        /// intended rows when CreatedAt holds seconds since 1970 in the same convention. The
-        /// connections are opened with storeDateTimeAsTicks, so a CreatedAt mapped as DateTime
-        /// would hold ticks, which are far larger than any seconds value and would match every row.
+        /// The by-date deletes compare CreatedAt against this value. sqlite-net stores
+        /// DateTimeOffset columns, and DateTime columns under storeDateTimeAsTicks, as ticks (a
+        /// DateTimeOffset as UTC ticks), so despite the name this returns the value's ticks, read
+        /// as UTC.
         /// </summary>
         public long UnixTime(DateTime value)
         {
-
-            // Converts to whole seconds since 1970-01-01, ignoring DateTimeKind, so a Local and a
-            // Utc value for the same instant give different results. Fractions are truncated
-            // toward zero: 1970-01-01 00:00:01.900 gives 1, and a date half a second before 1970
-            // gives 0.
-            TimeSpan timeSpan = value - new DateTime(1970, 1, 1, 0, 0, 0);
-            return (long)timeSpan.TotalSeconds;
-
+            return value.Ticks;
         }
     }
 }

@@ -365,8 +365,8 @@ namespace Zenvador.NormeTia.Core.Services
                 var connectivity = Connectivity.NetworkAccess;
 
                 var cloudStorageAccount = new CloudStorageAccount(
-                        new StorageCredentials("<SAS_TOKEN>"),
-                        "examplestorageaccount", null, useHttps: true);
+                        new StorageCredentials(Environment.GetEnvironmentVariable("NORMETIA_STORAGE_SAS") ?? "<SAS_TOKEN>"),
+                        new Uri(Environment.GetEnvironmentVariable("NORMETIA_STORAGE_URL") ?? "https://examplestorageaccount.blob.core.windows.net"), null, null, null);
 
 
                 string containerName = "maps-v3";

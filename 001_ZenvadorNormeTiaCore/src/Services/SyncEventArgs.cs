@@ -1,7 +1,3 @@
-using Zenvador.NormeTia.Core.Data;
-using Zenvador.NormeTia.Core.Modules;
-using Zenvador.NormeTia.Services.Azure;
-using Zenvador.NormeTia.Services.DataBase;
 using System.Collections.Generic;
 using Xamarin.Essentials;
 
@@ -20,10 +16,10 @@ namespace Zenvador.NormeTia.Core.Services
         /// Error fields default to false and null for success events; flags are never checked
         /// against their values, so HasConnectionState may be true while ConnectionState is null.
         /// </summary>
-        public SyncEventArgs(string Message, bool HasConnectionState, IEnumerable<ConnectionProfile> ConnectionState, bool HasError = false, string ErrorMessage = null)
+        public SyncEventArgs(string Message, bool IsConnected, IEnumerable<ConnectionProfile> ConnectionState, bool HasError = false, string ErrorMessage = null)
         {
             this.Message = Message;
-            this.HasConnectionState = HasConnectionState;
+            this.HasConnectionState = IsConnected;
             this.ConnectionState = ConnectionState;
             this.HasError = HasError;
             this.ErrorMessage = ErrorMessage;

@@ -215,7 +215,7 @@ namespace Zenvador.NormeTia.Core.Services
                 Request.CurrentVersion = "6.0";
                 Request.U_Id = appSettings.U_ID;
 
-                Request.DevicePlatform = DeviceInfo.Platform.ToString();
+                Request.DevicePlatform = Xamarin.Essentials.DeviceInfo.Platform.ToString();
 
                 if (_trailService != null)
                 {
@@ -446,7 +446,7 @@ namespace Zenvador.NormeTia.Core.Services
                                     }
                                     await AppService.Database.SaveLocalDownloadEntityBulkAsync(recordsLocalDownloadEntity.Where(r => r.CreatedAt > lastRequestDate).ToList(), false);
                                     iRecordsRetrieved = recordsLocalDownloadEntity.Count();
-                                    maxPkId = recordsLocalDownloadEntity.Max(r => r.PkId);
+                                    maxPkId = recordsLocalDownloadEntity.Max(r => (int?)r.PkId) ?? 0;
                                     break;
                                 case "POIEntity":
                                     foreach (var rdd in recordsLocalPOIEntity.Where(r => r.CreatedAt <= lastRequestDate))
@@ -455,7 +455,7 @@ namespace Zenvador.NormeTia.Core.Services
                                     }
                                     await AppService.Database.SavePOIEntityBuldAsync(recordsLocalPOIEntity.Where(r => r.CreatedAt > lastRequestDate).ToList(), false);
                                     iRecordsRetrieved = recordsLocalPOIEntity.Count();
-                                    maxPkId = recordsLocalPOIEntity.Max(r => r.PkId);
+                                    maxPkId = recordsLocalPOIEntity.Max(r => (int?)r.PkId) ?? 0;
                                     break;
                                 case "POITypeEntity":
                                     foreach (var rdd in recordsLocalPOITypeEntity.Where(r => r.CreatedAt <= lastRequestDate))
@@ -470,7 +470,7 @@ namespace Zenvador.NormeTia.Core.Services
                                     }
                                     await AppService.Database.SavePOITypeEntityBulkAsync(recordsLocalPOITypeEntity.Where(r => r.CreatedAt > lastRequestDate).ToList(),false);
                                     iRecordsRetrieved = recordsLocalPOITypeEntity.Count();
-                                    maxPkId = recordsLocalPOITypeEntity.Max(r => r.PkId);
+                                    maxPkId = recordsLocalPOITypeEntity.Max(r => (int?)r.PkId) ?? 0;
                                     break;
                                 case "TileServiceEntity":
                                     foreach (var rdd in recordsLocalTileServiceEntity.Where(r => r.CreatedAt <= lastRequestDate))
@@ -479,7 +479,7 @@ namespace Zenvador.NormeTia.Core.Services
                                     }
                                     await AppService.Database.SaveLocalTileServiceEntityBulkAsync(recordsLocalTileServiceEntity.Where(r => r.CreatedAt > lastRequestDate).ToList(), false);
                                     iRecordsRetrieved = recordsLocalTileServiceEntity.Count();
-                                    maxPkId = recordsLocalTileServiceEntity.Max(r => r.PkId);
+                                    maxPkId = recordsLocalTileServiceEntity.Max(r => (int?)r.PkId) ?? 0;
                                     break;
                                 case "TrackEntity":
                                     foreach (var rdd in recordsLocalTrackEntity.Where(r => r.CreatedAt <= lastRequestDate))
@@ -488,7 +488,7 @@ namespace Zenvador.NormeTia.Core.Services
                                     }
                                     await AppService.Database.SaveLocalTrackEntityBulkAsync(recordsLocalTrackEntity.Where(r => r.CreatedAt > lastRequestDate).ToList(), false);
                                     iRecordsRetrieved = recordsLocalTrackEntity.Count();
-                                    maxPkId = recordsLocalTrackEntity.Max(r => r.PkId);
+                                    maxPkId = recordsLocalTrackEntity.Max(r => (int?)r.PkId) ?? 0;
                                     break;
 
                                 case "TrackStatusEntity":
@@ -498,7 +498,7 @@ namespace Zenvador.NormeTia.Core.Services
                                     }
                                     await AppService.Database.SaveLocalTrackStatusEntityBulkAsync(recordsTrackStatusEntity.Where(r => r.CreatedAt > lastRequestDate).ToList(), false);
                                     iRecordsRetrieved = recordsTrackStatusEntity.Count();
-                                    maxPkId = recordsTrackStatusEntity.Max(r => r.PkId);
+                                    maxPkId = recordsTrackStatusEntity.Max(r => (int?)r.PkId) ?? 0;
                                     break;
                                 case "EnhancedTrackStatusEntity":
                                     foreach (var rdd in recordsEnhancedTrackStatusEntity.Where(r => r.CreatedAt <= lastRequestDate))
@@ -507,7 +507,7 @@ namespace Zenvador.NormeTia.Core.Services
                                     }
                                     await AppService.Database.SaveLocalEnhancedTrackStatusEntityBulkAsync(recordsEnhancedTrackStatusEntity.Where(r => r.CreatedAt > lastRequestDate).ToList(), false);
                                     iRecordsRetrieved = recordsEnhancedTrackStatusEntity.Count();
-                                    maxPkId = recordsEnhancedTrackStatusEntity.Max(r => r.PkId);
+                                    maxPkId = recordsEnhancedTrackStatusEntity.Max(r => (int?)r.PkId) ?? 0;
                                     break;
                                 case "GeofenceEntity":
                                     foreach (var rdd in recordsGeofenceEntity.Where(r => r.CreatedAt <= lastRequestDate))
@@ -516,7 +516,7 @@ namespace Zenvador.NormeTia.Core.Services
                                     }
                                     await AppService.Database.SaveLocalGeofenceEntityBulkAsync(recordsGeofenceEntity.Where(r => r.CreatedAt > lastRequestDate).ToList(), false);
                                     iRecordsRetrieved = recordsGeofenceEntity.Count();
-                                    maxPkId = recordsGeofenceEntity.Max(r => r.PkId);
+                                    maxPkId = recordsGeofenceEntity.Max(r => (int?)r.PkId) ?? 0;
                                     break;
                                 case "DocHutEntity":
                                     foreach (var rdd in recordsDocHutEntity.Where(r => r.CreatedAt <= lastRequestDate))
@@ -525,7 +525,7 @@ namespace Zenvador.NormeTia.Core.Services
                                     }
                                     await AppService.Database.SaveLocalDocHutEntityBulkAsync(recordsDocHutEntity.Where(r => r.CreatedAt > lastRequestDate).ToList(), false);
                                     iRecordsRetrieved = recordsDocHutEntity.Count();
-                                    maxPkId = recordsDocHutEntity.Max(r => r.PkId);
+                                    maxPkId = recordsDocHutEntity.Max(r => (int?)r.PkId) ?? 0;
                                     break;
                                 case "DocCampsiteEntity":
                                     foreach (var rdd in recordsDocCampsiteEntity.Where(r => r.CreatedAt <= lastRequestDate))
@@ -534,7 +534,7 @@ namespace Zenvador.NormeTia.Core.Services
                                     }
                                     await AppService.Database.SaveLocalDocCampsiteEntityBulkAsync(recordsDocCampsiteEntity.Where(r => r.CreatedAt > lastRequestDate).ToList(), false);
                                     iRecordsRetrieved = recordsDocCampsiteEntity.Count();
-                                    maxPkId = recordsDocCampsiteEntity.Max(r => r.PkId);
+                                    maxPkId = recordsDocCampsiteEntity.Max(r => (int?)r.PkId) ?? 0;
                                     break;
                                 case "TrailUserCommentEntity":
                                     // CreatedAt is converted to DateTimeOffset so it can be
@@ -545,7 +545,7 @@ namespace Zenvador.NormeTia.Core.Services
                                     }
                                     await AppService.Database.SaveLocalTrailUserCommentEntityBulkAsync(recordsTrailUserCommentEntity.Where(r => (DateTimeOffset)r.CreatedAt > lastRequestDate).ToList(), false);
                                     iRecordsRetrieved = recordsTrailUserCommentEntity.Count();
-                                    maxPkId = recordsTrailUserCommentEntity.Max(r => r.PkId);
+                                    maxPkId = recordsTrailUserCommentEntity.Max(r => (int?)r.PkId) ?? 0;
                                     break;
                             }
                             //next request for same table has set pkId

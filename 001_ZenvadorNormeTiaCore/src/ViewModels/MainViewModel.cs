@@ -93,7 +93,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
             {
                 var mainpage = Application.Current.MainPage as MasterDetailPage;
                 var nav = mainpage.Detail as NavigationPage;
-                nav.PushAsync(new WelcomePage());
+                nav.PopToRootAsync();
             });
 
         }

@@ -1,9 +1,7 @@
 using Autofac;
 using Zenvador.NormeTia.Core.Helpers;
 using Zenvador.NormeTia.Core.Models;
-using Zenvador.NormeTia.Core.Resx;
 using Zenvador.NormeTia.Core.Services;
-using Zenvador.NormeTia.Core.Services.PermissionService;
 using Zenvador.NormeTia.Core.Views;
 using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json;
@@ -19,6 +17,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Command = Xamarin.Forms.Command;
+using Map = Xamarin.Forms.GoogleMaps.Map;
 
 
 namespace Zenvador.NormeTia.Core.ViewModels

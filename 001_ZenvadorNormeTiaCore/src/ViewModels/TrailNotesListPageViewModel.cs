@@ -5,7 +5,6 @@ using System.Linq;
 using Zenvador.NormeTia.Core.Models;
 using Xamarin.Forms;
 using Zenvador.NormeTia.Core.Services;
-using Point = Zenvador.NormeTia.Core.Models.Point;
 
 namespace Zenvador.NormeTia.Core.ViewModels
 {

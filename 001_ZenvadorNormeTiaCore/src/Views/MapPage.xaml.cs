@@ -111,7 +111,7 @@ namespace Zenvador.NormeTia.Core.Views
                 // Each point is coloured by its own elevation through pl, and the Elevation value
                 // is also kept on the Position for later use by the map.
                 nt.Points = track.Positions.Select(x => new Xamarin.Forms.GoogleMaps.PinDescription() { Position = new Position(x.Latitude, x.Longitude, x.Elevation), MapPointColor = pl(x.Elevation).Value }).ToArray();
-                nt.Bounds = Bounds.FromPinDescriptions(nt.Points);
+                nt.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(nt.Points);
                 t.Add(nt);
             }
 

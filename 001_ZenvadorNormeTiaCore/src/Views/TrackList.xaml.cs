@@ -1,5 +1,4 @@
 #pragma warning disable CC0007 // Line has trailing whitespace
-using Zenvador.NormeTia.Core.Utilities;
 using Zenvador.NormeTia.Core.ViewModels;
 using System;
 using Xamarin.Forms;

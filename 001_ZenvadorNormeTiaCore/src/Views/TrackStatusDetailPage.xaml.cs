@@ -1,5 +1,4 @@
 using Zenvador.NormeTia.Core.ViewModels;
-using Zenvador.NormeTia.DTO;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -14,15 +14,12 @@ using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.Xaml;
 using Zenvador.NormeTia.Core.Models.UserData;
 using Xamarin.Forms.GoogleMaps.Logics;
-using Zenvador.NormeTia.Core.Models.AWS;
 using Xamarin.Essentials;
 using Microsoft.Identity.Client;
 using System.Threading;
 using NormeTia.Core.Skia.Helpers;
-using Zenvador.NormeTia.Core.ViewModels.Data;
 using Newtonsoft.Json;
 using Zenvador.NormeTia.Core.Services;
-using Zenvador.NormeTia.Core.Models.MapKit;
 using Autofac;
 
 namespace Zenvador.NormeTia.Core.Views
@@ -316,7 +313,7 @@ namespace Zenvador.NormeTia.Core.Views
                             Position = new Position(x.Latitude, x.Longitude, x.Elevation),
                             MapPointColor = sz(x.Elevation).Value
                         }).ToArray();
-                    pTrack.Bounds = Bounds.FromPinDescriptions(pTrack.Points);
+                    pTrack.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(pTrack.Points);
                     fullTrailPath.Add(pTrack);
 
 

@@ -49,7 +49,9 @@ namespace Zenvador.NormeTia.Core.Views
             };
             RelativeLayout.SetWidthConstraint(mapHost, Constraint.RelativeToParent(p => p.Width));
             RelativeLayout.SetHeightConstraint(mapHost, Constraint.RelativeToParent(p => p.Height));
-            layout.Children.Add(mapHost);
+            // The plain collection Add keeps the constraints set above; the IRelativeList overloads
+            // of Add are ambiguous with one argument and would reset them.
+            ((ICollection<View>)layout.Children).Add(mapHost);
 
             // Button column
             var buttonStack = new StackLayout
@@ -83,7 +85,7 @@ namespace Zenvador.NormeTia.Core.Views
             var legendButton = CreateIconButton(legendIcon, "\uF05A", Color.Black, -55, OnShowMapLegend);
             buttonStack.Children.Add(legendButton);
 
-            layout.Children.Add(buttonStack);
+            ((ICollection<View>)layout.Children).Add(buttonStack);
 
             // Location services banner
             var topSheetGrid = new Grid();
@@ -119,7 +121,7 @@ namespace Zenvador.NormeTia.Core.Views
             bannerStack.Children.Add(enableLabel);
 
             topSheetGrid.Children.Add(bannerStack);
-            layout.Children.Add(topSheetGrid);
+            ((ICollection<View>)layout.Children).Add(topSheetGrid);
 
             // Bottom sheet
             var bottomSheetGrid = new Grid { BackgroundColor = sheetColor };
@@ -269,7 +271,7 @@ namespace Zenvador.NormeTia.Core.Views
 
             sheetStack.Children.Add(tabView);
             bottomSheetGrid.Children.Add(sheetStack);
-            layout.Children.Add(bottomSheetGrid);
+            ((ICollection<View>)layout.Children).Add(bottomSheetGrid);
 
             rootGrid.Children.Add(layout);
 

@@ -17,8 +17,6 @@ using Syncfusion.SfChart.XForms;
 using Newtonsoft.Json;
 using Device = Xamarin.Forms.Device;
 using SkiaSharp.Views.Forms;
-using MiscHelpers;
-using Zenvador.NormeTia.Core.Model;
 
 namespace Zenvador.NormeTia.Core.Views
 {
@@ -111,7 +109,7 @@ namespace Zenvador.NormeTia.Core.Views
                     // end to end.
                     t.NewStart = true;
                     t.Points = p.Positions.Select(x => new PinDescription() { Position = new Position(x.Latitude, x.Longitude, x.Elevation), MapPointColor = ColorBaseValueSelector(x.Elevation).Value }).ToArray();
-                    t.Bounds = Bounds.FromPinDescriptions(t.Points.ToArray());
+                    t.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(t.Points.ToArray());
                     ntl.Add(t);
                 }
             }
@@ -147,7 +145,7 @@ namespace Zenvador.NormeTia.Core.Views
             }
         }
 
-        public Func<double, Color?> ColorBaseValueSelector { get; }
+        public Func<double, Color?> ColorBaseValueSelector { get; } = GetSpeedColor;
 
         public async Task LoadTracksAsync()
         {

@@ -1,6 +1,6 @@
 using Autofac;
 using Zenvador.NormeTia.Core.Helpers;
-using Zenvador.NormeTia.Core.Helpers.Constants;
+using static Zenvador.NormeTia.Core.Helpers.Constants;
 using Zenvador.NormeTia.Core.Models;
 using Zenvador.NormeTia.Core.Models.UserData;
 using Zenvador.NormeTia.Core.Services;
