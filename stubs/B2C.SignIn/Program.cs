@@ -4,7 +4,7 @@
 // else the first one, and redirects straight to redirect_uri with a code. A policy not listed in users.json is
 // answered with an error on the redirect (a failed sign-in). The token endpoint swaps the code (or a refresh token)
 // for an unsigned id token holding the walker's claims, client_info, and opaque access and refresh tokens.
-// Certificate: Kestrel:Certificates:Default:Path/KeyPath (see make-cert.sh). Data file: B2C_USERS (default users.json).
+// Its certificate is made for the run by make-cert.sh and given as Kestrel:Certificates:Default:Path/KeyPath.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -24,7 +24,7 @@ builder.WebHost.UseUrls("https://127.0.0.1:5443");
 builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 var app = builder.Build();
 
-var usersFile = Environment.GetEnvironmentVariable("B2C_USERS") ?? Path.Combine(AppContext.BaseDirectory, "users.json");
+var usersFile = Path.Combine(AppContext.BaseDirectory, "users.json");
 var grants = new ConcurrentDictionary<string, Grant>();
 
 app.Use(async (ctx, next) =>
@@ -36,7 +36,7 @@ app.Use(async (ctx, next) =>
 app.MapGet("/tfp/{tenant}/{policy}/oauth2/v2.0/authorize", (HttpContext ctx, string tenant, string policy) =>
 {
     var q = ctx.Request.Query;
-    var data = JsonNode.Parse(File.ReadAllText(usersFile));
+    var data = JsonNode.Parse(File.ReadAllText(usersFile), documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip });
     var answer = new Dictionary<string, string> { ["state"] = q["state"] };
     if (!data["policies"].AsArray().Any(p => string.Equals((string)p, policy, StringComparison.OrdinalIgnoreCase)))
     {

@@ -15,26 +15,23 @@ using Android.App;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms.GoogleMaps;
-using ActionSheetArguments = Xamarin.Forms.Internals.ActionSheetArguments;
-using AlertArguments = Xamarin.Forms.Internals.AlertArguments;
 
 namespace Xamarin.Forms.Platform.Android
 {
     public static class HostConsole
     {
+        const string Commands = "menu <Param> | tap <name> | type <field> <text> | back | pan <dlat> <dlon> | zoom <level> | show | quit";
         internal static bool Quit;
         static readonly object Gate = new object();
         static Capture _out;
         static FormsAppCompatActivity _activity;
-        static AlertArguments _alert;
-        static ActionSheetArguments _sheet;
 
         static Application App => _activity.Application;
 
         public static void Main(string[] args)
         {
             Start(Assembly.GetEntryAssembly());
-            Console.WriteLine("menu <Param> | tap <name> | type <field> <text> | back | pan <dlat> <dlon> | zoom <level> | show | quit");
+            Console.WriteLine(Commands);
             string line;
             while (!Quit && (line = Prompt()) != null)
                 Run(line);
@@ -56,20 +53,11 @@ namespace Xamarin.Forms.Platform.Android
             Preload(app, new HashSet<string>());
             Console.SetOut(_out = new Capture(Console.Out));
             new MainLooper();
+            int busy = PoolBusy();
             MainLooper.Current.Send(_ =>
             {
                 _activity = (FormsAppCompatActivity)Activator.CreateInstance(launcher);
                 FormsAppCompatActivity.Launch(_activity);
-                MessagingCenter.Subscribe<Page, AlertArguments>(App, Page.AlertSignalName, (p, a) =>
-                {
-                    _alert = a;
-                    Console.WriteLine($"[alert] {a.Title}: {a.Message} [{a.Accept}] [{a.Cancel}]");
-                });
-                MessagingCenter.Subscribe<Page, ActionSheetArguments>(App, Page.ActionSheetSignalName, (p, a) =>
-                {
-                    _sheet = a;
-                    Console.WriteLine($"[sheet] {a.Title}: " + string.Join(" ", a.Buttons.Append(a.Destruction).Append(a.Cancel).Where(b => b != null).Select(b => $"[{b}]")));
-                });
                 App.DescendantAdded += (s, e) => Enable(e.Element);
                 Enable(App.MainPage);
                 foreach (var nav in App.MainPage.Descendants().Prepend(App.MainPage).OfType<NavigationPage>())
@@ -81,7 +69,7 @@ namespace Xamarin.Forms.Platform.Android
                 // The screen shows the app once it has started.
                 Show(Enumerable.Empty<Page>(), App.MainPage);
             }, null);
-            Settle();
+            Settle(busy);
         }
 
         /// <summary>Xamarin.Android loads all of an app's assemblies as it starts, so their [assembly: Dependency] services are found.</summary>
@@ -107,8 +95,9 @@ namespace Xamarin.Forms.Platform.Android
                 _out.Start();
                 try
                 {
+                    int busy = PoolBusy();
                     MainLooper.Current.Send(_ => Execute(command.Trim()), null);
-                    Settle();
+                    Settle(busy);
                 }
                 catch (Exception ex)
                 {
@@ -170,28 +159,39 @@ namespace Xamarin.Forms.Platform.Android
                     break;
                 case "quit":
                     FormsAppCompatActivity.Finish(_activity);
+                    // The finished activity's views leave the window, and the pages on it disappear.
+                    foreach (var page in Shown(App.MainPage))
+                        page.SendDisappearing();
                     Quit = true;
                     break;
                 default:
-                    Console.WriteLine("commands: menu <Param> | tap <name> | type <field> <text> | back | pan <dlat> <dlon> | zoom <level> | show | quit");
+                    Console.WriteLine("commands: " + Commands);
                     break;
             }
         }
 
+        /// <summary>Thread-pool threads running work now (the app's, and whatever the process ran before).</summary>
+        static int PoolBusy()
+        {
+            ThreadPool.GetMaxThreads(out int max, out _);
+            ThreadPool.GetAvailableThreads(out int available, out _);
+            return max - available;
+        }
+
         /// <summary>
-        /// Waits until the app is quiet: nothing queued or running on the main thread and no thread-pool
-        /// work finishing for half a second (at most a minute).
+        /// Waits until the app is quiet: for half a second (at most a minute) nothing queued or run on the
+        /// main thread, no thread-pool work waiting and no more pool threads busy than before the command.
         /// </summary>
-        static void Settle()
+        static void Settle(int busyBefore)
         {
             var watch = Stopwatch.StartNew();
-            long poolDone = -1, activity = -1;
+            long activity = -1;
             var quietSince = watch.Elapsed;
             while (watch.Elapsed < TimeSpan.FromMinutes(1) && watch.Elapsed - quietSince < TimeSpan.FromMilliseconds(500))
             {
                 Thread.Sleep(25);
-                if (MainLooper.Current.Busy || ThreadPool.PendingWorkItemCount > 0
-                    || poolDone != (poolDone = ThreadPool.CompletedWorkItemCount) || activity != (activity = MainLooper.Current.LastActivity))
+                if (MainLooper.Current.Busy || ThreadPool.PendingWorkItemCount > 0 || PoolBusy() > busyBefore
+                    || activity != (activity = MainLooper.Current.LastActivity))
                     quietSince = watch.Elapsed;
             }
         }
@@ -210,13 +210,12 @@ namespace Xamarin.Forms.Platform.Android
                 page.SendDisappearing();
             foreach (var page in to.Descendants().Prepend(to).OfType<Page>())
                 page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
-            to.SendAppearing();
-            if (to is FlyoutPage flyout)
-            {
-                flyout.Flyout.SendAppearing();
-                flyout.Detail.SendAppearing();
-            }
+            foreach (var page in Shown(to))
+                page.SendAppearing();
         });
+
+        /// <summary>A page and, for a flyout page, the two pages it shows (a navigation page passes it on to its top page).</summary>
+        static IEnumerable<Page> Shown(Page page) => page is FlyoutPage f ? new[] { page, f.Flyout, f.Detail } : new[] { page };
 
         static Page CurrentPage()
         {
@@ -243,7 +242,7 @@ namespace Xamarin.Forms.Platform.Android
             var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
             if (!list.IsGroupingEnabled)
                 return items;
-            return Enumerable.Range(0, items.Count).SelectMany(g => ((IEnumerable<Cell>)items.GetGroup(g)).Prepend(items.GetGroup(g).HeaderContent));
+            return Enumerable.Range(0, items.Count).SelectMany(g => ((IEnumerable<Cell>)items.GetGroup(g)).Prepend(items.GetGroup(g).HeaderContent)).Where(c => c != null);
         }
 
         /// <summary>The names the page's code gives its elements (x:Name fields, or fields a page built in code assigns).</summary>
@@ -283,20 +282,6 @@ namespace Xamarin.Forms.Platform.Android
 
         static void TapNamed(string name)
         {
-            if (_sheet != null && _sheet.Buttons.Append(_sheet.Cancel).Append(_sheet.Destruction).Contains(name))
-            {
-                var sheet = _sheet;
-                _sheet = null;
-                sheet.SetResult(name);
-                return;
-            }
-            if (_alert != null && (name == _alert.Accept || name == _alert.Cancel))
-            {
-                var alert = _alert;
-                _alert = null;
-                alert.SetResult(name == alert.Accept);
-                return;
-            }
             var element = Find(name, e => true);
             if (element != null)
             {
@@ -375,7 +360,7 @@ namespace Xamarin.Forms.Platform.Android
             string name = names.TryGetValue(e, out var n) ? n : null;
             if (e is ListView list)
             {
-                foreach (var row in Rows(list).Where(r => r != null))
+                foreach (var row in Rows(list))
                     sb.Append("  - " + string.Join(" | ", Walk(row).Select(Text).Where(t => t != null)) + "\n");
                 return;
             }
@@ -392,7 +377,7 @@ namespace Xamarin.Forms.Platform.Android
             else if (name != null && e is View view && view.GestureRecognizers.Count > 0)
                 sb.Append($"  [{name}]\n");
             else if (e is Map map)
-                sb.Append($"  map at {map.CameraPosition.Target.Latitude:0.####},{map.CameraPosition.Target.Longitude:0.####} zoom {map.CameraPosition.Zoom:0.#}\n"
+                sb.Append(FormattableString.Invariant($"  map at {map.CameraPosition.Target.Latitude:0.####},{map.CameraPosition.Target.Longitude:0.####} zoom {map.CameraPosition.Zoom:0.#}, {map.MapType}, tile layers {map.TileLayers.Count}\n")
                     + $"  pins: {string.Join(", ", map.Pins.Where(p => p.IsVisible).Select(p => p.Label))}\n"
                     + $"  tracks: {string.Join(", ", (map.Tracks ?? map.Polylines.ToList()).Select(p => p.Tag))}\n"
                     + $"  km markers: {map.PinsKM?.Count ?? 0}\n");

@@ -86,8 +86,6 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         public override SynchronizationContext CreateCopy() => this;
-
-        public void Stop() => _queue.CompleteAdding();
     }
 
     sealed class AndroidTicker : Ticker
@@ -146,15 +144,13 @@ namespace Xamarin.Forms.Platform.Android
 
         public void OpenUriAction(Uri uri) => Console.WriteLine("[browser] " + uri);
 
-        public void StartTimer(TimeSpan interval, Func<bool> callback)
+        /// <summary>Calls back on the main thread after each interval while the callback returns true.</summary>
+        public void StartTimer(TimeSpan interval, Func<bool> callback) => BeginInvokeOnMainThread(async () =>
         {
-            Timer timer = null;
-            timer = new Timer(_ => BeginInvokeOnMainThread(() =>
-            {
-                if (!callback())
-                    timer.Dispose();
-            }), null, interval, interval);
-        }
+            do
+                await Task.Delay(interval);
+            while (callback());
+        });
 
         public void QuitApplication() => HostConsole.Quit = true;
 

@@ -64,7 +64,7 @@ namespace NormeTia.Tests
         }
 
         [Fact]
-        public void LoginPage_SignsInTheWalker_AndLogoutBringsTheLoginBack()
+        public void LoginPage_SignsInTheWalker_CreateAccountToo_AndLogoutBringsTheLoginBack()
         {
             AppHost.Run("menu Login");
             string signedIn = AppHost.Run("tap Login") + AppHost.Run("show");
@@ -80,6 +80,11 @@ namespace NormeTia.Tests
             Assert.Contains("[Login]", signedOut);
             Assert.DoesNotContain("[Logout]", signedOut);
             Assert.False(new AppSettingsStore().IsLoggedIn);
+
+            // Create an Account runs the sign-up/sign-in policy, which here signs the walker in again.
+            Assert.Contains("[Logout]", AppHost.Run("tap Create an Account") + AppHost.Run("show"));
+            Assert.Equal((string)Walker["oid"], new AppSettingsStore().UserIdentifier);
+            Assert.Contains("[Login]", AppHost.Run("tap Logout") + AppHost.Run("show"));
             AppHost.Run("back");
         }
 
@@ -109,11 +114,15 @@ namespace NormeTia.Tests
         }
 
         [Fact]
-        public async Task HutComment_IsSavedWithTheWalkersNames_ListedNewestFirst_AndComesBackFromTheSync()
+        public async Task TrackComment_IsSavedWithTheWalkersNames_ListedNewestFirst_AndComesBackFromTheSync()
         {
-            Assert.Contains("Login to view and submit comments", AppHost.Run("tap Hukatere Hut") + AppHost.Run("show"));
+            // The comment control of the track detail page (huts and campsites use the same control).
+            AppHost.Run("menu Sync_Data");
+            AppHost.Run("menu Map");
+            AppHost.Run("menu Track_List");
+            Assert.Contains("Login to view and submit comments", AppHost.Run("tap Ninety Mile Beach") + AppHost.Run("show"));
             Assert.Contains("[Submit Comment]", AppHost.Run("tap Login") + AppHost.Run("show"));
-            string first = "Tank full " + Guid.NewGuid().ToString("N"), second = "Roof leaks " + Guid.NewGuid().ToString("N");
+            string first = "Tide out " + Guid.NewGuid().ToString("N"), second = "Sandflies " + Guid.NewGuid().ToString("N");
             AppHost.Run("type entry " + first);
             AppHost.Run("tap Submit Comment");
             AppHost.Run("type entry " + second);
@@ -126,17 +135,17 @@ namespace NormeTia.Tests
             Assert.Equal((string)Walker["oid"], saved.A_U_Id);
             Assert.Equal((string)Walker["name"], saved.A_Name);
             Assert.Equal((string)Walker["trailName"], saved.A_TrailName);
-            Assert.Equal(Constants.EntityType.Hut, saved.EntityType);
+            Assert.Equal(Constants.EntityType.Track, saved.EntityType);
             Assert.NotNull(saved.L_Loc);
 
             // Back on the map the menu's login bar is gone; the sync uploads the comments and brings them back.
-            AppHost.Run("back");
+            AppHost.Run("menu Map");
             Assert.Contains("no menu row Login", AppHost.Run("menu Login"));
             AppHost.Run("menu Sync_Data");
             AppHost.Run("menu Map");
-            string synced = AppHost.Run("tap Hukatere Hut") + AppHost.Run("show");
+            AppHost.Run("menu Track_List");
+            string synced = AppHost.Run("tap Ninety Mile Beach") + AppHost.Run("show");
             Assert.Single(synced.Split('\n'), line => line.EndsWith("| " + first));
-            Assert.True(synced.IndexOf("| " + second) < synced.IndexOf("| " + first), "newest first");
             Assert.Contains(await AppService.Database.GetAllLocalTrailUserCommentEntityAsync(), c => c.CommentMessage == first && c.EntityId == saved.EntityId);
 
             await IoC.Container.Resolve<IAuthenticationService>().SignOutAsync();

@@ -139,27 +139,27 @@ namespace NormeTia.Tests
         }
 
         [Fact]
-        public void RowShowsProgressAndStatusAsTheyChange()
+        public async Task RowShowsProgressAndStatusAsTheyChange()
         {
             _ = AppHost.Data;
             var item = new OfflineDownloadItem { FileSize = 12, DownloadStatus = "Not Downloaded" };
             var row = new DownloadOfflineMapsItem(item);
             var circle = (CircularProgressControl)((StackLayout)row.Children[1]).Children[0];
             var status = (Label)((StackLayout)row.Children[1]).Children[1];
-            Func<(double, string)> shown = () => { AppHost.Run(""); return (circle.Progress, status.Text); };
+            // Bindings apply on the main thread, where the page's message handlers change the item.
+            Func<double, string, Task<(double, string)>> shown = (percent, downloadStatus) => Device.InvokeOnMainThreadAsync(() =>
+            {
+                item.PercentDone = percent;
+                item.DownloadStatus = downloadStatus;
+                return (circle.Progress, status.Text);
+            });
 
-            Assert.Equal((0.0, "12 Mb"), shown());
-            item.DownloadStatus = "Waiting...";
-            item.PercentDone = 0.5;
-            Assert.Equal((0.5, "Waiting..."), shown());
-            item.PercentDone = 1;
-            item.DownloadStatus = "Processing";
-            Assert.Equal((1.0, "Processing"), shown());
-            item.DownloadStatus = "Downloaded";
-            Assert.Equal((1.0, "Downloaded"), shown());
-            item.PercentDone = 0;
-            item.DownloadStatus = "Not Downloaded";
-            Assert.Equal((0.0, "12 Mb"), shown());
+            Assert.Equal((0.0, "12 Mb"), (circle.Progress, status.Text));
+            Assert.Equal((0.0, "Waiting..."), await shown(0, "Waiting..."));
+            Assert.Equal((0.5, "Waiting..."), await shown(0.5, "Downloading"));
+            Assert.Equal((1.0, "Processing"), await shown(1, "Processing"));
+            Assert.Equal((1.0, "Downloaded"), await shown(1, "Downloaded"));
+            Assert.Equal((0.0, "12 Mb"), await shown(0, "Not Downloaded"));
         }
     }
 }
