@@ -376,6 +376,8 @@ namespace Xamarin.Forms.Platform.Android
                 sb.Append($"  {Text(e)}\n");
             else if (name != null && e is View view && view.GestureRecognizers.Count > 0)
                 sb.Append($"  [{name}]\n");
+            else if (e is WebView web && web.Source is UrlWebViewSource page)
+                sb.Append($"  [web] {page.Url}\n");
             else if (e is Map map)
                 sb.Append(FormattableString.Invariant($"  map at {map.CameraPosition.Target.Latitude:0.####},{map.CameraPosition.Target.Longitude:0.####} zoom {map.CameraPosition.Zoom:0.#}, {map.MapType}, tile layers {map.TileLayers.Count}\n")
                     + $"  pins: {string.Join(", ", map.Pins.Where(p => p.IsVisible).Select(p => p.Label))}\n"
