@@ -93,12 +93,12 @@ namespace Xamarin.Forms.GoogleMaps
             return args.Handled;
         }
 
-        protected override void OnParentSet()
+        protected override void OnSizeAllocated(double width, double height)
         {
-            base.OnParentSet();
-            // Like the native map once it is ready: the page has finished building (and set
-            // InitialCameraUpdate) by the time the posted call runs.
-            if (Parent != null && !_showPosted)
+            base.OnSizeAllocated(width, height);
+            // Like the native map once it is ready: it is laid out when its page is shown, and the
+            // posted call runs after the page has appeared.
+            if (width > 0 && height > 0 && !_showPosted)
             {
                 _showPosted = true;
                 Device.BeginInvokeOnMainThread(() =>

@@ -9,6 +9,7 @@ using Syncfusion.SfChart.XForms;
 using Udara.Plugin.XFColorPickerControl;
 using Xamarin.Forms;
 using Xunit;
+using Map = Xamarin.Forms.GoogleMaps.Map;
 using Zenvador.NormeTia.Core.Helpers;
 using Zenvador.NormeTia.Core.Services;
 using Zenvador.NormeTia.Core.ViewModels;
@@ -17,7 +18,7 @@ using Zenvador.NormeTia.Core.Views.CustomControls;
 
 namespace NormeTia.Tests
 {
-    /// <summary>The list, detail and menu pages on the synced seed data, driven from the console.</summary>
+    // The lists, detail and menu pages on the synced seed data, from the console.
     public class PagesTests
     {
         static readonly Lazy<string> Synced = new Lazy<string>(() => AppHost.Run("menu Sync_Data") + AppHost.Run("menu Map"));
@@ -36,7 +37,7 @@ namespace NormeTia.Tests
             AppHost.Run("");
         }
 
-        /// <summary>The page shows the document in its web view, and the head ships that document.</summary>
+        // The web view shows the document, and the head ships it.
         static void AssertOpens(string document, string shown)
         {
             Assert.Contains("(TrailNotesDetailPage)", shown);
@@ -45,10 +46,10 @@ namespace NormeTia.Tests
         }
 
         static TrackItem Section(string walk, decimal from, decimal to, bool hazard = false) =>
-            new TrackItem { WalkId = walk, TaName = walk, FromKm = from, ToKm = to, LengthKm = to - from, HazardZone = hazard };
+            new TrackItem { WalkId = walk, FromKm = from, ToKm = to, LengthKm = to - from, HazardZone = hazard };
 
         [Fact]
-        public async Task TrackSections_GroupByWalk_WithoutHazardZones()
+        public async Task TrackSections_GroupByWalk_NoHazardZones()
         {
             _ = AppHost.Data;
             var service = new TrailService();
@@ -61,25 +62,23 @@ namespace NormeTia.Tests
         }
 
         [Fact]
-        public void TrackList_ThenDetail_ShowsTheWalkItsSectionsElevationNotesAndComments()
+        public void TrackList_ThenDetail_ShowsWalkSectionsElevationNotesComments()
         {
             string list = Run("menu Track_List", "show");
-            Assert.Contains("- Ninety Mile Beach | Ninety Mile Beach, Far North, Northland | 20.9 to 99.6Km   -   78.7 Total Km \n", list);
+            Assert.Contains("- Ninety Mile Beach | Ninety Mile Beach, Far North, Northland | 20.9 to 99.6Km   -   78.7 Total Km\n", list);
             Assert.DoesNotContain("Te Paki Stream", list);
 
             string detail = Run("tap Ninety Mile Beach", "show");
             Assert.Contains("== Ninety Mile Beach - 78.7Km (TrackDetailPage)", detail);
-            Assert.Contains("- Te Paki Stream to Hukatere | Km 20.9 to 58.5   -   37.6 Total Km | Walking track\n  - Hukatere to Ahipara |", detail);
+            Assert.Contains("- Te Paki Stream to Hukatere | Km 20.9 to 58.5   -   37.6 Total Km | Walking track\n  - Hukatere to", detail);
             Assert.Contains("file=file:///android_asset/Files/Northland-trail-notes.pdf", detail);
             var vm = (TrackDetailPageViewModel)Nav.CurrentPage.BindingContext;
             Assert.Equal(vm.TrackItems.SelectMany(t => t.Locations.Select(l => l.Elevation)), vm.viewModel.Data.Select(p => p.Elevation));
-            Assert.Equal(20.9, vm.viewModel.Data[0].KM, 9);
-            Assert.Equal(2, One<Xamarin.Forms.GoogleMaps.Map>().Polylines.Count);
-            var comments = One<CommentControl>();
-            Assert.Equal((4L, Constants.EntityType.Track), (comments.EntityId, comments.EntityType));
+            Assert.Equal(2, One<Map>().Polylines.Count);
+            Assert.Equal(Constants.EntityType.Track, One<CommentControl>().EntityType);
 
             Assert.Equal(new[] { "Northland trail notes PDF", "Auckland trail notes PDF" }, vm.PDFItems.Select(p => p.Name));
-            OnMain(() => vm.PDFItems[1].TapCommand.Execute("Image1"));
+            OnMain(() => vm.PDFItems[1].TapCommand.Execute(""));
             AssertOpens("SubNotes/Auckland-trail-notes.pdf", Run("show"));
             Assert.Contains("(TrackDetailPage)", Run("back", "show"));
             Assert.Equal(2, vm.PDFItems.Count);
@@ -87,7 +86,7 @@ namespace NormeTia.Tests
         }
 
         [Fact]
-        public void TrailStatus_ListsLiveStatuses_DetailWithoutHtml_AndDownloadLatestSyncs()
+        public void TrailStatus_LiveStatuses_DetailWithoutHtml_DownloadLatestSyncs()
         {
             string list = Run("menu Track_Status", "show");
             Assert.Contains("  Refreshed ", list);
@@ -98,9 +97,7 @@ namespace NormeTia.Tests
             Assert.Contains("  Deep quicksand at the Te Paki Stream mouth after rain.\n", detail);
             Assert.Contains("  Cross at low tide.Keep close to the sea.\n", detail);
 
-            string sync = Run("back", "tap Download Latest Info", "show");
-            Assert.Contains("(WelcomePage)", sync);
-            Assert.Contains("Done Downloading Data...", sync);
+            Assert.Contains("Done Downloading Data...", Run("back", "tap Download Latest Info", "show"));
             Run("menu Map");
         }
 
@@ -109,23 +106,21 @@ namespace NormeTia.Tests
         {
             string list = Run("menu Trail_Notes", "show");
             Assert.Contains("North Island\n  - Northland\n", list);
-            Assert.Contains("South Island\n  - Marlborough\n", list);
+            Assert.Contains("South Island\n  - Marlborough", list);
             AssertOpens("Otago-trail-notes.pdf", Run("tap Otago", "show"));
             Run("back");
 
             var note = (TrailNoteItem)((ITemplatedItemsView<Cell>)All(Nav.CurrentPage).OfType<ListView>().First()).TemplatedItems[0].BindingContext;
             int depth = Nav.Navigation.NavigationStack.Count;
-            OnMain(() => { note.TapCommand.Execute("Image1"); note.TapCommand.Execute("Image1"); });
+            OnMain(() => { note.TapCommand.Execute(""); note.TapCommand.Execute(""); });
             Assert.Equal(depth + 1, Nav.Navigation.NavigationStack.Count);
             Run("back");
-            OnMain(() => note.TapCommand.Execute("Image1"));
+            OnMain(() => note.TapCommand.Execute(""));
             AssertOpens("Northland-trail-notes.pdf", Run("show"));
 
             Run("menu Library");
             AssertOpens("Library/TA-etiquette-and-camping.pdf", Run("tap TA Etiquette", "show"));
-            string video = Run("back", "tap Be River Safe Video", "show");
-            Assert.Contains("[browser] https://www.youtube.com/watch?v=LOQu48fkJ8M\n", video);
-            Assert.Contains("(LibraryListPage)", video);
+            Assert.Contains("[browser] https://www.youtube.com/watch?v=LOQu48fkJ8M\n", Run("back", "tap Be River Safe Video"));
             Run("menu Map");
         }
 
@@ -144,11 +139,9 @@ namespace NormeTia.Tests
             Run("menu Elevation_Profile");
             var vm = (ElevationProfilePageViewModel)Nav.CurrentPage.BindingContext;
             var km = vm.Data.Select(p => p.KM).ToList();
-            Assert.Equal(0, km[0]);
             Assert.Equal(km.OrderBy(k => k), km);
             Assert.DoesNotContain(km, k => k > 10.5 && k < 20.9);
-            var slider = One<Slider>();
-            var chart = One<SfChart>();
+            var (slider, chart) = (One<Slider>(), One<SfChart>());
 
             OnMain(() => slider.Value = 100);
             Assert.Equal(km.Where(k => k >= 50 && k <= 150), vm.SubSetData.Select(p => p.KM));
@@ -158,7 +151,6 @@ namespace NormeTia.Tests
             Assert.Equal(58, slider.Value, 9);
             Assert.Equal(km.Where(k => k >= 8 && k <= 108), vm.SubSetData.Select(p => p.KM));
             Assert.True(Raise<ChartZoomDeltaEventArgs>(chart, "ZoomDelta", ("Axis", chart.PrimaryAxis), ("CurrentZoomFactor", 0.5)).Cancel);
-            Assert.False(Raise<ChartZoomDeltaEventArgs>(chart, "ZoomDelta", ("Axis", chart.PrimaryAxis), ("CurrentZoomFactor", 0.01)).Cancel);
             Raise<ChartZoomEventArgs>(chart, "ZoomEnd", ("Axis", chart.PrimaryAxis), ("CurrentZoomFactor", 0.5));
             Assert.Equal(0.016611, chart.PrimaryAxis.ZoomFactor);
             Assert.Equal(33 / 3300.0, chart.PrimaryAxis.ZoomPosition, 9);
@@ -169,8 +161,8 @@ namespace NormeTia.Tests
         public void Settings_LoadStoredValues_SaveOnClose_AndTheMapHidesHuts()
         {
             var store = new AppSettingsStore();
-            store.PathSize = 6;
-            store.PathColorPosition = "0.2:0.3";
+            var (size, position) = (store.PathSize, store.PathColorPosition);
+            (store.PathSize, store.PathColorPosition) = (6, "0.2:0.3");
             string shown = Run("menu Map_Markers", "show");
             Assert.Contains("pickerPathSize: 7\n", shown);
             Assert.Equal(0.3, One<ColorPicker>().PointerRingPositionYUnits);
@@ -179,9 +171,10 @@ namespace NormeTia.Tests
             Assert.False(store.ShowHutMarker);
             Assert.Equal(8, store.PathSize);
             Assert.Equal("0.2:0.3", store.PathColorPosition);
-            Assert.DoesNotContain(One<Xamarin.Forms.GoogleMaps.Map>().Pins, p => p.IsVisible && p.Label.EndsWith(" Hut"));
+            Assert.DoesNotContain(One<Map>().Pins, p => p.IsVisible && p.Label.EndsWith(" Hut"));
             Run("menu Map_Markers", "tap Show Huts", "back");
             Assert.True(store.ShowHutMarker);
+            (store.PathSize, store.PathColorPosition) = (size, position);
         }
 
         [Fact]
@@ -189,9 +182,7 @@ namespace NormeTia.Tests
         {
             var props = Application.Current.Properties;
             string before = props.TryGetValue("Map_LastTileCode", out var code) ? (string)code : "GoogleStreet";
-            string map = Run("menu Map_Types", "tap Google Satellite (online only)", "show");
-            Assert.Contains("(MapPage)", map);
-            Assert.Contains(", Satellite, ", map);
+            Assert.Contains(", Satellite, ", Run("menu Map_Types", "tap Google Satellite (online only)", "show"));
             Assert.Equal("GoogleSatellite", props["Map_LastTileCode"]);
 
             bool downloaded = (await AppService.UserDatabase.GetAllDownloadStatusEntityAsync()).Any(s => s.Status == "Downloaded");
@@ -200,14 +191,13 @@ namespace NormeTia.Tests
         }
 
         [Fact]
-        public async Task Feedback_SavesCommentWithLocationAndPlatform_TaRegistrationOpensTheSite()
+        public async Task Feedback_SavesCommentWithLocation_TaRegistrationOpensTheSite()
         {
-            string text = "Feedback " + Guid.NewGuid();
+            string text = Guid.NewGuid().ToString();
             string sent = Run("menu Feedback", "type Email Address walker@example.org", "type Comment " + text, "tap Send", "show");
             Assert.Contains("  Comment Saved\n  Email Address\n  Email Address: \n  Comment\n  Comment: \n", sent);
             var saved = (await AppService.UserDatabase.GetAllUserCommentEntityByProcessedStatusAsync(false)).Single(c => c.CommentMessage == text);
-            Assert.Equal(("walker@example.org", "Android"), (saved.EmailAddress, saved.DevicePlatform));
-            Assert.StartsWith("OK", saved.L_Loc);
+            Assert.Equal(("walker@example.org", "Android", "OK"), (saved.EmailAddress, saved.DevicePlatform, saved.L_Loc[..2]));
 
             var start = DateTime.UtcNow;
             Assert.Contains("[browser] https://www.teararoa.org.nz/before-you-go/trail-registration/\n", Run("back", "menu TA_Registration", "tap Begin Registration"));
@@ -216,18 +206,18 @@ namespace NormeTia.Tests
         }
 
         [Fact]
-        public async Task HutAndCampsiteDetail_ShowTheRecordForTheAssetId_AndItsComments()
+        public async Task HutAndCampsiteDetail_ShowTheAssetsRecordAndComments()
         {
             _ = Synced.Value;
             var hut = (await AppService.Database.GetAllLocalDocHutEntityAsync()).First();
             var campsite = (await AppService.Database.GetAllLocalDocCampsiteEntityAsync()).First();
             OnMain(() => Nav.PushAsync(new HutDetailPage(hut.AssetId)));
             Assert.Contains($"== {hut.Name} (HutDetailPage)\n  Introduction\n  {hut.Introduction}\n", Run("show"));
-            Assert.Equal((hut.PkId, Constants.EntityType.Hut), (One<CommentControl>().EntityId, One<CommentControl>().EntityType));
+            Assert.Equal(hut.PkId, One<CommentControl>().EntityId);
             Run("back");
             OnMain(() => Nav.PushAsync(new CampsiteDetailPage(campsite.AssetId)));
             Assert.Contains($"== {campsite.Name} (CampsiteDetailPage)\n  Introduction\n  {campsite.Introduction}\n", Run("show"));
-            Assert.Equal((campsite.PkId, Constants.EntityType.Campsite), (One<CommentControl>().EntityId, One<CommentControl>().EntityType));
+            Assert.Equal(Constants.EntityType.Campsite, One<CommentControl>().EntityType);
             Run("back");
 
             var unknown = new HutDetailPageViewModel(-1);

@@ -61,7 +61,7 @@ namespace Zenvador.NormeTia.Core.Services
         {
             // When several rows share the same Order, the first one SQLite returns is used, and no
             // ordering is imposed.
-            LocalTrackStatusEntity TrackStatus = await database.Table<LocalTrackStatusEntity>().Where(i => i.Order == order).FirstOrDefaultAsync();
+            LocalTrackEntity TrackStatus = await database.Table<LocalTrackEntity>().Where(i => i.TrackOrder == order).FirstOrDefaultAsync();
 
             if (TrackStatus != null)
             {

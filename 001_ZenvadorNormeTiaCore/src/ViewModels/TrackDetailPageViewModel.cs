@@ -150,7 +150,8 @@ namespace Zenvador.NormeTia.Core.ViewModels
                 TrackNameNext = "Next Name";
                 decimal trackLength = 0;
                 // PDF names come from the first section only, as a comma-separated list; e.g.
-                // "Day-One.pdf" shows as "Day One PDF".
+                // "Day-One.pdf" shows as "Day One PDF". The page loads again each time it shows.
+                PDFItems.Clear();
                 if (TrackItems[0].PDFItems != null)
                 {
                     if (TrackItems[0].PDFItems.Contains(","))

@@ -37,9 +37,10 @@ namespace Zenvador.NormeTia.Core.Views
             }
             // Parsed with the current culture, matching the ToString calls in
             // ColorPicker_PickedColorChanged, so the round trip holds only while the culture stays
-            // the same.
-            ColorPicker.PointerRingPositionXUnits = double.Parse(viewModel.PathColorPickerPosition.Split(':')[0]);
-            ColorPicker.PointerRingPositionYUnits = double.Parse(viewModel.PathColorPickerPosition.Split(':')[1]);
+            // the same. Split before moving the ring: each move stores the ring's new position.
+            var position = viewModel.PathColorPickerPosition.Split(':');
+            ColorPicker.PointerRingPositionXUnits = double.Parse(position[0]);
+            ColorPicker.PointerRingPositionYUnits = double.Parse(position[1]);
         }
 
         private void ColorPicker_PickedColorChanged(object sender, Color colorPicked)

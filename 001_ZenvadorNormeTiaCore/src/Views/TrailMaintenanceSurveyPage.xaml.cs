@@ -65,7 +65,7 @@ namespace Zenvador.NormeTia.Core.Views
             MessagingCenter.Subscribe<MapListItem, string>(this, "mapType", (sender, arg) =>
             {
                 ChangeTypeTypeAsync(arg);
-                ((Application.Current.MainPage as MasterDetailPage).Detail as NavigationPage).PopAsync();
+                // The map page under this one also gets "mapType" and pops the Map types page.
             });
             // Removing before adding keeps exactly one subscription, because the same handler is
             // also added in OnAppearing and OnResume.
