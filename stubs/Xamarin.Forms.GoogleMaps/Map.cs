@@ -85,12 +85,12 @@ namespace Xamarin.Forms.GoogleMaps
             Move(new CameraPosition(mapSpan.Center, zoom), animate ? 4 : 1);
         }
 
-        /// <summary>A tap on a pin: raises PinClicked and returns whether a handler handled it.</summary>
-        public bool SendPinClicked(Pin pin)
+        /// <summary>A tap on a pin: raises PinClicked and returns its arguments, whose Handled a handler may set.</summary>
+        public PinClickedEventArgs SendPinClicked(Pin pin)
         {
             var args = new PinClickedEventArgs(pin);
             PinClicked?.Invoke(this, args);
-            return args.Handled;
+            return args;
         }
 
         protected override void OnSizeAllocated(double width, double height)

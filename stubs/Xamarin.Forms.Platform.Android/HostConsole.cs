@@ -1,7 +1,7 @@
 // Stand-in for the Android system and the phone's screen: starts the app's launcher activity as Android
 // does, sends pages Appearing/Disappearing as the screen shows and hides them, lays them out at the
 // phone's size, and takes the place of the touch screen with a console (one command a line):
-//   menu <Param> | tap <name or text> | type <field> <text> | back | pan <dlat> <dlon> | zoom <level> | show | quit
+//   menu <Param> | tap <name or text> | type <field> <text or number> | back | pan <dlat> <dlon> | zoom <level> | show | quit
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -11,9 +11,11 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Android.App;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
+using Syncfusion.SfChart.XForms;
 using Xamarin.Forms.GoogleMaps;
 
 namespace Xamarin.Forms.Platform.Android
@@ -25,6 +27,8 @@ namespace Xamarin.Forms.Platform.Android
         static readonly object Gate = new object();
         static Capture _out;
         static FormsAppCompatActivity _activity;
+        // What the screen shows once the work a command started has settled.
+        static Action _settled;
 
         static Application App => _activity.Application;
 
@@ -98,11 +102,13 @@ namespace Xamarin.Forms.Platform.Android
                     int busy = PoolBusy();
                     MainLooper.Current.Send(_ => Execute(command.Trim()), null);
                     Settle(busy);
+                    _settled?.Invoke();
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine("[error] " + ex.Message);
                 }
+                _settled = null;
                 return _out.Stop();
             }
         }
@@ -129,13 +135,16 @@ namespace Xamarin.Forms.Platform.Android
                 case "type":
                     // The field's name may have spaces: the longest start of the line that names a field is taken.
                     var parts = arg.Split(' ');
-                    var n = Enumerable.Range(1, parts.Length).Reverse().FirstOrDefault(k => Find(string.Join(" ", parts.Take(k)), e => e is InputView || e is Picker, FieldLabel) != null);
-                    var field = n == 0 ? null : Find(string.Join(" ", parts.Take(n)), e => e is InputView || e is Picker, FieldLabel);
+                    Func<Element, bool> isField = e => e is InputView || e is Picker || e is Slider;
+                    var n = Enumerable.Range(1, parts.Length).Reverse().FirstOrDefault(k => Find(string.Join(" ", parts.Take(k)), isField, FieldLabel) != null);
+                    var field = n == 0 ? null : Find(string.Join(" ", parts.Take(n)), isField, FieldLabel);
                     string text = string.Join(" ", parts.Skip(n));
                     if (field is InputView input)
                         input.Text = text;
                     else if (field is Picker picker)
                         picker.SelectedIndex = picker.Items.IndexOf(text);
+                    else if (field is Slider slider)
+                        slider.Value = double.Parse(text, CultureInfo.InvariantCulture);
                     else
                         Console.WriteLine("no field " + arg);
                     break;
@@ -263,12 +272,12 @@ namespace Xamarin.Forms.Platform.Android
             return string.IsNullOrWhiteSpace(text) || text.All(c => c >= '\uE000' && c <= '\uF8FF') ? null : text.Trim();
         }
 
-        /// <summary>What names a field for a person: the label just before it, or else its placeholder.</summary>
+        /// <summary>What names a field for a person: the label just before it, or else its placeholder (a slider is "slider").</summary>
         static string FieldLabel(Element field)
         {
             var siblings = (field.Parent as Layout<View>)?.Children;
             int i = siblings?.IndexOf((View)field) ?? -1;
-            return (i > 0 ? Text(siblings[i - 1]) : null) ?? (field as Entry)?.Placeholder ?? (field as Editor)?.Placeholder ?? (field as Picker)?.Title;
+            return (i > 0 ? Text(siblings[i - 1]) : null) ?? (field as Entry)?.Placeholder ?? (field as Editor)?.Placeholder ?? (field as Picker)?.Title ?? (field is Slider ? "slider" : null);
         }
 
         /// <summary>A visible element of the current page by its name, or else by its text (or the label given).</summary>
@@ -293,7 +302,13 @@ namespace Xamarin.Forms.Platform.Android
                 var pin = map.Pins.Where(p => p.IsVisible).FirstOrDefault(p => p.Label == name);
                 if (pin != null)
                 {
-                    map.SendPinClicked(pin);
+                    // A tap no handler handles opens the pin's info window, as the map does by default.
+                    var args = map.SendPinClicked(pin);
+                    _settled = () =>
+                    {
+                        if (!args.Handled)
+                            Console.WriteLine("  [info window] " + string.Join(" | ", new[] { pin.Label, pin.Address }.Where(t => !string.IsNullOrEmpty(t))));
+                    };
                     return;
                 }
                 var line = map.Polylines.Concat(map.Tracks ?? new List<Polyline>()).FirstOrDefault(p => p.Tag?.ToString() == name);
@@ -368,6 +383,11 @@ namespace Xamarin.Forms.Platform.Android
                 sb.Append($"  {name ?? FieldLabel(e)}: {input.Text}\n");
             else if (e is Picker picker)
                 sb.Append($"  {name ?? FieldLabel(e)}: {picker.SelectedItem}\n");
+            else if (e is Slider slider)
+                sb.Append(FormattableString.Invariant($"  {FieldLabel(e)}: {slider.Value:0.##}\n"));
+            else if (e is SfChart chart)
+                foreach (var series in chart.Series)
+                    sb.Append(Plot(series, chart.PrimaryAxis));
             else if (e is Switch toggle)
                 sb.Append($"  {name ?? "switch"}: {(toggle.IsToggled ? "on" : "off")}\n");
             else if (e is Button)
@@ -381,8 +401,9 @@ namespace Xamarin.Forms.Platform.Android
             else if (e is Map map)
                 sb.Append(FormattableString.Invariant($"  map at {map.CameraPosition.Target.Latitude:0.####},{map.CameraPosition.Target.Longitude:0.####} zoom {map.CameraPosition.Zoom:0.#}, {map.MapType}, tile layers {map.TileLayers.Count}\n")
                     + $"  pins: {string.Join(", ", map.Pins.Where(p => p.IsVisible).Select(p => p.Label))}\n"
-                    + $"  tracks: {string.Join(", ", (map.Tracks ?? map.Polylines.ToList()).Select(p => p.Tag))}\n"
-                    + $"  km markers: {map.PinsKM?.Count ?? 0}\n");
+                    + $"  tracks: {string.Join(", ", (map.Tracks ?? map.Polylines.ToList()).Select(p => p.Tag ?? $"line of {p.Positions.Count} points"))}\n"
+                    + $"  km markers: {map.PinsKM?.Count ?? 0}\n"
+                    + string.Concat(map.TileLayers.Select(layer => TileUnderCamera(map, layer))));
             else if (e is SKCanvasView canvas && canvas.LastImage != null)
             {
                 string file = Path.Combine(Environment.GetEnvironmentVariable("NORMETIA_DATA")
@@ -395,6 +416,38 @@ namespace Xamarin.Forms.Platform.Android
             }
             foreach (var child in ((IElementController)e).LogicalChildren.ToList())
                 Describe(child, names, sb);
+        }
+
+        /// <summary>
+        /// A chart series as one line: the points in the window its x axis shows (the axis range's
+        /// ZoomFactor share, from ZoomPosition), read as the chart reads them, and their ranges.
+        /// </summary>
+        static string Plot(ChartSeries series, ChartAxis xAxis)
+        {
+            Func<object, string, double> read = (item, path) => Convert.ToDouble(item.GetType().GetProperty(path).GetValue(item), CultureInfo.InvariantCulture);
+            var points = (series.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>())
+                .Select(i => (x: read(i, series.XBindingPath), y: read(i, series.YBindingPath))).ToList();
+            if (xAxis is NumericalAxis axis && axis.Minimum.HasValue && axis.Maximum.HasValue)
+            {
+                double span = axis.Maximum.Value - axis.Minimum.Value, from = axis.Minimum.Value + axis.ZoomPosition * span;
+                points = points.Where(p => p.x >= from && p.x <= from + axis.ZoomFactor * span).ToList();
+            }
+            return points.Count == 0 ? "  chart: 0 points\n"
+                : FormattableString.Invariant($"  chart: {points.Count} points, {series.XBindingPath} {points.Min(p => p.x):0.0}-{points.Max(p => p.x):0.0}, {series.YBindingPath} {points.Min(p => p.y):0}-{points.Max(p => p.y):0}\n");
+        }
+
+        /// <summary>The tile under the camera centre at the camera's zoom, asked of the layer as the map asks it when it draws.</summary>
+        static string TileUnderCamera(Map map, TileLayer layer)
+        {
+            var target = map.CameraPosition.Target;
+            int z = (int)map.CameraPosition.Zoom, n = 1 << z;
+            double lat = target.Latitude * Math.PI / 180;
+            int x = Math.Clamp((int)((target.Longitude + 180) / 360 * n), 0, n - 1);
+            int y = Math.Clamp((int)((1 - Math.Log(Math.Tan(lat) + 1 / Math.Cos(lat)) / Math.PI) / 2 * n), 0, n - 1);
+            // The map asks for tiles off the main thread.
+            string tile = layer.MakeTileUri != null ? layer.MakeTileUri(x, y, z)?.ToString()
+                : Task.Run(() => layer.TileImageAsync(x, y, z)).Result is byte[] image ? image.Length + " bytes" : "none";
+            return $"  tile {z}/{x}/{y}: {tile ?? "none"}\n";
         }
 
         /// <summary>Standard output that also keeps, while a command runs, what is printed for Run to return.</summary>
