@@ -74,6 +74,8 @@ namespace NormeTia.Tests
             Assert.Contains("file=file:///android_asset/Files/Northland-trail-notes.pdf", detail);
             var vm = (TrackDetailPageViewModel)Nav.CurrentPage.BindingContext;
             Assert.Equal(vm.TrackItems.SelectMany(t => t.Locations.Select(l => l.Elevation)), vm.viewModel.Data.Select(p => p.Elevation));
+            var (first, second) = (vm.TrackItems[0].Locations[0], vm.TrackItems[0].Locations[1]);
+            Assert.Equal(20.9 + Haversine.Calculate(first.Lat, first.Lng, second.Lat, second.Lng), vm.viewModel.Data[1].KM, 9);
             Assert.Equal(2, One<Map>().Polylines.Count);
             Assert.Equal(Constants.EntityType.Track, One<CommentControl>().EntityType);
 
@@ -154,6 +156,11 @@ namespace NormeTia.Tests
             Raise<ChartZoomEventArgs>(chart, "ZoomEnd", ("Axis", chart.PrimaryAxis), ("CurrentZoomFactor", 0.5));
             Assert.Equal(0.016611, chart.PrimaryAxis.ZoomFactor);
             Assert.Equal(33 / 3300.0, chart.PrimaryAxis.ZoomPosition, 9);
+
+            Run("menu Feedback", "back");
+            Assert.Equal(km, vm.Data.Select(p => p.KM));
+            Assert.Single(One<SfChart>().Series);
+            One<Slider>();
             Run("back");
         }
 
@@ -164,12 +171,12 @@ namespace NormeTia.Tests
             var (size, position) = (store.PathSize, store.PathColorPosition);
             (store.PathSize, store.PathColorPosition) = (6, "0.2:0.3");
             string shown = Run("menu Map_Markers", "show");
-            Assert.Contains("pickerPathSize: 7\n", shown);
+            Assert.Contains("pickerPathSize: 6\n", shown);
             Assert.Equal(0.3, One<ColorPicker>().PointerRingPositionYUnits);
 
             Assert.Contains("(MapPage)", Run("tap Show Huts", "type pickerPathSize 9", "back", "show"));
             Assert.False(store.ShowHutMarker);
-            Assert.Equal(8, store.PathSize);
+            Assert.Equal(9, store.PathSize);
             Assert.Equal("0.2:0.3", store.PathColorPosition);
             Assert.DoesNotContain(One<Map>().Pins, p => p.IsVisible && p.Label.EndsWith(" Hut"));
             Run("menu Map_Markers", "tap Show Huts", "back");

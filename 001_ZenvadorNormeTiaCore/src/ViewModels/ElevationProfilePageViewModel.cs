@@ -65,6 +65,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
 
         public async Task LoadData()
         {
+            Data.Clear();
             var list = await AppService.Database.GetAllLocalTrackEntityAsync();
 
             double prevLat = 0;

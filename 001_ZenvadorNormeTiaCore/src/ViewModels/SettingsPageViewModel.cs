@@ -184,7 +184,8 @@ namespace Zenvador.NormeTia.Core.ViewModels
             ShowWaterMarker = tt.ShowWaterMarker;
             ShowCampsiteMarker = tt.ShowCampsiteMarker;
             ShowHolidayParkMarker = tt.ShowHolidayParkMarker;
-            PathSize = tt.PathSize;
+            // PathSize is the picker's index, so entry "1" stands for width 1.
+            PathSize = tt.PathSize - 1;
             MapType = tt.MapType;
             PathColorHex = tt.PathColorHex;
             PathBoxColor = Color.FromHex(PathColorHex);
@@ -203,7 +204,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
             tt.ShowWaterMarker = ShowWaterMarker;
             tt.ShowCampsiteMarker = ShowCampsiteMarker;
             tt.ShowHolidayParkMarker = ShowHolidayParkMarker;
-            tt.PathSize = PathSize;
+            tt.PathSize = PathSize + 1;
             tt.MapType = MapType;
             tt.PathColorHex = PathColorHex;
             tt.PathColorPosition = PathColorPickerPosition;

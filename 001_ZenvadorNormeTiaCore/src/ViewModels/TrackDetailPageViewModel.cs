@@ -205,10 +205,10 @@ namespace Zenvador.NormeTia.Core.ViewModels
                     {
                         foreach (var location in trackSection.Locations)
                         {
-                            // The point is added before the distance grows, so each point carries
+                            // The distance grows before the point is added, so each point carries
                             // the distance up to itself, not beyond.
-                            Data.Add(new ElevationPoint() { Elevation = location.Elevation, KM = distFromStart });
                             distFromStart = distFromStart + Helpers.Haversine.Calculate(previousLat, previousLng, location.Lat, location.Lng);
+                            Data.Add(new ElevationPoint() { Elevation = location.Elevation, KM = distFromStart });
                             previousLat = location.Lat;
                             previousLng = location.Lng;
                         }

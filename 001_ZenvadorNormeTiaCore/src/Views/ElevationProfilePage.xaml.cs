@@ -33,14 +33,18 @@ namespace Zenvador.NormeTia.Core.Views
         }
 
         /// <summary>
-        /// Runs on every appearance, so the chart and slider are added to the layout again each
-        /// time; the event handlers are removed before being added to prevent double subscription.
+        /// Runs on every appearance and builds the layout afresh, so it holds one chart, series and
+        /// slider; the event handlers are removed before being added to prevent double subscription.
         /// </summary>
         protected async override void OnAppearing()
         {
 
             
             await viewModel.LoadData();
+            this.slayout.Children.Clear();
+            chart.Series.Clear();
+            chart.ChartBehaviors.Clear();
+            elevationSlider = new Slider();
             
 
             // Axes come from the view model and must be set before the title and label styling

@@ -240,11 +240,11 @@ namespace Zenvador.NormeTia.Core.Views
             requestGrid.Children.Add(headerGrid);
 
             var separatorGrid = new Grid { BackgroundColor = accentColor };
-            Grid.SetRow(separatorGrid, 0);
+            Grid.SetRow(separatorGrid, 1);
             requestGrid.Children.Add(separatorGrid);
 
             var requestScroll = new ScrollView();
-            Grid.SetRow(requestScroll, 0);
+            Grid.SetRow(requestScroll, 2);
             requestGrid.Children.Add(requestScroll);
 
             var newRequestTab = new SfTabItem
