@@ -1,12 +1,19 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading.Tasks;
+using Autofac;
 using SkiaSharp;
+using Xamarin.Forms.GoogleMaps;
 using Xunit;
+using Zenvador.NormeTia.Core.Services;
 
 namespace NormeTia.Tests
 {
@@ -196,6 +203,37 @@ namespace NormeTia.Tests
             Assert.Contains("(TrailMaintenanceSurveyPage)\n  map at -34.4529,172.6817 zoom 12.3, Terrain,", phone.Run("tap Google Terrain (online only)") + phone.Run("show"));
             Assert.Contains("(CampsiteDetailPage)", phone.Run("tap Twilight Campsite") + phone.Run("show"));
             Assert.Contains("(TrailMaintenanceSurveyPage)", phone.Run("back") + phone.Run("show"));
+        }
+
+        [Fact]
+        public async Task MapViewModelAddsTracksOnceEndsLoadingAndLoadsPinsAfterAFailedLoad()
+        {
+            AppHost.Run("menu Sync_Data");
+            AppHost.Run("menu Map");
+            var service = IoC.Container.Resolve<ITrailService>();
+            var camera = service.CameraPosition;
+            int tracks = (await service.GetTrackPolylines_iOS_Async()).Count;
+            var type = typeof(Zenvador.NormeTia.Core.App).Assembly.GetType("Zenvador.NormeTia.Core.ViewModels.MapPageViewModel");
+            var vm = Activator.CreateInstance(type);
+            var loading = new List<bool>();
+            ((INotifyPropertyChanged)vm).PropertyChanged += (s, e) => { if (e.PropertyName == "IsBusyLoading") loading.Add((bool)type.GetProperty("IsBusyLoading").GetValue(vm)); };
+
+            // The camera is set three times while the first track load runs.
+            for (int i = 0; i < 3; i++)
+                type.GetProperty("CameraPosition").SetValue(vm, camera);
+            AppHost.Run("");
+            Assert.Equal(tracks, ((ICollection)type.GetProperty("Polylines").GetValue(vm)).Count);
+            Assert.False(loading.Last());
+
+            // A pin load that fails while the camera is not yet known does not stop the next one.
+            var map = new Map();
+            type.GetProperty("Map").SetValue(vm, map);
+            Func<Task> showPins = () => (Task)type.GetMethod("ShowPinsByViewAsync").Invoke(vm, new object[] { new Bounds(new Position(-35, 172), new Position(-34, 174)), 12d });
+            service.CameraPosition = null;
+            await Assert.ThrowsAsync<NullReferenceException>(showPins);
+            service.CameraPosition = camera;
+            await showPins();
+            Assert.Contains(map.Pins, p => p.Label == "Scott Point Hut");
         }
 
         [Theory]

@@ -491,6 +491,8 @@ namespace Zenvador.NormeTia.Core.ViewModels
 
         public async Task ShowTracksAsync()
         {
+            // A call made while a load runs leaves the busy flag to the load that set it.
+            if (isShowTracksAsyncBusy) return;
             try
             {
                 
@@ -510,7 +512,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
             finally
             {
                 isBusyLoading = IsBusyLoading;
-                isShowTracksAsyncBusy = IsBusyLoading = false;
+                IsBusyLoading = isShowTracksAsyncBusy = false;
             }
         }
 
@@ -755,6 +757,8 @@ namespace Zenvador.NormeTia.Core.ViewModels
             }
             catch (Exception)
             {
+                isBusyLoading = IsBusyLoading;
+                IsBusyLoading = isShowPinsByViewAsyncBusy = false;
                 throw;
             }
 

@@ -115,8 +115,11 @@ namespace Zenvador.NormeTia.Core.Views
                 t.Add(nt);
             }
 
-            map.GoogleMapReference.FullTrailPath = t;
-            map.GoogleMapReference.Tracks = viewModel.TrackItems;
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                map.GoogleMapReference.FullTrailPath = t;
+                map.GoogleMapReference.Tracks = viewModel.TrackItems;
+            });
 
             // Builds a 400-step palette with each step 5 units apart, so it covers inputs 0 to
             // 1995; step 0 passes 0 to pl, which raises it to 1.
@@ -125,7 +128,7 @@ namespace Zenvador.NormeTia.Core.Views
                 cols.Add(pl((int)(i * 5)).Value.ToSKColor());
             }
 
-            map.ElevationProfile = cols;
+            Device.BeginInvokeOnMainThread(() => map.ElevationProfile = cols);
         }
 
         /// <summary>
@@ -163,9 +166,9 @@ namespace Zenvador.NormeTia.Core.Views
 
         public void LoadMapData()
         {
-            map.GoogleMapReference.Tracks = viewModel.TrackItems;
             Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {
+                map.GoogleMapReference.Tracks = viewModel.TrackItems;
             });
         }
 
@@ -212,8 +215,11 @@ namespace Zenvador.NormeTia.Core.Views
 
         private void dispPins()
         {
-            map.GoogleMapReference.PinsKM = viewModel.POIItems;
-            map.ReloadPins();
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                map.GoogleMapReference.PinsKM = viewModel.POIItems;
+                map.ReloadPins();
+            });
         }
 
         void Pin_Clicked(object sender, PinClickedEventArgs e)
