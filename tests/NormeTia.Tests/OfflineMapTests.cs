@@ -14,6 +14,7 @@ using Zenvador.NormeTia.Core.Interfaces;
 using Zenvador.NormeTia.Core.MessageCenter;
 using Zenvador.NormeTia.Core.Models;
 using Zenvador.NormeTia.Core.Services;
+using Zenvador.NormeTia.Core.ViewModels;
 using Zenvador.NormeTia.Core.Views;
 
 namespace NormeTia.Tests
@@ -88,6 +89,15 @@ namespace NormeTia.Tests
             Assert.NotNull(await tiles.GetMapTile(TileCode, 2011, 1282, 11));
             Assert.Null(await tiles.GetMapTile(TileCode, 2011, 1283, 11));
 
+            // The second offline maps page lists the pack with its stored status.
+            var catalogRow = new LocalDownloadEntity { PkId = fileId, FileName = pack, URL = pack, FileSize = 1 };
+            await AppService.Database.SaveLocalDownloadEntityAsync(catalogRow, true);
+            var page2 = new DownloadOfflineMaps2PageViewModel();
+            await page2.OnAppearing();
+            await AppService.Database.DeleteLocalDownloadEntityAsync(catalogRow);
+            var row2 = page2.Items.Single(i => i.FileId == fileId);
+            Assert.Equal((1.0, "Downloaded", "Downloaded"), (row2.PercentDone, row2.DownloadStatus, row2.StatusMessage));
+
             // A tap on the downloaded row sends "Delete": the pack's tiles, its archive and its record go.
             await Until<DownloadDeleteMessage>("DownloadDeletedMessage", m => m.FileId == fileId,
                 () => { service.StartDeleteFile(TileCode, pack, fileId); return Task.CompletedTask; });
@@ -128,6 +138,8 @@ namespace NormeTia.Tests
             Assert.Equal(("Resume", block), (stored.Status, stored.DownloadedLength));
             Assert.Equal(new[] { block, block }, first.Select(m => m.TotalBytesWritten));
 
+            // A pause that comes while the download is stopped (or a lost connection) does not end the next start.
+            download.StopDownloading();
             var second = await Until<DownloadProgressMessage>("DownloadProgressMessage", m => m.FileId == fileId && m.Status == "Downloaded", download.StartDownloading);
 
             Assert.Equal(new long[] { 2 * block, pack.Length }, second.Where(m => m.Status == "Downloading").Select(m => m.TotalBytesWritten));
@@ -160,6 +172,11 @@ namespace NormeTia.Tests
             Assert.Equal((1.0, "Processing"), await shown(1, "Processing"));
             Assert.Equal((1.0, "Downloaded"), await shown(1, "Downloaded"));
             Assert.Equal((0.0, "12 Mb"), await shown(0, "Not Downloaded"));
+
+            // A tap while the pack is being deleted starts no download.
+            await shown(1, "Deleting");
+            row.TapCommand.Execute(item);
+            Assert.Equal("Deleting", item.DownloadStatus);
         }
     }
 }

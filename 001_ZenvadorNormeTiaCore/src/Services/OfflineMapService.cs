@@ -356,8 +356,9 @@ namespace Zenvador.NormeTia.Core.Services
         public async Task StartDownloading()
         {
             // A new token is made on every start, because a source that has been cancelled cannot
-            // be reused for a resumed download.
+            // be reused for a resumed download; a stop that came while idle is cleared with it.
             _cancelToken = new CancellationTokenSource();
+            _StopDownloading = false;
             _IsDownloading = true;
 
             try

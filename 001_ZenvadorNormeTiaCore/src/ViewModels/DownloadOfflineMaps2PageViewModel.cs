@@ -4,6 +4,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
     using Zenvador.NormeTia.Core.Models;
     using Zenvador.NormeTia.Core.Services;
     using Zenvador.NormeTia.Core.Helpers;
+    using Zenvador.NormeTia.Core.Interfaces;
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
@@ -12,8 +13,8 @@ namespace Zenvador.NormeTia.Core.ViewModels
     using Xamarin.Forms;
 
     /// <summary>
-    /// Lists the offline map packs from the local database, each starting at zero progress and "Not
-    /// Downloaded".
+    /// Lists the offline map packs from the local database, each with its stored download progress
+    /// and status, else zero progress and "Not Downloaded".
     /// </summary>
     public class DownloadOfflineMaps2PageViewModel : ViewModelBaseModel
     {
@@ -37,9 +38,8 @@ namespace Zenvador.NormeTia.Core.ViewModels
         {
             var items = await AppService.Database.GetAllLocalDownloadEntityAsync();
 
-            // The download status rows are fetched but not used; every item below still starts as
-            // "Not Downloaded" with PercentDone 0.
-            await AppService.UserDatabase.GetAllDownloadStatusEntityAsync();
+            // A pack with no download status row starts as "Not Downloaded" with PercentDone 0.
+            var localFiles = await AppService.UserDatabase.GetAllDownloadStatusEntityAsync();
 
             // PkId is copied into both FileId and PkId, so the two always hold the same value
             // here.
@@ -54,8 +54,9 @@ namespace Zenvador.NormeTia.Core.ViewModels
                 ItemSubType = pro.ItemSubType,
                 ItemType = pro.ItemType,
                 DisplayOrder = pro.DisplayOrder,
-                PercentDone = 0.0,
-                DownloadStatus = "Not Downloaded"
+                PercentDone = localFiles.Where(f => f.PkId == pro.PkId).Select(f => f.PercentDownload).FirstOrDefault(),
+                DownloadStatus = localFiles.Where(f => f.PkId == pro.PkId).Select(f => f.Status).FirstOrDefault() ?? "Not Downloaded",
+                DownloadedLength = localFiles.Where(f => f.PkId == pro.PkId).Select(f => f.DownloadedLength).FirstOrDefault()
             });
 
             // Assigning a new list raises the change notification; adding to the old list would
@@ -94,13 +95,11 @@ namespace Zenvador.NormeTia.Core.ViewModels
             {
                 DownloadEngine downloadEngine = new DownloadEngine();
                 var url = $"https://maps-storage.example/maps/{s}.zip";
-                downloadEngine.SplitDownloadArray(url, 8.0, "image.jpg", data =>
+                downloadEngine.SplitDownloadArray(url, 8.0, path, data =>
                 {
-                    System.IO.File.WriteAllBytes("image.jpg", data);
+                    System.IO.File.WriteAllBytes(IoC.Container.Resolve<IFileHelperService>().GetLocalFilePath(path), data);
                     Console.WriteLine("Done!");
                 });
-
-                Console.ReadLine();
             }
         }
 

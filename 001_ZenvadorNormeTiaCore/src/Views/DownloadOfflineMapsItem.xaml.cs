@@ -40,8 +40,8 @@ namespace Zenvador.NormeTia.Core.Views
             {
                 var item = (OfflineDownloadItem)s;
                 // Any status other than Downloaded starts a download; a repeated tap while waiting
-                // does nothing.
-                if (item.DownloadStatus != "Waiting...")
+                // or deleting does nothing.
+                if (item.DownloadStatus != "Waiting..." && item.DownloadStatus != "Deleting")
                 {
                     item.DownloadStatus = "Waiting...";
                     _offlineMapService.StartDownloadingFile(item.FileId, item.URL, item.TileServiceEntity_TileCode);
