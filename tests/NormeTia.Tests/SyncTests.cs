@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using Xamarin.Essentials;
 using Xunit;
 using Zenvador.NormeTia.Core.Helpers;
 using Zenvador.NormeTia.Core.Models.BackendAPI.SyncModels;
@@ -90,10 +92,12 @@ namespace NormeTia.Tests
         {
             await Sync();
             int pois = (await AppService.Database.GetAllPOIEntityAsync()).Count;
-            // Another walker's comment reaches the backend between the two syncs.
+            // Other walkers' comments reach the backend between the two syncs: a hundred, so they fill
+            // one page exactly and the page after it comes back empty.
             string message = "window " + Guid.NewGuid();
             var upload = new SyncTrailUserCommentData();
-            upload.SyncData.Add(new TrailUserCommentEntity { CommentMessage = message, EntityType = Constants.EntityType.Hut, EntityId = 1, CreatedAt = DateTime.UtcNow });
+            for (int i = 0; i < 100; i++)
+                upload.SyncData.Add(new TrailUserCommentEntity { CommentMessage = i == 0 ? message : message + " " + i, EntityType = Constants.EntityType.Hut, EntityId = 1, CreatedAt = DateTime.UtcNow });
             Assert.True(await new RestService().PostTrailUserCommentData(upload, new CancellationTokenSource()));
 
             var messages = await Sync();
@@ -155,6 +159,29 @@ namespace NormeTia.Tests
                 Environment.SetEnvironmentVariable("NORMETIA_NETWORK", null);
             }
             Assert.Contains("Done Downloading Data...", AppHost.Run("menu Sync_Data") + AppHost.Run("show"));
+            Assert.Contains("(MapPage)", AppHost.Run("back") + AppHost.Run("show"));
+        }
+
+        [Fact]
+        public void RetrySyncsOnceTheInternetIsBackAfterTheDeviceLostIt()
+        {
+            _ = AppHost.Data;
+            Environment.SetEnvironmentVariable("NORMETIA_BACKEND_URL", Backend);
+            Environment.SetEnvironmentVariable("NORMETIA_NETWORK", "none");
+            Action<NetworkAccess> changed = access => ((Delegate)typeof(Connectivity).GetField("ConnectivityChanged", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))
+                .DynamicInvoke(null, new ConnectivityChangedEventArgs(access, Connectivity.ConnectionProfiles));
+            try
+            {
+                Assert.Contains("[Retry]", AppHost.Run("menu Sync_Data") + AppHost.Run("show"));
+                // The phone reports that it lost internet while the page is open, then has it again.
+                changed(NetworkAccess.None);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("NORMETIA_NETWORK", null);
+            }
+            changed(NetworkAccess.Internet);
+            Assert.Contains("Done Downloading Data...", AppHost.Run("tap Retry") + AppHost.Run("show"));
             Assert.Contains("(MapPage)", AppHost.Run("back") + AppHost.Run("show"));
         }
     }

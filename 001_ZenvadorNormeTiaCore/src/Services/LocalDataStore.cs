@@ -45,11 +45,12 @@ namespace Zenvador.NormeTia.Core.Services
         }
 
         /// <summary>
-        /// Closes only the async connection, and the store can't be used once it is closed.
+        /// Closes both connections, and the store can't be used once it is closed.
         /// </summary>
         public async Task CloseConnectionAsync()
         {
             await database.CloseAsync();
+            sQLiteConnectio.Close();
         }
 
         public async Task<List<LocalTrackStatusEntity>> GetAllLocalTrackStatusEntityAsync()

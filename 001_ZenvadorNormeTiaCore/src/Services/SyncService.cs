@@ -33,13 +33,14 @@ namespace Zenvador.NormeTia.Core.Services
         {
             _trailService = IoC.Container.Resolve<ITrailService>();
             // Losing internet access cancels the shared token source, which every upload and
-            // download request in this class receives.
+            // download request in this class receives, and a new one serves the later requests.
             Connectivity.ConnectivityChanged += (sender, args) =>
             {
                 if (args.NetworkAccess != NetworkAccess.Internet)
                 {
                    
                     cts.Cancel();
+                    cts = new CancellationTokenSource();
 
                 }
 
@@ -255,7 +256,7 @@ namespace Zenvador.NormeTia.Core.Services
 
                 // The server's kill flag is stored on every successful header response. Any value
                 // other than true clears it.
-                if (headerResponse.KillSyncs == true)
+                if (headerResponse?.KillSyncs == true)
                 {
                     appSettings.S_KillSyncs = true;
                 }

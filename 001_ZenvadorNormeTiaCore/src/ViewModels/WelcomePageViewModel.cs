@@ -93,12 +93,14 @@ namespace Zenvador.NormeTia.Core.ViewModels
         }
 
         /// <summary>
-        /// "showMap" is sent after the awaited sync returns, whether or not an error event was
-        /// raised during it.
+        /// "showMap" is sent after the awaited sync returns, unless an error event raised during it
+        /// left Retry shown.
         /// </summary>
         internal async Task OnAppearingAsync()
         {
             await _SyncService.SyncAllData(true, false, true);
+            if (NavigationCommandRetryEnabled)
+                return;
 
             ProgressDescription = "Download Complete.  Let's Walk!";
             MessagingCenter.Send(this, "showMap", "");
@@ -108,6 +110,8 @@ namespace Zenvador.NormeTia.Core.ViewModels
         internal async Task OnAppearing()
         {
             await _SyncService.SyncAllData(true, false, true);
+            if (NavigationCommandRetryEnabled)
+                return;
 
             ProgressDescription = "Download Complete.  Let's Walk!";
             MessagingCenter.Send(this, "showMap", "");
