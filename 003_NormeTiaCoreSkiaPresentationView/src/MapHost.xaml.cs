@@ -209,7 +209,7 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 				IsAntialias = true
 			};
 
-			_distanceTextPaint2 = _distanceTextPaint;
+			_distanceTextPaint2 = _distanceTextPaint.Clone();
 			_distanceTextPaint2.Color = SKColors.Black;
 
 			_distanceTextPaint3 = new SKPaint()
@@ -466,6 +466,7 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 							? _positionConverter[filteredZoomTracks.FirstOrDefault().ZoomPoints.FirstOrDefault().point].ToSKPoint()
 							: SKPoint.Empty;
 				var pointEmpty3 = pointEmpty2;
+				var lastIndex = -1;
 
 				foreach (var track in filteredZoomTracks)
 				{
@@ -473,8 +474,10 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 					if (currentCount != drawCount) return;
 
 					// This matches the break in the rebuild path. A track without NewStart
-					// continues from the last point of the track before it in the filtered list.
-					if (track.NewStart)
+					// continues from the last point of the track before it in the filtered list,
+					// unless a track left out between them has points or a new start of its own.
+					var index = zoomTracks.IndexOf(track);
+					if (track.NewStart || zoomTracks.GetRange(lastIndex + 1, index - lastIndex - 1).Any(x => x.NewStart || x.ZoomPoints.Count > 0))
 					{
 						previous2 = track.ZoomPoints.FirstOrDefault().color;
 						pointEmpty2 = track.ZoomPoints.FirstOrDefault().point != LatLong.Empty 
@@ -482,6 +485,7 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 							: SKPoint.Empty;
 						pointEmpty3 = pointEmpty2;
 					}
+					lastIndex = index;
 
 					foreach (var point in track.ZoomPoints)
 					{
@@ -490,6 +494,8 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 						pointEmpty2 = point.point != LatLong.Empty
 							? _positionConverter[point.point].ToSKPoint()
 							: SKPoint.Empty;
+						// As in the rebuild path, an empty point breaks the line.
+						if (pointEmpty3 != SKPoint.Empty && pointEmpty2 != SKPoint.Empty)
 						using (var shader = SKShader.CreateLinearGradient(pointEmpty3, pointEmpty2
 								, new[] { previous2, point.color }, null, SKShaderTileMode.Clamp))
 						{
@@ -570,7 +576,7 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 		{
 			// The crosshair is centred on the surface in pixels. The circle radius and arm length
 			// are both 20, so the arms end on the circle.
-			var paint = new SKPaint
+			using var paint = new SKPaint
 			{
 				Style = SKPaintStyle.Stroke,
 				Color = Color.Black.ToSKColor(),
@@ -594,7 +600,8 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 
 		private void MapOnPaintSurface_DrawDefaultLegend(SKCanvas surfaceCanvas, Bounds mp2, double currentZoom)
 		{
-			surfaceCanvas.DrawRect(new SKRect(5, 10, 450, 200), new SKPaint() { Color = SKColors.Black.WithAlpha(80) });
+			using (var backgroundPaint = new SKPaint() { Color = SKColors.Black.WithAlpha(80) })
+				surfaceCanvas.DrawRect(new SKRect(5, 10, 450, 200), backgroundPaint);
 
 			_legendPathPaint.StrokeWidth = 10.ToPixel();
 			_legendPathPaint.Color = SKColor.Parse("#ffff00");

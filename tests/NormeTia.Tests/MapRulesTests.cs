@@ -1,6 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using NormeTia.Core.Skia.Helpers;
+using NormeTia.Core.Skia.Presentation.Views.MapHost;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Xamarin.Forms.GoogleMaps.Extensions;
@@ -12,6 +17,72 @@ namespace NormeTia.Tests
     // which box is kept when culling, and how elevations are coloured.
     public class MapRulesTests
     {
+        static readonly CameraPosition Camera = new CameraPosition(new Position(-34.45, 172.68), 13);
+
+        /// <summary>A new MapHost set up and moved to Camera; its overlay as the last (same zoom) paint left it.</summary>
+        static SKBitmap Overlay(Action<MapHost> setUp)
+        {
+            _ = AppHost.Data;
+            var host = new MapHost();
+            setUp(host);
+            host.GoogleMapReference.MoveCamera(CameraUpdateFactory.NewCameraPosition(Camera));
+            var overlay = (SKCanvasView)typeof(MapHost).GetField("MapOverlay", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(host);
+            return SKBitmap.FromImage(overlay.LastImage);
+        }
+
+        static Track Track(bool newStart, params Position[] positions) => new Track
+        {
+            NewStart = newStart,
+            Points = positions.Select(p => new PinDescription { Position = p, MapPointColor = Color.Green }).ToArray(),
+            Bounds = Bounds.FromPinDescriptions(positions.Where(p => p.ToLatLong() != LatLong.Empty).Select(p => new PinDescription { Position = p }))
+        };
+
+        [Fact]
+        public void ElevationLineAtTheSameZoomBreaksAtEmptyPointsAndSkippedTracks()
+        {
+            _ = AppHost.Data; // the app's start sets the display density the overlay draws with
+            var converter = new PositionConverter();
+            converter.UpdateCamera(Camera, new Size(1080, 1920), SkiaHelper.PixelPerUnit);
+            var a = new Position(-34.44, 172.67);
+            var b = new Position(-34.44, 172.675);
+            var c = new Position(-34.44, 172.685);
+            Func<SKBitmap, Position, byte> alpha = (bitmap, p) => bitmap.GetPixel((int)converter[p.ToLatLong()].X, (int)converter[p.ToLatLong()].Y).Alpha;
+            Action<MapHost, List<Track>> line = (host, tracks) =>
+            {
+                host.DefaultLineWidth = 6;
+                host.ShowMapElevationLine = true;
+                host.GoogleMapReference.FullTrailPath = tracks;
+            };
+
+            // A point without a position leaves a gap, no line to the top-left corner.
+            var gap = Overlay(host => line(host, new List<Track> { Track(true, a, b, new Position(), c, new Position(-34.44, 172.69)) }));
+            Assert.NotEqual(0, alpha(gap, new Position(-34.44, 172.6725)));
+            Assert.Equal(0, gap.GetPixel(2, 2).Alpha);
+            Assert.Equal(0, alpha(gap, new Position(-34.44, 172.68)));
+
+            // A track off screen between two that go on from it is not bridged by a straight line.
+            var skipped = Overlay(host => line(host, new List<Track>
+            {
+                Track(true, a, b), Track(false, new Position(-34.25, 172.675), new Position(-34.25, 172.685)), Track(false, c, new Position(-34.44, 172.69))
+            }));
+            Assert.NotEqual(0, alpha(skipped, new Position(-34.44, 172.6875)));
+            Assert.Equal(0, alpha(skipped, new Position(-34.44, 172.68)));
+        }
+
+        [Fact]
+        public void KmMarkerLabelIsDrawnSharp()
+        {
+            var overlay = Overlay(host =>
+            {
+                host.GoogleMapReference.PinsKM = new List<PinDescription> { new PinDescription { Position = Camera.Target, KM = 5, Label = "KM 5" } };
+                host.ShowMapKmMarkers = true;
+            });
+
+            // The label is drawn below the marker; its strokes are solid black in the middle.
+            var label = Enumerable.Range(540, 120).SelectMany(x => Enumerable.Range(975, 40).Select(y => overlay.GetPixel(x, y))).ToList();
+            Assert.Contains(label, p => p.Alpha == 255);
+        }
+
         [Fact]
         public void CameraTargetLandsAtCanvasCentre()
         {
