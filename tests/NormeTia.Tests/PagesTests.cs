@@ -83,7 +83,7 @@ namespace NormeTia.Tests
             OnMain(() => vm.PDFItems[1].TapCommand.Execute(""));
             AssertOpens("SubNotes/Auckland-trail-notes.pdf", Run("show"));
             Assert.Contains("(TrackDetailPage)", Run("back", "show"));
-            Assert.Equal(2, vm.PDFItems.Count);
+            Assert.Equal((2, 2), (vm.PDFItems.Count, One<Map>().Polylines.Count));
             Assert.Contains("(MapPage)", Run("back", "back", "show"));
         }
 
@@ -160,6 +160,7 @@ namespace NormeTia.Tests
             Run("menu Feedback", "back");
             Assert.Equal(km, vm.Data.Select(p => p.KM));
             Assert.Single(One<SfChart>().Series);
+            Assert.Single(One<SfChart>().ChartBehaviors);
             One<Slider>();
             Run("back");
         }
@@ -201,7 +202,14 @@ namespace NormeTia.Tests
         public async Task Feedback_SavesCommentWithLocation_TaRegistrationOpensTheSite()
         {
             string text = Guid.NewGuid().ToString();
-            string sent = Run("menu Feedback", "type Email Address walker@example.org", "type Comment " + text, "tap Send", "show");
+            Run("menu Feedback", "type Email Address walker@example.org", "type Comment " + text);
+            // A locked database stores nothing: the page says so and keeps the typed text.
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(AppHost.Data, "files", "userdb.db3")))
+            {
+                db.Execute("BEGIN EXCLUSIVE");
+                Assert.Contains("  Comment Not Saved\n  Email Address\n  Email Address: walker@example.org\n  Comment\n  Comment: " + text + "\n", Run("tap Send", "show"));
+            }
+            string sent = Run("tap Send", "show");
             Assert.Contains("  Comment Saved\n  Email Address\n  Email Address: \n  Comment\n  Comment: \n", sent);
             var saved = (await AppService.UserDatabase.GetAllUserCommentEntityByProcessedStatusAsync(false)).Single(c => c.CommentMessage == text);
             Assert.Equal(("walker@example.org", "Android", "OK"), (saved.EmailAddress, saved.DevicePlatform, saved.L_Loc[..2]));

@@ -5,6 +5,7 @@ using Xamarin.Forms;
 using Zenvador.NormeTia.Core.Services;
 using Zenvador.NormeTia.Core.Services.Authentication;
 using Microsoft.Identity.Client;
+using Microsoft.AppCenter.Crashes;
 using Zenvador.NormeTia.Core.Helpers;
 
 namespace Zenvador.NormeTia.Core.ViewModels
@@ -78,7 +79,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
                     appSettings.IsLoggedIn = false;
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { Crashes.TrackError(ex); }
             // This runs even when sign-out throws, so the two flags always mirror whatever
             // IsLoggedIn is stored, and they are never both true.
             ShowLogin = !appSettings.IsLoggedIn;

@@ -137,6 +137,10 @@ namespace Zenvador.NormeTia.Core.ViewModels
                     { "U_Id", newComment.U_Id }
                 };
                 Crashes.TrackError(ex, properties);
+                // Nothing was stored, so the typed text stays for another try.
+                MessageContent = $"Comment Not Saved";
+                ShowMessage = true;
+                return;
             }
 
             EmailAddress = string.Empty;

@@ -81,7 +81,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
                 else
                 {
                     // Runs after this method returns, so errors inside are caught and reported
-                    // here rather than by the outer catch.
+                    // here and in OpenSite rather than by the outer catch.
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         try
@@ -112,8 +112,9 @@ namespace Zenvador.NormeTia.Core.ViewModels
                 return;
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Crashes.TrackError(ex);
             }
         }
     }

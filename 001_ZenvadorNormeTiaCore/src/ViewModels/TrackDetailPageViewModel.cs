@@ -176,7 +176,8 @@ namespace Zenvador.NormeTia.Core.ViewModels
                 }
 
                 // Each section gets its own copy of the polyline, four times the default width,
-                // drawn above other map shapes.
+                // drawn above other map shapes; the lines of an earlier load are removed first.
+                _map.GoogleMapReference.Polylines.Clear();
                 foreach (var trackSection in TrackItems)
                 {
                     var polyline = new Xamarin.Forms.GoogleMaps.Polyline();

@@ -210,12 +210,10 @@ namespace Zenvador.NormeTia.Core.Views.CustomControls
         /// <summary>
         /// Rebuilds the shared collection in place rather than replacing it. The ListView stays
         /// bound to the same instance and updates through collection notifications. Clearing comes
-        /// first, so a failure partway leaves the list empty or partial.
+        /// after the reads, so overlapping refreshes each leave one copy of the list.
         /// </summary>
         private async Task RefreshCommentsAsync()
         {
-            _Items.Clear();
-
             var syncEntity = (await AppService.Database.GeLocalSyncEntityByTableNameAsync("TrailUserCommentEntity")).FirstOrDefault();
             if (syncEntity != null)
             {
@@ -253,6 +251,7 @@ namespace Zenvador.NormeTia.Core.Views.CustomControls
                 });
 
             //add to de observable
+            _Items.Clear();
             foreach (var item in itemList.OrderByDescending(x => x.CreatedAt))
             {
                 _Items.Add(item);
