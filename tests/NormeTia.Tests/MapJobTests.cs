@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -6,7 +7,9 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using SkiaSharp;
+using Xamarin.Forms;
 using Xunit;
+using Zenvador.NormeTia.Core;
 
 namespace NormeTia.Tests
 {
@@ -196,6 +199,47 @@ namespace NormeTia.Tests
             Assert.Contains("(TrailMaintenanceSurveyPage)\n  map at -34.4529,172.6817 zoom 12.3, Terrain,", phone.Run("tap Google Terrain (online only)") + phone.Run("show"));
             Assert.Contains("(CampsiteDetailPage)", phone.Run("tap Twilight Campsite") + phone.Run("show"));
             Assert.Contains("(TrailMaintenanceSurveyPage)", phone.Run("back") + phone.Run("show"));
+        }
+
+        static IEnumerable<Element> All(Element e) => ((IElementController)e).LogicalChildren.SelectMany(All).Prepend(e);
+
+        static void OnMain(Action action)
+        {
+            Device.BeginInvokeOnMainThread(action);
+            AppHost.Run("");
+        }
+
+        [Fact]
+        public void SurveySheetStopsOncePerDragEnableNowTakesOneTapAndNewRequestUsesItsRows()
+        {
+            _ = AppHost.Data;
+            // The stops are measured from the phone's screen height: closed 0, half h/2-60, full h-190.
+            int h = App.screenHeight = (int)Device.Info.ScaledScreenSize.Height;
+            Assert.Contains("Location Services Disabled", AppHost.Run("menu Trail_Maintenance_Survey") + AppHost.Run("show"));
+            var page = ((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).CurrentPage;
+            var sheet = All(page).OfType<Grid>().Single(g => g.GestureRecognizers.Any());
+            var pan = (IPanGestureController)sheet.GestureRecognizers.Single();
+            void Drag(params double[] totals)
+            {
+                foreach (double y in totals)
+                    OnMain(() => pan.SendPan(sheet, 0, y, 1));
+                OnMain(() => pan.SendPanCompleted(sheet, 1));
+            }
+            Assert.Equal(-(h / 2 - 60), sheet.TranslationY);
+            // Up and back past the start: the sheet goes up to full once, as it followed the finger.
+            Drag(-10, -50, 10);
+            Assert.Equal(-(h - 190), sheet.TranslationY);
+            // The next drag takes no direction from a 1-unit twitch: down from full stops at half.
+            Drag(-1, 200);
+            Assert.Equal(-(h / 2 - 60), sheet.TranslationY);
+
+            var rows = All(page).OfType<Grid>().Single(g => g.RowDefinitions.Count == 3);
+            // Track labels, separator and scroll each in their own row: 40 high, 10 high, the rest.
+            Assert.Equal(new[] { 0, 40 + rows.RowSpacing, 50 + 2 * rows.RowSpacing }, rows.Children.Select(c => c.Y));
+            var enable = All(page).OfType<Label>().Single(l => l.Text == "Enable Now");
+            // One tap, as the phone gives it to the recognizers that ask for one.
+            OnMain(() => enable.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired == 1).ToList().ForEach(g => g.SendTapped(enable)));
+            Assert.DoesNotContain("Location Services Disabled", AppHost.Run("show"));
         }
 
         [Theory]

@@ -37,9 +37,9 @@ namespace Zenvador.NormeTia.Core.Views
                     case "NZ Aerial (online only)":
                         tileType = "NZLinzAerial";
                         break;
-                    // A dismissed sheet or an unmatched choice falls back to Google street.
+                    // A dismissed sheet or an unmatched choice leaves the map as it is.
                     default:
-                        tileType = "GoogleStreet";
+                        tileType = "";
                         break;
                 }
 

@@ -115,7 +115,7 @@ namespace Zenvador.NormeTia.Core.Views
                 TextColor = Color.White,
                 Text = "Enable Now"
             };
-            var enableTap = new TapGestureRecognizer { NumberOfTapsRequired = 2 };
+            var enableTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
             enableTap.Tapped += OnTapGestureRecognizerTapped;
             enableLabel.GestureRecognizers.Add(enableTap);
             bannerStack.Children.Add(enableLabel);

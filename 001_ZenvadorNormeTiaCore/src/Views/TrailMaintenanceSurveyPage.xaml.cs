@@ -163,9 +163,9 @@ namespace Zenvador.NormeTia.Core.Views
 
         public void LoadMapData()
         {
-            map.GoogleMapReference.Tracks = viewModel.TrackItems;
             Device.BeginInvokeOnMainThread(() =>
             {
+                map.GoogleMapReference.Tracks = viewModel.TrackItems;
             });
         }
 
@@ -187,16 +187,16 @@ namespace Zenvador.NormeTia.Core.Views
             {
                 // Any message other than LoadMapData, ShowBottomSheet or "123" falls through to
                 // dispPins, including LoadMapData itself, which also starts a pin reload.
-                new Thread(() => dispTracks()).Start();
+                Device.BeginInvokeOnMainThread(() => dispTracks());
             }
 			else
 			{
-                new Thread(() => dispPins()).Start();
+                Device.BeginInvokeOnMainThread(() => dispPins());
             }
 		}
         private void dispPins()
 		{
-            // Runs on a new thread started by ViewModel_MyEvent, not on the UI thread.
+            // Runs on the UI thread, where ViewModel_MyEvent posts it.
             map.GoogleMapReference.PinsKM = viewModel.POIItems;
             map.ReloadPins();
         }
@@ -360,7 +360,7 @@ namespace Zenvador.NormeTia.Core.Views
                         }
                     }
                     //tile moving down. Decide where to place the bottom sheet
-                    if (down == true)
+                    else if (down == true)
                     {
                         if (currentPsotion == 1)
                         {
@@ -392,10 +392,11 @@ namespace Zenvador.NormeTia.Core.Views
                     }
                     //Reset variable
                     y = bottomSheet.TranslationY;
-                    // up and down must be cleared here, otherwise the next gesture would keep the
-                    // previous direction before isTurnY is checked again.
+                    // up, down and isTurnY are cleared here, so the next gesture again takes its
+                    // direction only once it has moved 5 units.
                     up = false;
                     down = false;
+                    isTurnY = false;
                     break;
             }
             return;
