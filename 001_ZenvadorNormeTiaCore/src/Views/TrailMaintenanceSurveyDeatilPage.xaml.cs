@@ -248,10 +248,9 @@ namespace Zenvador.NormeTia.Core.Views
         public void LoadMapData()
         {
             // Track Toggles
-            map.GoogleMapReference.Tracks = viewModel.TrackItems;
-
             Device.BeginInvokeOnMainThread(() =>
             {
+                map.GoogleMapReference.Tracks = viewModel.TrackItems;
             });
         }
 
@@ -269,7 +268,7 @@ namespace Zenvador.NormeTia.Core.Views
                 });
             }
             // "ShowBottomSheet" does nothing. "123" redraws tracks, and every other message
-            // redraws pins on a new thread.
+            // redraws pins on the UI thread.
             if (someParameter == "ShowBottomSheet")
             {
             }
@@ -278,18 +277,18 @@ namespace Zenvador.NormeTia.Core.Views
             else if (someParameter == "123")
             {
 
-                new System.Threading.Thread(new System.Threading.ThreadStart(() =>
+                Device.BeginInvokeOnMainThread(() =>
                 {
                     dispTracks();
-                })).Start();
+                });
 
             }
             else
             {
-                new System.Threading.Thread(new System.Threading.ThreadStart(() =>
+                Device.BeginInvokeOnMainThread(() =>
                 {
                     dispPins();
-                })).Start();
+                });
             }
         }
 
@@ -500,7 +499,7 @@ namespace Zenvador.NormeTia.Core.Views
             }
             else
             {
-                map.ShowLocationStatus = false;
+                map.ShowLocationStatus = true;
                 map.GoogleMapReference.MyLocationEnabled = false;
                 map.GoogleMapReference.UiSettings.MyLocationButtonEnabled = false;
             }
@@ -644,8 +643,12 @@ namespace Zenvador.NormeTia.Core.Views
 
         protected async void cmdSubmit_ClickedAsync(object sender, EventArgs e)
         {
-            // The alert is always shown before saving, whatever the fields contain.
-            await DisplayAlert("Missing Data", "Please enter data for each field", "Cancel");
+            // The alert is shown, and nothing saved, while a picker has no choice.
+            if (pkrAssetItem.SelectedIndex < 0 || picker3.SelectedIndex < 0 || picker4.SelectedIndex < 0)
+            {
+                await DisplayAlert("Missing Data", "Please enter data for each field", "Cancel");
+                return;
+            }
 
             await SaveEntryAsync();
         }
