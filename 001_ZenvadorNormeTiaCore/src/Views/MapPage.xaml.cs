@@ -574,8 +574,9 @@ namespace Zenvador.NormeTia.Core.Views
                     case "NZ Aerial (online only)":
                         selectedItem = "NZLinzAerial";
                         break;
+                    // A dismissed sheet leaves the map as it is.
                     default:
-                        selectedItem = "GoogleStreet";
+                        selectedItem = "";
                         break;
                 }
 
