@@ -20,9 +20,8 @@ namespace Zenvador.NormeTia.Droid
             base.OnCreate(savedInstanceState);
 
             Forms.Init(this, savedInstanceState);
-            // The map pages place their bottom sheets from the screen's size.
+            // The map pages place their bottom sheets from the screen's height.
             App.screenHeight = (int)Device.Info.ScaledScreenSize.Height;
-            App.screenWidth = (int)Device.Info.ScaledScreenSize.Width;
 
             // The container is built before the App, whose pages resolve the services.
             var builder = new ContainerBuilder();

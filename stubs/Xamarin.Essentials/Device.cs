@@ -113,12 +113,13 @@ namespace Xamarin.Essentials
     {
         public static Task<Location> GetLastKnownLocationAsync() => Task.FromResult(Fix());
 
-        // With no location known the phone waits out the request's timeout and finds nothing.
+        // With no location known the phone searches until the request's timeout and finds nothing; the
+        // search is work in progress, as the host sees it.
         public static async Task<Location> GetLocationAsync(GeolocationRequest request)
         {
             var fix = Fix();
             if (fix == null)
-                await Task.Delay(request.Timeout);
+                await Task.Run(() => System.Threading.Thread.Sleep(request.Timeout));
             return fix;
         }
 

@@ -276,6 +276,7 @@ namespace NormeTia.Tests
             // One tap, as the phone gives it to the recognizers that ask for one.
             OnMain(() => enable.GestureRecognizers.OfType<TapGestureRecognizer>().Where(g => g.NumberOfTapsRequired == 1).ToList().ForEach(g => g.SendTapped(enable)));
             Assert.DoesNotContain("Location Services Disabled", AppHost.Run("show"));
+            AppHost.Run("menu Map");
         }
 
         [Theory]
