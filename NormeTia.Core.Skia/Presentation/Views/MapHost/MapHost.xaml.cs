@@ -17,12 +17,12 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 	{
 		private SKPicture _overlayPicture;
 		private SKPaint _distanceTextPaint;
-		private SKPaint _distanceTextPaint2;
+		private SKPaint _distanceTextBlackPaint;
 		private SKPaint _gradientPathPaint;
 		private SKPaint _gradientElevationProfilePathPaint;
 		private SKPaint _legendTextPaint;
 		private SKPaint _legendPathPaint;
-		private SKPaint _distanceTextPaint3;
+		private SKPaint _distanceTextBluePaint;
 		private double zoomLevel = -1;
 		private MapRegion _region;
 		private CameraPosition _movingCameraPosition;
@@ -33,13 +33,13 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 		private bool _showMapWarnings = false;
 		private bool _showLocationStatus = false;
 		private bool _showMapLegend = false;
-		private ObservableCollection<Pin> _Pins;
+		private ObservableCollection<Pin> _pins;
 		private PositionConverter _positionConverter;
 		private long drawCount;
 		private SKPicture _curvesPicture;
 		private List<ZoomTrack> zoomTracks = new List<ZoomTrack>();
 		private int maxSessionPointsIndex;
-		SKPaint strokpaint = new SKPaint
+		SKPaint _kmMarkerPaint = new SKPaint
 		{
 			Style = SKPaintStyle.StrokeAndFill,
 			Color = Color.Black.ToSKColor(),
@@ -62,8 +62,8 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 
 		public ObservableCollection<Pin> Pins
 		{
-			get { return _Pins; }
-			set { _Pins = value; }
+			get { return _pins; }
+			set { _pins = value; }
 		}
 
 		/// <summary>
@@ -93,7 +93,7 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 				_showMapElevationLine = value;
 				// This rebuilds _gradientPathPaint, so the overlay line width follows
 				// DefaultLineWidth. Setting it before the polyline loop keeps both widths in step.
-				SetPathWidth = DefaultLineWidth;
+				PathWidth = DefaultLineWidth;
 				if (GoogleMapReference != null)
 				if (GoogleMapReference.Tracks != null)
 				{
@@ -172,7 +172,7 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 			}
 		}
 
-		public float SetPathWidth
+		public float PathWidth
 		{
 			get { return _pathWidth; }
 			set
@@ -209,10 +209,10 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 				IsAntialias = true
 			};
 
-			_distanceTextPaint2 = _distanceTextPaint.Clone();
-			_distanceTextPaint2.Color = SKColors.Black;
+			_distanceTextBlackPaint = _distanceTextPaint.Clone();
+			_distanceTextBlackPaint.Color = SKColors.Black;
 
-			_distanceTextPaint3 = new SKPaint()
+			_distanceTextBluePaint = new SKPaint()
 			{
 				Color = SKColors.Blue,
 				TextSize = 14.ToPixel(),
@@ -255,11 +255,7 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 				IsAntialias = true
 			};
 
-			var style = SKBlurStyle.Normal;
-			var blur = _distanceTextPaint.TextSize;
-			blur = _distanceTextPaint.TextSize / 22;
-			_distanceTextPaint.Color = SKColors.White;
-			_distanceTextPaint.MaskFilter = SKMaskFilter.CreateBlur(style, blur);
+			_distanceTextPaint.MaskFilter = SKMaskFilter.CreateBlur(SKBlurStyle.Normal, _distanceTextPaint.TextSize / 22);
 		}
 
 
@@ -295,7 +291,7 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 			// LatLong is turned into a canvas point below.
 			_positionConverter.UpdateCamera(_movingCameraPosition, new Size(info.Width, info.Height), SkiaHelper.PixelPerUnit);
 			var zoom = GoogleMapReference.CameraPosition.Zoom;
-			var mp2 = GeoCalculation.BoundsToMapSpan(_region.FarLeft, _region.NearRight).ToBounds();
+			var visibleBounds = GeoCalculation.BoundsToMapSpan(_region.FarLeft, _region.NearRight).ToBounds();
 			// The overlay has no background of its own, so it is cleared to transparent each frame
 			// and the map shows through.
 			surfaceCanvas.Clear();
@@ -303,21 +299,21 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 			// The legend depends on this flag too. With the overlay line on, the elevation legend
 			// is shown; otherwise the route-type legend is shown.
 			if (_showMapElevationLine) // If show elevation line then draw it permanently otherwise no elevation avail
-				MapOnPaintSurface_Tracks(surfaceCanvas, mp2, zoom, currentCount);
+				MapOnPaintSurface_Tracks(surfaceCanvas, visibleBounds, zoom, currentCount);
 
 			if (_showMapKmMarkers)
-				MapOnPaintSurface_KmMarkers(surfaceCanvas, mp2, zoom, currentCount);
+				MapOnPaintSurface_KmMarkers(surfaceCanvas, visibleBounds, zoom, currentCount);
 
 			if (_showMapLegend)
 			{
 				if (_showMapElevationLine)
-					MapOnPaintSurface_DrawElevationLegend(surfaceCanvas, mp2, zoom);
+					MapOnPaintSurface_DrawElevationLegend(surfaceCanvas, visibleBounds, zoom);
 				else
-					MapOnPaintSurface_DrawDefaultLegend(surfaceCanvas, mp2, zoom);
+					MapOnPaintSurface_DrawDefaultLegend(surfaceCanvas, visibleBounds, zoom);
 			}
 
 			if (_showCenterCrossPoint)
-				MapOnPaintSurface_Draw_CenterCrossPoint(surfaceCanvas, mp2, zoom, info);
+				MapOnPaintSurface_Draw_CenterCrossPoint(surfaceCanvas, visibleBounds, zoom, info);
 		}
 
 		public sealed class ZoomTrack
@@ -330,15 +326,15 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 
 		public class ZoomPoint
 		{
-			public LatLong point { get; set; }
-			public SKColor color { get; set; }
+			public LatLong Location { get; set; }
+			public SKColor Color { get; set; }
 		}
 
 		/// <summary>
 		/// Overlap test that compares the distance between box centres with half the sum of the box
 		/// sizes. Both sides are doubled, so no halving is needed. For example, longitudes -1..1
-		/// and 1.5..3 give num1 = |0 - 4.5| = 4.5 and num3 = 2 + 1.5 = 3.5, so the boxes do not
-		/// intersect. Touching edges count as intersecting.
+		/// and 1.5..3 give centreDistanceX = |0 - 4.5| = 4.5 and widths = 2 + 1.5 = 3.5, so the
+		/// boxes do not intersect. Touching edges count as intersecting.
 		/// </summary>
 		private bool DoBoundingBoxesIntersect(Bounds bb1, Bounds bb2)
 		{
@@ -352,21 +348,17 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 			var bb2_se_y = bb2.SouthEast.Latitude;
 
 			// Doubled distance between the centres on each axis.
-			var num1 = Math.Abs(((bb1_nw_x + bb1_se_x) - bb2_nw_x) - bb2_se_x);
-			var num2 = Math.Abs(((bb1_nw_y + bb1_se_y) - bb2_nw_y) - bb2_se_y);
+			var centreDistanceX = Math.Abs(((bb1_nw_x + bb1_se_x) - bb2_nw_x) - bb2_se_x);
+			var centreDistanceY = Math.Abs(((bb1_nw_y + bb1_se_y) - bb2_nw_y) - bb2_se_y);
 			// Sum of the widths and heights. This assumes SouthEast lies east of and south of
 			// NorthWest.
-			var num3 = (bb1_se_x - bb1_nw_x) + (bb2_se_x - bb2_nw_x);
-			var num4 = (bb1_nw_y - bb1_se_y) + (bb2_nw_y - bb2_se_y);
+			var widths = (bb1_se_x - bb1_nw_x) + (bb2_se_x - bb2_nw_x);
+			var heights = (bb1_nw_y - bb1_se_y) + (bb2_nw_y - bb2_se_y);
 
-			if ((num1 <= num3) && (num2 <= num4))
-			{
-				return true;
-			} else
-				return false;
+			return (centreDistanceX <= widths) && (centreDistanceY <= heights);
 		}
 
-		private void MapOnPaintSurface_Tracks(SKCanvas surfaceCanvas, Bounds mp, double currentZoom, long currentCount)
+		private void MapOnPaintSurface_Tracks(SKCanvas surfaceCanvas, Bounds visibleBounds, double currentZoom, long currentCount)
 		{
 			if (_region == null) return;
 
@@ -374,12 +366,12 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 				return;
 
 			var tracks = GoogleMapReference.FullTrailPath;
-			var previous = SKColor.Empty;
+			var previousColor = SKColor.Empty;
 			int pointSize = 4;
 			if (currentZoom < 8)
 				pointSize = 2;
 			var pointRange = pointSize.ToPixel();
-			var pointEmpty = SKPoint.Empty;
+			var lastKeptPoint = SKPoint.Empty;
 
 			// The thinned point list depends on pixel spacing, so it is rebuilt only when the zoom
 			// changes. A pan at the same zoom reuses zoomTracks and converts only the kept points.
@@ -402,8 +394,8 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 					// track to this one.
 					if (item.NewStart)
 					{
-						pointEmpty = SKPoint.Empty;
-						previous = SKColor.Empty;
+						lastKeptPoint = SKPoint.Empty;
+						previousColor = SKColor.Empty;
 					}
 
 					var points = item.Points;
@@ -419,29 +411,29 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 						// A point is kept only if it lies more than pointRange pixels from the
 						// last kept point on either axis. At zoom 7 that is 2 units, and at zoom
 						// 12 it is 4. Closer points are skipped, both in drawing and in the cache.
-						bool shouldDraw = (Math.Abs(next.X - pointEmpty.X) > pointRange
-									|| Math.Abs(next.Y - pointEmpty.Y) > pointRange);
+						bool shouldDraw = (Math.Abs(next.X - lastKeptPoint.X) > pointRange
+									|| Math.Abs(next.Y - lastKeptPoint.Y) > pointRange);
 
 						// The first point of a run is only remembered, because a segment needs two
 						// ends.
-						if (pointEmpty != SKPoint.Empty && next != SKPoint.Empty && shouldDraw)
+						if (lastKeptPoint != SKPoint.Empty && next != SKPoint.Empty && shouldDraw)
 						{
-							using (var shader = SKShader.CreateLinearGradient(pointEmpty, next
-									, new[] { previous, currentColor }, null, SKShaderTileMode.Clamp))
+							using (var shader = SKShader.CreateLinearGradient(lastKeptPoint, next
+									, new[] { previousColor, currentColor }, null, SKShaderTileMode.Clamp))
 							{
 								_gradientPathPaint.Shader = shader;
-								surfaceCanvas.DrawLine(pointEmpty.X, pointEmpty.Y, next.X, next.Y, _gradientPathPaint);
+								surfaceCanvas.DrawLine(lastKeptPoint.X, lastKeptPoint.Y, next.X, next.Y, _gradientPathPaint);
 								_gradientPathPaint.Shader = null;
 							}
 						}
 						if (shouldDraw)
 						{
-							pointEmpty = next;
-							previous = currentColor;
+							lastKeptPoint = next;
+							previousColor = currentColor;
 							currentZoomTrack.ZoomPoints.Add(new ZoomPoint()
 							{
-								point = point.Position.ToLatLong(),
-								color = previous
+								Location = point.Position.ToLatLong(),
+								Color = previousColor
 							});
 						}
 					}
@@ -455,17 +447,17 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 				// Only cached tracks whose bounds touch the visible box are drawn. Empty tracks
 				// are dropped, so the FirstOrDefault calls below always find a point.
 				List<ZoomTrack> filteredZoomTracks = zoomTracks
-					.Where(x => DoBoundingBoxesIntersect(x.Bounds, mp)
+					.Where(x => DoBoundingBoxesIntersect(x.Bounds, visibleBounds)
 						&& x.ZoomPoints.Count > 0)
 					.ToList();
 				if (filteredZoomTracks.Count() == 0) return;
 
 				// The line starts at the first kept point, so that first segment has zero length.
-				var previous2 = filteredZoomTracks.FirstOrDefault().ZoomPoints.FirstOrDefault().color;
-				var pointEmpty2 = filteredZoomTracks.FirstOrDefault().ZoomPoints.FirstOrDefault().point != LatLong.Empty
-							? _positionConverter[filteredZoomTracks.FirstOrDefault().ZoomPoints.FirstOrDefault().point].ToSKPoint()
+				var lastColor = filteredZoomTracks.FirstOrDefault().ZoomPoints.FirstOrDefault().Color;
+				var nextPoint = filteredZoomTracks.FirstOrDefault().ZoomPoints.FirstOrDefault().Location != LatLong.Empty
+							? _positionConverter[filteredZoomTracks.FirstOrDefault().ZoomPoints.FirstOrDefault().Location].ToSKPoint()
 							: SKPoint.Empty;
-				var pointEmpty3 = pointEmpty2;
+				var lastPoint = nextPoint;
 				var lastIndex = -1;
 
 				foreach (var track in filteredZoomTracks)
@@ -479,11 +471,11 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 					var index = zoomTracks.IndexOf(track);
 					if (track.NewStart || zoomTracks.GetRange(lastIndex + 1, index - lastIndex - 1).Any(x => x.NewStart || x.ZoomPoints.Count > 0))
 					{
-						previous2 = track.ZoomPoints.FirstOrDefault().color;
-						pointEmpty2 = track.ZoomPoints.FirstOrDefault().point != LatLong.Empty 
-							? _positionConverter[track.ZoomPoints.FirstOrDefault().point].ToSKPoint() 
+						lastColor = track.ZoomPoints.FirstOrDefault().Color;
+						nextPoint = track.ZoomPoints.FirstOrDefault().Location != LatLong.Empty 
+							? _positionConverter[track.ZoomPoints.FirstOrDefault().Location].ToSKPoint() 
 							: SKPoint.Empty;
-						pointEmpty3 = pointEmpty2;
+						lastPoint = nextPoint;
 					}
 					lastIndex = index;
 
@@ -491,28 +483,28 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 					{
 						if (currentCount != drawCount) return;
 
-						pointEmpty2 = point.point != LatLong.Empty
-							? _positionConverter[point.point].ToSKPoint()
+						nextPoint = point.Location != LatLong.Empty
+							? _positionConverter[point.Location].ToSKPoint()
 							: SKPoint.Empty;
 						// As in the rebuild path, an empty point breaks the line.
-						if (pointEmpty3 != SKPoint.Empty && pointEmpty2 != SKPoint.Empty)
-						using (var shader = SKShader.CreateLinearGradient(pointEmpty3, pointEmpty2
-								, new[] { previous2, point.color }, null, SKShaderTileMode.Clamp))
+						if (lastPoint != SKPoint.Empty && nextPoint != SKPoint.Empty)
+						using (var shader = SKShader.CreateLinearGradient(lastPoint, nextPoint
+								, new[] { lastColor, point.Color }, null, SKShaderTileMode.Clamp))
 						{
 							_gradientPathPaint.Shader = shader;
-							surfaceCanvas.DrawLine(pointEmpty3.X, pointEmpty3.Y, pointEmpty2.X, pointEmpty2.Y, _gradientPathPaint);
+							surfaceCanvas.DrawLine(lastPoint.X, lastPoint.Y, nextPoint.X, nextPoint.Y, _gradientPathPaint);
 							_gradientPathPaint.Shader = null;
 						}
 
-						pointEmpty3 = pointEmpty2;
-						previous2 = point.color;
+						lastPoint = nextPoint;
+						lastColor = point.Color;
 					}
 				}
 			}
 		}
 
 
-		private void MapOnPaintSurface_DrawElevationLegend(SKCanvas surfaceCanvas, Bounds mp2, double currentZoom)
+		private void MapOnPaintSurface_DrawElevationLegend(SKCanvas surfaceCanvas, Bounds visibleBounds, double currentZoom)
 		{
 			if (ElevationProfile == null)
 				return;
@@ -524,29 +516,24 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 				SKPictureRecorder recorder = new SKPictureRecorder();
 				var canvas = recorder.BeginRecording(new SKRect(5, 10, 450, 18));
 				canvas.DrawRect(new SKRect(5, 10, 450, 10 + 170), new SKPaint() { Color = SKColors.Black.WithAlpha(80) });
-				SKPoint pointEmpty = SKPoint.Empty;
-				SKPoint pointEmpty2 = new SKPoint(0, 0);
-				pointEmpty = new SKPoint(20, 30 + 30);
-				var previous2 = ElevationProfile.FirstOrDefault();
-				int i = 0;
+				SKPoint start = new SKPoint(20, 30 + 30);
+				var previousColor = ElevationProfile.FirstOrDefault();
 				// Each colour becomes a 1-unit wide slice starting at x = 20. A profile of 400
 				// colours therefore ends at x = 420, which is the 2000m tick.
-				foreach (SKColor track in ElevationProfile)
+				foreach (SKColor color in ElevationProfile)
 				{
-					pointEmpty2 = new SKPoint(pointEmpty.X + 1, pointEmpty.Y);
+					var end = new SKPoint(start.X + 1, start.Y);
 
-					using (var shader = SKShader.CreateLinearGradient(pointEmpty, pointEmpty2
-							, new SKColor[] { previous2, track }, null, SKShaderTileMode.Clamp))
+					using (var shader = SKShader.CreateLinearGradient(start, end
+							, new SKColor[] { previousColor, color }, null, SKShaderTileMode.Clamp))
 					{
 						_gradientElevationProfilePathPaint.Shader = shader;
-						canvas.DrawLine(pointEmpty.X, pointEmpty.Y, pointEmpty2.X, pointEmpty2.Y, _gradientElevationProfilePathPaint);
+						canvas.DrawLine(start.X, start.Y, end.X, end.Y, _gradientElevationProfilePathPaint);
 						_gradientElevationProfilePathPaint.Shader = null;
 					}
 
-					i++;
-						
-					pointEmpty = pointEmpty2;
-					previous2 = track;
+					start = end;
+					previousColor = color;
 				}
 
 				// This paint is shared with the default legend, which sets its own colour and
@@ -571,7 +558,7 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 			surfaceCanvas.DrawPicture(_curvesPicture);
 		}
 
-		private void MapOnPaintSurface_Draw_CenterCrossPoint(SKCanvas surfaceCanvas, Bounds mp2, double currentZoom
+		private void MapOnPaintSurface_Draw_CenterCrossPoint(SKCanvas surfaceCanvas, Bounds visibleBounds, double currentZoom
 			, SKImageInfo info)
 		{
 			// The crosshair is centred on the surface in pixels. The circle radius and arm length
@@ -598,7 +585,7 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 				paint);
 			}
 
-		private void MapOnPaintSurface_DrawDefaultLegend(SKCanvas surfaceCanvas, Bounds mp2, double currentZoom)
+		private void MapOnPaintSurface_DrawDefaultLegend(SKCanvas surfaceCanvas, Bounds visibleBounds, double currentZoom)
 		{
 			using (var backgroundPaint = new SKPaint() { Color = SKColors.Black.WithAlpha(80) })
 				surfaceCanvas.DrawRect(new SKRect(5, 10, 450, 200), backgroundPaint);
@@ -626,7 +613,7 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 			surfaceCanvas.DrawText("Bypass", 120, 170, _legendTextPaint);
 		}
 
-		private void MapOnPaintSurface_KmMarkers(SKCanvas surfaceCanvas, Bounds mp2, double currentZoom, long currentCount)
+		private void MapOnPaintSurface_KmMarkers(SKCanvas surfaceCanvas, Bounds visibleBounds, double currentZoom, long currentCount)
 		{
 			if (_region == null) return;
 			if (GoogleMapReference.PinsKM == null) return;
@@ -648,31 +635,30 @@ namespace NormeTia.Core.Skia.Presentation.Views.MapHost
 			// Only markers inside the visible box are drawn. This relies on SouthWest being less
 			// than or equal to NorthEast on both axes.
 			var pinsKM = GoogleMapReference.PinsKM
-					.Where(x => mp2.SouthWest.Longitude <= x.Position.Longitude
-						&& x.Position.Longitude <= mp2.NorthEast.Longitude
-						&& mp2.SouthWest.Latitude <= x.Position.Latitude
-						&& x.Position.Latitude <= mp2.NorthEast.Latitude
+					.Where(x => visibleBounds.SouthWest.Longitude <= x.Position.Longitude
+						&& x.Position.Longitude <= visibleBounds.NorthEast.Longitude
+						&& visibleBounds.SouthWest.Latitude <= x.Position.Latitude
+						&& x.Position.Latitude <= visibleBounds.NorthEast.Latitude
 						&& (x.KM % modValue == 0)
 					).ToArray();
 
-			var i = 0;
 			var count = pinsKM.Count();
-			float addedyields = 20.ToPixel();
-			for (int x = i; x < count; x++)
+			float labelOffset = 20.ToPixel();
+			for (int x = 0; x < count; x++)
 			{
 				if (currentCount != drawCount) return;
-				var opoint = _positionConverter[pinsKM[x].Position.ToLatLong()].ToSKPoint();
+				var markerPoint = _positionConverter[pinsKM[x].Position.ToLatLong()].ToSKPoint();
 
-				surfaceCanvas.DrawCircle(opoint, 10, strokpaint);
+				surfaceCanvas.DrawCircle(markerPoint, 10, _kmMarkerPaint);
 
 				// The label sits 20 units below the circle centre, in device pixels.
-				opoint.Y = opoint.Y + addedyields;
-				_distanceTextPaint2.Color = SKColors.Black;
+				markerPoint.Y = markerPoint.Y + labelOffset;
+				_distanceTextBlackPaint.Color = SKColors.Black;
 				surfaceCanvas.DrawText(
 					pinsKM[x].Label,
-					opoint.X,
-					opoint.Y,
-					_distanceTextPaint2);
+					markerPoint.X,
+					markerPoint.Y,
+					_distanceTextBlackPaint);
 			}
 		}
 	}
