@@ -36,6 +36,6 @@ until curl -sk -o /dev/null https://127.0.0.1:5443/; do sleep 0.5; done
 until curl -sf http://127.0.0.1:5080/api/upload/userevents > /dev/null; do sleep 0.5; done
 echo "stand-ins up; their logs are in $run"
 if [ $# -eq 0 ]; then
-  set -- dotnet run --no-build --project 002_ZenvadorNormeTiaDroid/src
+  set -- dotnet run --no-build --project Zenvador.NormeTia.Droid
 fi
 "$@"
