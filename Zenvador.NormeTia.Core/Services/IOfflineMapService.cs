@@ -6,7 +6,7 @@ namespace Zenvador.NormeTia.Core.Services
 {
     public interface IOfflineMapService
     {
-        ObservableCollection<OfflineDownloadItem> _items { get; }
+        ObservableCollection<OfflineDownloadItem> Items { get; }
         Task<ObservableCollection<OfflineDownloadItem>> GetOfflineDownloadItems();
         Task DownloadOfflineMapFile(string fileName, int fileId, string tileType);
         /// <summary>

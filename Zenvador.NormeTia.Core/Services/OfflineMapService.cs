@@ -27,13 +27,13 @@ namespace Zenvador.NormeTia.Core.Services
     [Preserve(AllMembers = true)]
     internal class OfflineMapService : IOfflineMapService
     {
-        public ObservableCollection<Zenvador.NormeTia.Core.Models.OfflineDownloadItem> _items
+        public ObservableCollection<Zenvador.NormeTia.Core.Models.OfflineDownloadItem> Items
         {
             get;
             set;
         }
 
-        public List<FileToDownload> _FilesToDownload
+        public List<FileToDownload> FilesToDownload
         {
             get;
             set;
@@ -57,7 +57,7 @@ namespace Zenvador.NormeTia.Core.Services
         }
         public OfflineMapService()
         {
-            _FilesToDownload = new List<FileToDownload>();
+            FilesToDownload = new List<FileToDownload>();
 
             // Blocks the constructor until the cleanup has finished, so stale "Downloading" states
             // are fixed before any list is built.
@@ -79,7 +79,7 @@ namespace Zenvador.NormeTia.Core.Services
                 {
                     if (message.Action == "Pause")
                     {
-                        foreach (FileToDownload f in _FilesToDownload.Where(f => f.FileId == message.FileId))
+                        foreach (FileToDownload f in FilesToDownload.Where(f => f.FileId == message.FileId))
                         {
                             f.StopDownloading();
                         }
@@ -100,7 +100,7 @@ namespace Zenvador.NormeTia.Core.Services
                 // Any download is stopped when internet access is lost.
                 if (e.NetworkAccess != NetworkAccess.Internet)
                 {
-                    foreach (FileToDownload f in _FilesToDownload)
+                    foreach (FileToDownload f in FilesToDownload)
                     {
                         f.StopDownloading();
                     }
@@ -110,7 +110,7 @@ namespace Zenvador.NormeTia.Core.Services
                 // connection over mobile data alone pauses them too.
                 if (!e.ConnectionProfiles.Contains(ConnectionProfile.WiFi))
                 {
-                    foreach (FileToDownload f in _FilesToDownload)
+                    foreach (FileToDownload f in FilesToDownload)
                     {
                         f.StopDownloading();
                     }
@@ -135,10 +135,10 @@ namespace Zenvador.NormeTia.Core.Services
 
             // The in-memory entry is removed as well, so a later start creates a new
             // FileToDownload with fresh state.
-            var download = _FilesToDownload.Where(f => f.FileId == fileId).FirstOrDefault();
+            var download = FilesToDownload.Where(f => f.FileId == fileId).FirstOrDefault();
             if (download != null)
             {
-                _FilesToDownload.Remove(download);
+                FilesToDownload.Remove(download);
             }
 
             DownloadDeleteMessage status = new DownloadDeleteMessage
@@ -201,7 +201,7 @@ namespace Zenvador.NormeTia.Core.Services
 
                 // Only items that have some progress, or whose file name contains "2021", are
                 // listed.
-                _items = new ObservableCollection<OfflineDownloadItem>(lst.Where(t => t.PercentDone > 0 || t.FileName.Contains("2021")).ToList());
+                Items = new ObservableCollection<OfflineDownloadItem>(lst.Where(t => t.PercentDone > 0 || t.FileName.Contains("2021")).ToList());
 
             }
             catch (Exception)
@@ -209,7 +209,7 @@ namespace Zenvador.NormeTia.Core.Services
                 throw;
             }
 
-            return _items;
+            return Items;
         }
 
         /// <summary>
@@ -218,10 +218,10 @@ namespace Zenvador.NormeTia.Core.Services
         /// </summary>
         public void StartDownloadingFile(int fileId, string url, string tileType)
         {
-            var fToDownload = _FilesToDownload.Where(f => f.FileId == fileId).FirstOrDefault();
+            var fToDownload = FilesToDownload.Where(f => f.FileId == fileId).FirstOrDefault();
             if (fToDownload == null)
             {
-                _FilesToDownload.Add(new FileToDownload(url, fileId, tileType));
+                FilesToDownload.Add(new FileToDownload(url, fileId, tileType));
                 DownloadMessage status = new DownloadMessage
                 {
                     FileId = fileId,
@@ -288,7 +288,7 @@ namespace Zenvador.NormeTia.Core.Services
 
         public void PauseDownloadingFile(int fileId)
         {
-            var fToDownload = _FilesToDownload.Where(f => f.FileId == fileId).FirstOrDefault();
+            var fToDownload = FilesToDownload.Where(f => f.FileId == fileId).FirstOrDefault();
             if (fToDownload != null)
             {
                 fToDownload.StopDownloading();
@@ -300,7 +300,7 @@ namespace Zenvador.NormeTia.Core.Services
         /// </summary>
         public async Task DownloadOfflineMapFile(string fileName, int fileId, string tileType)
         {
-            var fToDownload = _FilesToDownload.Where(f => f.FileId == fileId).FirstOrDefault();
+            var fToDownload = FilesToDownload.Where(f => f.FileId == fileId).FirstOrDefault();
             if (fToDownload != null)
             {
                 if (fToDownload.IsDownloading)

@@ -23,7 +23,7 @@ namespace Zenvador.NormeTia.Core.Services
         public ICommand Register { get; }
         public CameraPosition CameraPosition { get; set; }
         public List<TrackItem> TrackItems { get; set; }
-        public List<LocalPOIEntity> _LocalPOIEntity { get; set; }
+        public List<LocalPOIEntity> LocalPOIEntities { get; set; }
         private AppSettingsStore appSettings = new AppSettingsStore();
 
         public TrailService()
@@ -130,11 +130,11 @@ namespace Zenvador.NormeTia.Core.Services
         /// </summary>
         public async Task<List<LocalPOIEntity>> GetPOIEntityItemsAsync()
         {
-            if (_LocalPOIEntity == null || _LocalPOIEntity.Count == 0)
+            if (LocalPOIEntities == null || LocalPOIEntities.Count == 0)
             {
-                _LocalPOIEntity = await AppService.Database.GetAllPOIEntityAsync();
+                LocalPOIEntities = await AppService.Database.GetAllPOIEntityAsync();
             }
-            return _LocalPOIEntity;
+            return LocalPOIEntities;
         }
         public async Task<List<LocalTrackEntity>> GetTrackPolylinesAsync()
         {
@@ -455,7 +455,7 @@ namespace Zenvador.NormeTia.Core.Services
         /// </summary>
         public bool PinsLoaded()
         {
-            if (_LocalPOIEntity != null && _LocalPOIEntity.Count > 0)
+            if (LocalPOIEntities != null && LocalPOIEntities.Count > 0)
                 return true;
             return false;
         }
