@@ -127,10 +127,10 @@ namespace Zenvador.NormeTia.Core.Services
             // delete from database
 
 
-            var ddb = await AppService.UserDatabase.GetDownloadStatusEntityByIdAsync(fileId);
-            if (ddb != null)
+            var downloadStatus = await AppService.UserDatabase.GetDownloadStatusEntityByIdAsync(fileId);
+            if (downloadStatus != null)
             {
-                await AppService.UserDatabase.DeleteDownloadStatusEntityAsync(ddb);
+                await AppService.UserDatabase.DeleteDownloadStatusEntityAsync(downloadStatus);
             }
 
             // The in-memory entry is removed as well, so a later start creates a new
@@ -159,17 +159,17 @@ namespace Zenvador.NormeTia.Core.Services
 
                 // turn them into display items for the viewable offline maps to download
                 List<Zenvador.NormeTia.Core.Models.LocalDownloadEntity> items = await AppService.Database.GetAllLocalDownloadEntityAsync();
-                List<OfflineDownloadItem> lst = new List<OfflineDownloadItem>(items.Select(pro => new OfflineDownloadItem()
+                List<OfflineDownloadItem> lst = new List<OfflineDownloadItem>(items.Select(download => new OfflineDownloadItem()
                 {
-                    FileId = pro.PkId,
-                    URL = pro.URL,
-                    FileName = pro.FileName,
-                    FileDescription = pro.FileDescription,
-                    FileSize = pro.FileSize,
-                    PkId = pro.PkId,
-                    ItemSubType = pro.ItemSubType,
-                    ItemType = pro.ItemType,
-                    DisplayOrder = pro.DisplayOrder,
+                    FileId = download.PkId,
+                    URL = download.URL,
+                    FileName = download.FileName,
+                    FileDescription = download.FileDescription,
+                    FileSize = download.FileSize,
+                    PkId = download.PkId,
+                    ItemSubType = download.ItemSubType,
+                    ItemType = download.ItemType,
+                    DisplayOrder = download.DisplayOrder,
                     PercentDone = 0,
                     DownloadStatus = "Not Downloaded"
                 }));
@@ -275,14 +275,14 @@ namespace Zenvador.NormeTia.Core.Services
             Xamarin.Forms.MessagingCenter.Send<DownloadProgressMessage>(status, "DownloadProgressMessage");
 
             // The path and file name travel in the TileType and Url fields of the message.
-            DownloadMessage ds = new DownloadMessage
+            DownloadMessage deleteMessage = new DownloadMessage
             {
                 FileId = fileId,
                 Url = fileName,
                 TileType = path,
                 Action = "Delete"
             };
-            Xamarin.Forms.MessagingCenter.Send<DownloadMessage>(ds, "Download");
+            Xamarin.Forms.MessagingCenter.Send<DownloadMessage>(deleteMessage, "Download");
 
         }
 
@@ -339,11 +339,11 @@ namespace Zenvador.NormeTia.Core.Services
             get { return _fileId; }
         }
 
-        public FileToDownload(string blobName1, int fileId1, string tileType1)
+        public FileToDownload(string blobName, int fileId, string tileType)
         {
-            _blobName = blobName1;
-            _fileId = fileId1;
-            _tileType = tileType1;
+            _blobName = blobName;
+            _fileId = fileId;
+            _tileType = tileType;
             _StopDownloading = false;
         }
 
@@ -386,39 +386,39 @@ namespace Zenvador.NormeTia.Core.Services
                 long startPosition = 0;
                 string saveFileName = _blobName;
 
-                var dd = await AppService.UserDatabase.GetDownloadStatusEntityByIdAsync(_fileId);
-                if (dd == null)
+                var downloadStatus = await AppService.UserDatabase.GetDownloadStatusEntityByIdAsync(_fileId);
+                if (downloadStatus == null)
                 {
-                    dd = new DownloadStatusEntity();
-                    dd.PkId = _fileId;
-                    dd.LocalPath = saveFileName.ToString();
-                    dd.Processsed = false;
-                    dd.PercentDownload = 0;
-                    dd.Status = "Downloading";
-                    dd.URL = _blobName;
-                    dd.FileSize = blob.Properties.Length;
-                    await AppService.UserDatabase.SaveDownloadStatusEntityAsync(dd, true);
-                    // The record is read back after saving so that dd is the stored row from then
-                    // on, and later saves update that row instead of inserting another one.
-                    dd = await AppService.UserDatabase.GetDownloadStatusEntityByIdAsync(_fileId);
+                    downloadStatus = new DownloadStatusEntity();
+                    downloadStatus.PkId = _fileId;
+                    downloadStatus.LocalPath = saveFileName.ToString();
+                    downloadStatus.Processsed = false;
+                    downloadStatus.PercentDownload = 0;
+                    downloadStatus.Status = "Downloading";
+                    downloadStatus.URL = _blobName;
+                    downloadStatus.FileSize = blob.Properties.Length;
+                    await AppService.UserDatabase.SaveDownloadStatusEntityAsync(downloadStatus, true);
+                    // The record is read back after saving so that downloadStatus is the stored row
+                    // from then on, and later saves update that row instead of inserting another one.
+                    downloadStatus = await AppService.UserDatabase.GetDownloadStatusEntityByIdAsync(_fileId);
                 }
                 else
                 {
                     // On a resume, the next chunk starts at the stored DownloadedLength. For
                     // example, with a 10 MB blob and 4 MB already saved, the download starts at
                     // offset 4 MB and 6 MB are left to fetch.
-                    startPosition = dd.DownloadedLength;
+                    startPosition = downloadStatus.DownloadedLength;
                     blobLengthRemaining -= startPosition;
                 }
 
                 // When the saved length already equals the blob size, nothing is downloaded and
                 // the code goes straight on to processing. A blob of size zero with a new record
                 // also takes this path.
-                if(dd.FileSize == startPosition)
+                if(downloadStatus.FileSize == startPosition)
                 {
-                    dd.DownloadedLength = startPosition;
-                    dd.PercentDownload = 1;
-                    DownloadProgressMessage status1 = new DownloadProgressMessage
+                    downloadStatus.DownloadedLength = startPosition;
+                    downloadStatus.PercentDownload = 1;
+                    DownloadProgressMessage downloadedMessage = new DownloadProgressMessage
                     {
                         Percentage = 1,
                         TotalBytesExpectedToWrite = blob.Properties.Length,
@@ -427,7 +427,7 @@ namespace Zenvador.NormeTia.Core.Services
                         Status = "Downloaded"
                     };
                     // Publishing an update for progress
-                    Xamarin.Forms.MessagingCenter.Send<DownloadProgressMessage>(status1, "DownloadProgressMessage");
+                    Xamarin.Forms.MessagingCenter.Send<DownloadProgressMessage>(downloadedMessage, "DownloadProgressMessage");
 
                 }
                 else
@@ -437,17 +437,17 @@ namespace Zenvador.NormeTia.Core.Services
                         // break out in the middle if the download was stopped
                         if (_StopDownloading == true)
                         {
-                            dd.Status = "Resume";
-                            await AppService.UserDatabase.SaveDownloadStatusEntityAsync(dd, false);
+                            downloadStatus.Status = "Resume";
+                            await AppService.UserDatabase.SaveDownloadStatusEntityAsync(downloadStatus, false);
 
                             // Publishing an update for progress
                             DownloadProgressMessage status = new DownloadProgressMessage
                             {
-                                Percentage = dd.PercentDownload,
+                                Percentage = downloadStatus.PercentDownload,
                                 TotalBytesExpectedToWrite = blob.Properties.Length,
                                 TotalBytesWritten = startPosition,
                                 FileId = _fileId,
-                                Status = dd.Status
+                                Status = downloadStatus.Status
                             };
                             Xamarin.Forms.MessagingCenter.Send<DownloadProgressMessage>(status, "DownloadProgressMessage");
 
@@ -456,7 +456,7 @@ namespace Zenvador.NormeTia.Core.Services
                             return;
                         }
 
-                        dd.Status = "Downloading";
+                        downloadStatus.Status = "Downloading";
 
                         // Each chunk is at most 2 MB. The last one is whatever is left, for
                         // example 1.5 MB for a 5.5 MB blob, after two full chunks.
@@ -488,17 +488,17 @@ namespace Zenvador.NormeTia.Core.Services
                             startPosition += blockSize;
                             blobLengthRemaining -= blockSize;
 
-                            dd.DownloadedLength = startPosition;
+                            downloadStatus.DownloadedLength = startPosition;
                             // Progress is a fraction from 0 to 1, not a percent. For example, 4 MB
                             // saved of an 8 MB blob gives 0.5.
-                            dd.PercentDownload = (double)startPosition / (double)blob.Properties.Length;
+                            downloadStatus.PercentDownload = (double)startPosition / (double)blob.Properties.Length;
                         }
                         catch (Exception)
                         {
                             // A cancellation or a network error ends with status "Resume". The
                             // finally block below still saves the record and sends a progress
                             // message before the method returns.
-                            dd.Status = "Resume";
+                            downloadStatus.Status = "Resume";
                             return;
                         }
                         finally
@@ -506,19 +506,19 @@ namespace Zenvador.NormeTia.Core.Services
 
                             // This runs after every chunk, including a failed one, so the database
                             // always holds the last fully written offset.
-                            await AppService.UserDatabase.SaveDownloadStatusEntityAsync(dd, false);
-                            DownloadProgressMessage status1 = new DownloadProgressMessage
+                            await AppService.UserDatabase.SaveDownloadStatusEntityAsync(downloadStatus, false);
+                            DownloadProgressMessage progressMessage = new DownloadProgressMessage
                             {
                                 BytesWritten = blockSize,
                                 Percentage = (double)startPosition / (double)blob.Properties.Length,
                                 TotalBytesExpectedToWrite = blob.Properties.Length,
                                 TotalBytesWritten = startPosition,
                                 FileId = _fileId,
-                                Status = dd.Status
+                                Status = downloadStatus.Status
                             };
 
                             // Publishing an update for progress
-                            Xamarin.Forms.MessagingCenter.Send<DownloadProgressMessage>(status1, "DownloadProgressMessage");
+                            Xamarin.Forms.MessagingCenter.Send<DownloadProgressMessage>(progressMessage, "DownloadProgressMessage");
 
                         }
                     } while (blobLengthRemaining > 0);
@@ -528,22 +528,22 @@ namespace Zenvador.NormeTia.Core.Services
 
                 // The record is marked processed and saved before unzipping, so the stored state
                 // shows "Processing" while the tiles are being unpacked.
-                dd.Processsed = true;
-                dd.Status = "Processing";
+                downloadStatus.Processsed = true;
+                downloadStatus.Status = "Processing";
 
-                await AppService.UserDatabase.SaveDownloadStatusEntityAsync(dd, false);
+                await AppService.UserDatabase.SaveDownloadStatusEntityAsync(downloadStatus, false);
 
-                DownloadProgressMessage status2 = new DownloadProgressMessage
+                DownloadProgressMessage processingMessage = new DownloadProgressMessage
                 {
                     Percentage = (double)startPosition / (double)blob.Properties.Length,
                     TotalBytesExpectedToWrite = blob.Properties.Length,
                     TotalBytesWritten = startPosition,
                     FileId = _fileId,
-                    Status = dd.Status
+                    Status = downloadStatus.Status
                 };
 
                 // Publishing an update for progress
-                Xamarin.Forms.MessagingCenter.Send<DownloadProgressMessage>(status2, "DownloadProgressMessage");
+                Xamarin.Forms.MessagingCenter.Send<DownloadProgressMessage>(processingMessage, "DownloadProgressMessage");
 
                 if (_IsProcessing == false)
                 {
@@ -551,21 +551,21 @@ namespace Zenvador.NormeTia.Core.Services
                     // status becomes "Downloaded" only after this call returns.
                     DependencyService.Get<IImageResizer>().UnZip(saveFileName, "Tiles/" + _tileType, _blobName, "");
 
-                    dd.Processsed = true;
-                    dd.Status = "Downloaded";
-                    await AppService.UserDatabase.SaveDownloadStatusEntityAsync(dd, false);
+                    downloadStatus.Processsed = true;
+                    downloadStatus.Status = "Downloaded";
+                    await AppService.UserDatabase.SaveDownloadStatusEntityAsync(downloadStatus, false);
 
-                    DownloadProgressMessage status3 = new DownloadProgressMessage
+                    DownloadProgressMessage downloadedMessage = new DownloadProgressMessage
                     {
                         Percentage = (double)startPosition / (double)blob.Properties.Length,
                         TotalBytesExpectedToWrite = blob.Properties.Length,
                         TotalBytesWritten = startPosition,
                         FileId = _fileId,
-                        Status = dd.Status
+                        Status = downloadStatus.Status
                     };
 
                     // Publishing an update for progress
-                    Xamarin.Forms.MessagingCenter.Send<DownloadProgressMessage>(status3, "DownloadProgressMessage");
+                    Xamarin.Forms.MessagingCenter.Send<DownloadProgressMessage>(downloadedMessage, "DownloadProgressMessage");
                 }
 
 
