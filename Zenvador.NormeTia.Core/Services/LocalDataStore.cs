@@ -11,7 +11,7 @@ namespace Zenvador.NormeTia.Core.Services
     public class LocalDataStore
     {
         private readonly SQLiteAsyncConnection database;
-        private readonly SQLiteConnection sQLiteConnectio;
+        private readonly SQLiteConnection sqliteConnection;
 
         public LocalDataStore(string dbPath)
         {
@@ -19,8 +19,8 @@ namespace Zenvador.NormeTia.Core.Services
             // create the POI type table before the async connection opens. Both connections pass
             // the same flags and storeDateTimeAsTicks, so DateTime columns are written and read
             // the same way by either one.
-            sQLiteConnectio = new SQLiteConnection(dbPath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache, storeDateTimeAsTicks: true);
-            sQLiteConnectio.CreateTable<LocalPOITypeEntity>();
+            sqliteConnection = new SQLiteConnection(dbPath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache, storeDateTimeAsTicks: true);
+            sqliteConnection.CreateTable<LocalPOITypeEntity>();
 
             database = new SQLiteAsyncConnection(dbPath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.SharedCache, storeDateTimeAsTicks: true);
             // Each Wait blocks the constructing thread until its table exists, so every method
@@ -50,7 +50,7 @@ namespace Zenvador.NormeTia.Core.Services
         public async Task CloseConnectionAsync()
         {
             await database.CloseAsync();
-            sQLiteConnectio.Close();
+            sqliteConnection.Close();
         }
 
         public async Task<List<LocalTrackStatusEntity>> GetAllLocalTrackStatusEntityAsync()
@@ -62,11 +62,11 @@ namespace Zenvador.NormeTia.Core.Services
         {
             // When several rows share the same Order, the first one SQLite returns is used, and no
             // ordering is imposed.
-            LocalTrackEntity TrackStatus = await database.Table<LocalTrackEntity>().Where(i => i.TrackOrder == order).FirstOrDefaultAsync();
+            LocalTrackEntity track = await database.Table<LocalTrackEntity>().Where(i => i.TrackOrder == order).FirstOrDefaultAsync();
 
-            if (TrackStatus != null)
+            if (track != null)
             {
-                return TrackStatus.PkId;
+                return track.PkId;
             }
 
             // -1 means no row has this Order. Callers must check for it before using the result as
