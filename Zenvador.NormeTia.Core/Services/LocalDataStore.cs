@@ -106,7 +106,7 @@ namespace Zenvador.NormeTia.Core.Services
             // Removes every status row whose CreatedAt is at or after the sync date, so a row
             // created exactly at that second is removed too. The return value is the number of
             // rows deleted, and it is 0 when nothing matches.
-            return await database.ExecuteAsync("Delete from LocalTrackStatusEntity where CreatedAt >= ? ", UnixTime(lastSyncDate));
+            return await database.ExecuteAsync("Delete from LocalTrackStatusEntity where CreatedAt >= ? ", ToTicks(lastSyncDate));
         }
 
         public async Task<List<LocalEnhancedTrackStatusEntity>> GetAllLocalEnhancedTrackStatusEntityAsync()
@@ -148,7 +148,7 @@ namespace Zenvador.NormeTia.Core.Services
 
         public async Task<int> DeleteLocalEnhancedTrackStatusEntityByDateAsync(DateTime lastSyncDate)
         {
-            return await database.ExecuteAsync("Delete from LocalEnhancedTrackStatusEntity where CreatedAt >= ? ", UnixTime(lastSyncDate));
+            return await database.ExecuteAsync("Delete from LocalEnhancedTrackStatusEntity where CreatedAt >= ? ", ToTicks(lastSyncDate));
         }
 
         public async Task<List<LocalGeofenceEntity>> GetAllLocalGeofenceEntityAsync()
@@ -180,7 +180,7 @@ namespace Zenvador.NormeTia.Core.Services
 
         public async Task<int> DeleteLocalGeofenceEntityByDateAsync(DateTime lastSyncDate)
         {
-            return await database.ExecuteAsync("Delete from LocalGeofenceEntity where CreatedAt >= ? ", UnixTime(lastSyncDate));
+            return await database.ExecuteAsync("Delete from LocalGeofenceEntity where CreatedAt >= ? ", ToTicks(lastSyncDate));
         }
 
         public async Task<List<DownloadStatusEntity>> GetAllDownloadStatusEntityAsync()
@@ -217,7 +217,7 @@ namespace Zenvador.NormeTia.Core.Services
 
         public async Task<int> DeleteLocalTrackEntityByDateAsync(DateTime lastSyncDate)
         {
-            return await database.ExecuteAsync("Delete from LocalTrackEntity where CreatedAt >= ? ", UnixTime(lastSyncDate));
+            return await database.ExecuteAsync("Delete from LocalTrackEntity where CreatedAt >= ? ", ToTicks(lastSyncDate));
         }
 
         public async Task<List<LocalSyncEntity>> GetAllLocalSyncEntityAsync()
@@ -283,7 +283,7 @@ namespace Zenvador.NormeTia.Core.Services
         }
         public async Task<int> DeletePOITypeByDateAsync(DateTime lastSyncDate)
         {
-            return await database.ExecuteAsync("Delete from LocalPOITypeEntity where CreatedAt >= ? ", UnixTime(lastSyncDate));
+            return await database.ExecuteAsync("Delete from LocalPOITypeEntity where CreatedAt >= ? ", ToTicks(lastSyncDate));
         }
 
         public async Task<List<LocalPOIEntity>> GetAllPOIEntityAsync()
@@ -314,7 +314,7 @@ namespace Zenvador.NormeTia.Core.Services
 
         public async Task<int> DeletePOIEntityByDateAsync(DateTime lastSyncDate)
         {
-            return await database.ExecuteAsync("Delete from LocalPOIEntity where CreatedAt >= ? ", UnixTime(lastSyncDate));
+            return await database.ExecuteAsync("Delete from LocalPOIEntity where CreatedAt >= ? ", ToTicks(lastSyncDate));
         }
 
         public async Task<List<LocalSettingEntity>> GetAllLocalSettingEntityAsync()
@@ -373,7 +373,7 @@ namespace Zenvador.NormeTia.Core.Services
 
         public async Task<int> DeleteLocalTileServiceEntityByDateAsync(DateTime lastSyncDate)
         {
-            return await database.ExecuteAsync("Delete from LocalTileServiceEntity where CreatedAt >= ? ", UnixTime(lastSyncDate));
+            return await database.ExecuteAsync("Delete from LocalTileServiceEntity where CreatedAt >= ? ", ToTicks(lastSyncDate));
         }
 
         public async Task<List<LocalDownloadEntity>> GetAllLocalDownloadEntityAsync()
@@ -403,7 +403,7 @@ namespace Zenvador.NormeTia.Core.Services
 
         public async Task<int> DeleteLocalDownloadEntityByDateAsync(DateTime lastSyncDate)
         {
-            return await database.ExecuteAsync("Delete from LocalDownloadEntity where CreatedAt >= ? ", UnixTime(lastSyncDate));
+            return await database.ExecuteAsync("Delete from LocalDownloadEntity where CreatedAt >= ? ", ToTicks(lastSyncDate));
         }
 
 
@@ -445,7 +445,7 @@ namespace Zenvador.NormeTia.Core.Services
 
         public async Task<int> DeleteLocalDocHutEntityByDateAsync(DateTime lastSyncDate)
         {
-            return await database.ExecuteAsync("Delete from LocalDocHutEntity where CreatedAt >= ? ", UnixTime(lastSyncDate));
+            return await database.ExecuteAsync("Delete from LocalDocHutEntity where CreatedAt >= ? ", ToTicks(lastSyncDate));
         }
 
         public async Task<List<LocalDocCampsiteEntity>> GetAllLocalDocCampsiteEntityAsync()
@@ -482,7 +482,7 @@ namespace Zenvador.NormeTia.Core.Services
 
         public async Task<int> DeleteLocalDocCampsiteEntityByDateAsync(DateTime lastSyncDate)
         {
-            return await database.ExecuteAsync("Delete from LocalDocCampsiteEntity where CreatedAt >= ? ", UnixTime(lastSyncDate));
+            return await database.ExecuteAsync("Delete from LocalDocCampsiteEntity where CreatedAt >= ? ", ToTicks(lastSyncDate));
         }
 
 
@@ -522,16 +522,15 @@ namespace Zenvador.NormeTia.Core.Services
 
         public async Task<int> DeleteLocalTrailUserCommentEntityByDateAsync(DateTime lastSyncDate)
         {
-            return await database.ExecuteAsync("Delete from LocalTrailUserCommentEntity where CreatedAt >= ? ", UnixTime(lastSyncDate));
+            return await database.ExecuteAsync("Delete from LocalTrailUserCommentEntity where CreatedAt >= ? ", ToTicks(lastSyncDate));
         }
 
         /// <summary>
         /// The by-date deletes compare CreatedAt against this value. sqlite-net stores
         /// DateTimeOffset columns, and DateTime columns under storeDateTimeAsTicks, as ticks (a
-        /// DateTimeOffset as UTC ticks), so despite the name this returns the value's ticks, read
-        /// as UTC.
+        /// DateTimeOffset as UTC ticks), so this returns the value's ticks, read as UTC.
         /// </summary>
-        public long UnixTime(DateTime value)
+        public long ToTicks(DateTime value)
         {
             return value.Ticks;
         }
