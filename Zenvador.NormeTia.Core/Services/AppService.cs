@@ -13,7 +13,7 @@ namespace Zenvador.NormeTia.Core.Services
 
         static UserDataStore userDatabase;
 
-        static IFileHelperService ts;
+        static IFileHelperService fileHelper;
 
         /// <summary>
         /// Copies download records from the oldest database into the user database, then deletes
@@ -21,13 +21,13 @@ namespace Zenvador.NormeTia.Core.Services
         /// </summary>
         public static async System.Threading.Tasks.Task ProcessOldDatabaseAsync()
         {
-            if (ts == null)
+            if (fileHelper == null)
             {
-                ts = IoC.Container.Resolve<IFileHelperService>();
+                fileHelper = IoC.Container.Resolve<IFileHelperService>();
             }
             //Clean up older databases
-            var path = ts.GetLocalFilePath("localdb.db3");
-            if (ts.FileExists(path))
+            var path = fileHelper.GetLocalFilePath("localdb.db3");
+            if (fileHelper.FileExists(path))
             {
                 var status = await OldDatabase.GetAllDownloadStatusEntityAsync();
 
@@ -47,42 +47,42 @@ namespace Zenvador.NormeTia.Core.Services
                 //Keep what we can, then close the old database's connection and delete it
                 await OldDatabase.CloseConnectionAsync();
                 oldDatabase = null;
-                ts.DeleteFile(path);
+                fileHelper.DeleteFile(path);
             }
-            path = ts.GetLocalFilePath("localdb_V2_2.db3");
+            path = fileHelper.GetLocalFilePath("localdb_V2_2.db3");
             //Cleanup Database
-            if (ts.FileExists(path))
+            if (fileHelper.FileExists(path))
             {
-                ts.DeleteFile(path);
+                fileHelper.DeleteFile(path);
             }
            
             //Database v2
-            path = ts.GetLocalFilePath("localdb_V2.db3");
+            path = fileHelper.GetLocalFilePath("localdb_V2.db3");
             //Cleanup Database
-            if (ts.FileExists(path))
+            if (fileHelper.FileExists(path))
             {
-                ts.DeleteFile(path);
+                fileHelper.DeleteFile(path);
             }
             //Database v2.1
-            path = ts.GetLocalFilePath("localdb_V2_1.db3");
+            path = fileHelper.GetLocalFilePath("localdb_V2_1.db3");
             //Cleanup Database
-            if (ts.FileExists(path))
+            if (fileHelper.FileExists(path))
             {
-                ts.DeleteFile(path);
+                fileHelper.DeleteFile(path);
             }
             //Database v3.1
-            path = ts.GetLocalFilePath("localdb_V3_1.db3");
+            path = fileHelper.GetLocalFilePath("localdb_V3_1.db3");
             //Cleanup Database
-            if (ts.FileExists(path))
+            if (fileHelper.FileExists(path))
             {
-                ts.DeleteFile(path);
+                fileHelper.DeleteFile(path);
             }
             //Database v3.2
-            path = ts.GetLocalFilePath("localdb_V3_2.db3");
+            path = fileHelper.GetLocalFilePath("localdb_V3_2.db3");
             //Cleanup Database
-            if (ts.FileExists(path))
+            if (fileHelper.FileExists(path))
             {
-                ts.DeleteFile(path);
+                fileHelper.DeleteFile(path);
             }
 
 
@@ -100,12 +100,12 @@ namespace Zenvador.NormeTia.Core.Services
             {
                 if (database == null)
                 {
-                    if (ts == null)
+                    if (fileHelper == null)
                     {
-                        ts = IoC.Container.Resolve<IFileHelperService>();
+                        fileHelper = IoC.Container.Resolve<IFileHelperService>();
                     }
-                    var path = ts.GetLocalFilePath("localdb_V5_1.db3");
-                    ts.CopyDatabaseIfNotExists(path, "localdb_V5_1.db3");
+                    var path = fileHelper.GetLocalFilePath("localdb_V5_1.db3");
+                    fileHelper.CopyDatabaseIfNotExists(path, "localdb_V5_1.db3");
                     database = new LocalDataStore(path);
                 }
                 return database;
@@ -134,12 +134,12 @@ namespace Zenvador.NormeTia.Core.Services
             {
                 if (userDatabase == null)
                 {
-                    if (ts == null)
+                    if (fileHelper == null)
                     {
-                        ts = IoC.Container.Resolve<IFileHelperService>();
+                        fileHelper = IoC.Container.Resolve<IFileHelperService>();
                     }
-                    var path = ts.GetLocalFilePath("userdb.db3");
-                    ts.CopyDatabaseIfNotExists(path, "userdb.db3");
+                    var path = fileHelper.GetLocalFilePath("userdb.db3");
+                    fileHelper.CopyDatabaseIfNotExists(path, "userdb.db3");
                     userDatabase = new UserDataStore(path);
                 }
                 return userDatabase;
