@@ -73,78 +73,78 @@ namespace Zenvador.NormeTia.Core.Services
                     // time.
                     if (await _Client.PostUserCommentData(userCommentDataToSend, cts))
                     {
-                        foreach (var rows in data)
+                        foreach (var row in data)
                         {
-                            rows.Processsed = true;
-                            rows.Status = "Uploaded";
-                            await AppService.UserDatabase.DeleteUserCommentEntityAsync(rows);
+                            row.Processsed = true;
+                            row.Status = "Uploaded";
+                            await AppService.UserDatabase.DeleteUserCommentEntityAsync(row);
                         }
                         hasData = true;
                     }
                 }
 
-                List<TrailUserCommentEntity> dataT = new List<TrailUserCommentEntity>();
+                List<TrailUserCommentEntity> trailComments = new List<TrailUserCommentEntity>();
 
-                dataT = await AppService.UserDatabase.GetAllTrailUserCommentEntityByProcessedStatusAsync(false);
-                if (dataT != null && dataT.Count > 0)
+                trailComments = await AppService.UserDatabase.GetAllTrailUserCommentEntityByProcessedStatusAsync(false);
+                if (trailComments != null && trailComments.Count > 0)
                 {
                     var trailuserCommentDataToSend = new SyncTrailUserCommentData();
-                    trailuserCommentDataToSend.SyncData = dataT;
+                    trailuserCommentDataToSend.SyncData = trailComments;
                     if (await _Client.PostTrailUserCommentData(trailuserCommentDataToSend, cts))
                     {
-                        foreach (var rows in dataT)
+                        foreach (var row in trailComments)
                         {
-                            rows.Processsed = true;
-                            rows.Status = "Uploaded";
-                            await AppService.UserDatabase.DeleteTrailUserCommentEntityAsync(rows);
+                            row.Processsed = true;
+                            row.Status = "Uploaded";
+                            await AppService.UserDatabase.DeleteTrailUserCommentEntityAsync(row);
                         }
                         hasData = true;
                     }
                 }
 
-                List<UserGeofenceEventEntity> d = new List<UserGeofenceEventEntity>();
+                List<UserGeofenceEventEntity> geofenceEvents = new List<UserGeofenceEventEntity>();
 
-                d = await AppService.UserDatabase.GetAllUserGeofenceEventEntityByProcessedStatusAsync(false);
-                if (d != null && d.Count > 0)
+                geofenceEvents = await AppService.UserDatabase.GetAllUserGeofenceEventEntityByProcessedStatusAsync(false);
+                if (geofenceEvents != null && geofenceEvents.Count > 0)
                 {
                     // Geofence and usage events go up in chunks of 25. A chunk the server rejects
                     // keeps its rows unprocessed for the next sync, and later chunks are still
                     // sent.
-                    IEnumerable<List<UserGeofenceEventEntity>> lstRows = splitList(d.ToList(), 25);
+                    IEnumerable<List<UserGeofenceEventEntity>> lstRows = splitList(geofenceEvents.ToList(), 25);
                     foreach (var chunkRow in lstRows)
                     {
                         var dataToSend = new SyncUserGeofenceEventData();
                         dataToSend.SyncData = chunkRow;
                         if (await _Client.PostUserGeofenceEventData(dataToSend, cts))
                         {
-                            foreach (var rows in chunkRow)
+                            foreach (var row in chunkRow)
                             {
-                                rows.Processsed = true;
-                                rows.Status = "Uploaded";
-                                await AppService.UserDatabase.DeleteUserGeofenceEventEntityAsync(rows);
+                                row.Processsed = true;
+                                row.Status = "Uploaded";
+                                await AppService.UserDatabase.DeleteUserGeofenceEventEntityAsync(row);
                             }
                             hasData = true;
                         }
                     }
                 }
 
-                List<UserEventEntity> dE = new List<UserEventEntity>();
+                List<UserEventEntity> userEvents = new List<UserEventEntity>();
 
-                dE = await AppService.UserDatabase.GetAllUserEventEntityByProcessedStatusAsync(false);
-                if (dE != null && dE.Count > 0)
+                userEvents = await AppService.UserDatabase.GetAllUserEventEntityByProcessedStatusAsync(false);
+                if (userEvents != null && userEvents.Count > 0)
                 {
-                    IEnumerable<List<UserEventEntity>> lstRows = splitList(dE.ToList(), 25);
+                    IEnumerable<List<UserEventEntity>> lstRows = splitList(userEvents.ToList(), 25);
                     foreach (var chunkRow in lstRows)
                     {
                         var dataToSend = new SyncUserEventData();
                         dataToSend.SyncData = chunkRow;
                         if (await _Client.PostUserEventData(dataToSend, cts))
                         {
-                            foreach (var rows in chunkRow)
+                            foreach (var row in chunkRow)
                             {
-                                rows.Processsed = true;
-                                rows.Status = "Uploaded";
-                                await AppService.UserDatabase.DeleteUserEventEntityAsync(rows);
+                                row.Processsed = true;
+                                row.Status = "Uploaded";
+                                await AppService.UserDatabase.DeleteUserEventEntityAsync(row);
                             }
                             hasData = true;
                         }
@@ -175,11 +175,11 @@ namespace Zenvador.NormeTia.Core.Services
         /// than zero, because with zero the index never advances. Ranges are produced lazily, one
         /// per iteration.
         /// </summary>
-        public static IEnumerable<List<T>> splitList<T>(List<T> locations, int nSize = 30)
+        public static IEnumerable<List<T>> splitList<T>(List<T> items, int nSize = 30)
         {
-            for (int i = 0; i < locations.Count; i += nSize)
+            for (int i = 0; i < items.Count; i += nSize)
             {
-                yield return locations.GetRange(i, Math.Min(nSize, locations.Count - i));
+                yield return items.GetRange(i, Math.Min(nSize, items.Count - i));
             }
         }
 
@@ -326,11 +326,11 @@ namespace Zenvador.NormeTia.Core.Services
                         }
                         // Nothing has been downloaded for this table yet, so this first message
                         // always shows 0%.
-                        var message2 = $"Downloading {tableMessage} {(totalTableRecordsDownloaded / h.ChangeCount) * 100}%  ";
+                        var startMessage = $"Downloading {tableMessage} {(totalTableRecordsDownloaded / h.ChangeCount) * 100}%  ";
 
                         if (SyncEvent != null)
                         {
-                            SyncEvent(this, new SyncEventArgs(message2, IsConnected: ConnectionService.IsConnected(), ConnectionService.GetConnectionTypes()));
+                            SyncEvent(this, new SyncEventArgs(startMessage, IsConnected: ConnectionService.IsConnected(), ConnectionService.GetConnectionTypes()));
                         }
                         // At most one sync record may exist per table name, because
                         // SingleOrDefault throws on duplicates.
