@@ -61,9 +61,7 @@ namespace Zenvador.NormeTia.Core.Services
             bool hasData = false;
             try
             {
-                List<UserCommentEntity> data = new List<UserCommentEntity>();
-
-                data = await AppService.UserDatabase.GetAllUserCommentEntityByProcessedStatusAsync(false);
+                List<UserCommentEntity> data = await AppService.UserDatabase.GetAllUserCommentEntityByProcessedStatusAsync(false);
                 if (data != null && data.Count > 0)
                 {
                     var userCommentDataToSend = new SyncUserCommentData();
@@ -83,9 +81,7 @@ namespace Zenvador.NormeTia.Core.Services
                     }
                 }
 
-                List<TrailUserCommentEntity> trailComments = new List<TrailUserCommentEntity>();
-
-                trailComments = await AppService.UserDatabase.GetAllTrailUserCommentEntityByProcessedStatusAsync(false);
+                List<TrailUserCommentEntity> trailComments = await AppService.UserDatabase.GetAllTrailUserCommentEntityByProcessedStatusAsync(false);
                 if (trailComments != null && trailComments.Count > 0)
                 {
                     var trailuserCommentDataToSend = new SyncTrailUserCommentData();
@@ -102,9 +98,7 @@ namespace Zenvador.NormeTia.Core.Services
                     }
                 }
 
-                List<UserGeofenceEventEntity> geofenceEvents = new List<UserGeofenceEventEntity>();
-
-                geofenceEvents = await AppService.UserDatabase.GetAllUserGeofenceEventEntityByProcessedStatusAsync(false);
+                List<UserGeofenceEventEntity> geofenceEvents = await AppService.UserDatabase.GetAllUserGeofenceEventEntityByProcessedStatusAsync(false);
                 if (geofenceEvents != null && geofenceEvents.Count > 0)
                 {
                     // Geofence and usage events go up in chunks of 25. A chunk the server rejects
@@ -128,9 +122,7 @@ namespace Zenvador.NormeTia.Core.Services
                     }
                 }
 
-                List<UserEventEntity> userEvents = new List<UserEventEntity>();
-
-                userEvents = await AppService.UserDatabase.GetAllUserEventEntityByProcessedStatusAsync(false);
+                List<UserEventEntity> userEvents = await AppService.UserDatabase.GetAllUserEventEntityByProcessedStatusAsync(false);
                 if (userEvents != null && userEvents.Count > 0)
                 {
                     IEnumerable<List<UserEventEntity>> lstRows = splitList(userEvents.ToList(), 25);
@@ -192,7 +184,7 @@ namespace Zenvador.NormeTia.Core.Services
                 {
                     SyncEvent(this, new SyncEventArgs("Downloading Updates", IsConnected: ((Connectivity.NetworkAccess == NetworkAccess.Internet)), Connectivity.ConnectionProfiles));
                 }
-                String[] Tables = new String[] { };
+                String[] Tables;
 
                 // A comments-only sync requests just the trail comment table. Only tables listed
                 // here are paged below and stamped at the end.
@@ -284,7 +276,7 @@ namespace Zenvador.NormeTia.Core.Services
                     {
                         foundData = true;
                         int totalTableRecordsDownloaded = 0;
-                        String tableMessage = "";
+                        String tableMessage;
                         switch (h.TableName)
                         {
                             case "POIEntity":
