@@ -138,8 +138,7 @@ namespace Zenvador.NormeTia.Core.Services
         }
         public async Task<List<LocalTrackEntity>> GetTrackPolylinesAsync()
         {
-            var items = await AppService.Database.GetAllLocalTrackEntityAsync();
-            return items;
+            return await AppService.Database.GetAllLocalTrackEntityAsync();
         }
         /// <summary>
         /// Builds the same list as GetTrackPolylines but lets exceptions propagate instead of
@@ -152,13 +151,9 @@ namespace Zenvador.NormeTia.Core.Services
             if (this.TrackItems.Count > 0)
                 return this.TrackItems;
 
-            var dtStart = DateTime.Now;
             var items = await AppService.Database.GetAllLocalTrackEntityAsync();
-            var dtEnd = DateTime.Now;
             foreach (var item in items)
             {
-                var polyline = new Polyline();
-
                 var trackItem = new TrackItem
                 {
                     Locations = GoogleMapsPolylineConverter.Decode(item.EncodedPath),
@@ -195,7 +190,7 @@ namespace Zenvador.NormeTia.Core.Services
 
                 // Tag holds the section PkId so a clicked polyline can be mapped back to its
                 // TrackItem via GetTrackSectionByTrackItemId.
-                polyline = GoogleMapsPolylineConverter.ConvertLocationsToPolyline(trackItem.Locations);
+                var polyline = GoogleMapsPolylineConverter.ConvertLocationsToPolyline(trackItem.Locations);
                 polyline.IsClickable = true;
                 polyline.Tag = item.PkId;
 
@@ -215,7 +210,7 @@ namespace Zenvador.NormeTia.Core.Services
 
             // Hazard-zone sections are removed before grouping, so distances cover only non-hazard
             // sections; the second HazardZone filter has no further effect.
-            var items = this.TrackItems.Where(x => x.HazardZone == false).GroupBy(r => r.WalkId).Select(
+            return this.TrackItems.Where(x => x.HazardZone == false).GroupBy(r => r.WalkId).Select(
                 g => new TrackListItem
                 {
                     HazardZone = g.First().HazardZone,
@@ -228,7 +223,6 @@ namespace Zenvador.NormeTia.Core.Services
                     PkId = g.First().PkId
                 }
                 ).Where(x => x.HazardZone == false).ToList();
-            return items;
         }
         public async Task<List<TrackListItem>> GetTrackSections_iOS()
         {
@@ -237,7 +231,7 @@ namespace Zenvador.NormeTia.Core.Services
 
             // Unlike GetTrackSections, hazard-zone sections are included here, and HazardZone is
             // left at its default.
-            var items = this.TrackItems.GroupBy(r => r.WalkId).Select(
+            return this.TrackItems.GroupBy(r => r.WalkId).Select(
                 g => new TrackListItem
                 {
                     TrackName = g.Key,
@@ -249,7 +243,6 @@ namespace Zenvador.NormeTia.Core.Services
                     PkId = g.First().PkId
                 }
                 ).ToList();
-            return items;
         }
         public List<MapListItem> GetMapTypes()
         {
@@ -370,13 +363,9 @@ namespace Zenvador.NormeTia.Core.Services
                 // shared cache.
                 if (TrackItems.Count > 0) return TrackItems;
 
-                var dtStart = DateTime.Now;
                 var items = await AppService.Database.GetAllLocalTrackEntityAsync();
-                var dtEnd = (DateTime.Now);
                 foreach (var item in items)
                 {
-                    var polyline = new Polyline();
-
                     var trackItem = new TrackItem
                     {
                         Locations = GoogleMapsPolylineConverter.Decode(item.EncodedPath),
@@ -411,7 +400,7 @@ namespace Zenvador.NormeTia.Core.Services
                         PDFItems = item.PDFItems
                     };
 
-                    polyline = GoogleMapsPolylineConverter.ConvertLocationsToPolyline(trackItem.Locations);
+                    var polyline = GoogleMapsPolylineConverter.ConvertLocationsToPolyline(trackItem.Locations);
                     polyline.IsClickable = true;
                     polyline.Tag = item.PkId;
 
@@ -438,8 +427,7 @@ namespace Zenvador.NormeTia.Core.Services
                 return new List<TrackItem>();
             // All sections sharing the clicked section's WalkId, ordered along the trail by
             // starting kilometre.
-            var items = this.TrackItems.Where(t => t.WalkId == ti.WalkId).OrderBy(t => t.FromKm).ToList();
-            return items;
+            return this.TrackItems.Where(t => t.WalkId == ti.WalkId).OrderBy(t => t.FromKm).ToList();
         }
         public async Task<TrackItem> GetTrackSectionByTrackName(string name)
         {
