@@ -13,7 +13,7 @@ namespace Zenvador.NormeTia.Core
             global::NormeTia.Core.Skia.Helpers.SkiaHelper.Initialize(((float)(global::Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Density)));
             global::Xamarin.Forms.Application application = global::Xamarin.Forms.Application.Current;
             global::Xamarin.Forms.MasterDetailPage rootPage = new global::Xamarin.Forms.MasterDetailPage();
-            ((global::Xamarin.Forms.VisualElement)(rootPage)).BackgroundColor = global::Xamarin.Forms.Color.FromHex("2f443e");
+            rootPage.BackgroundColor = global::Xamarin.Forms.Color.FromHex("2f443e");
             // MasterDetailPage throws if the master page has no Title, so the menu glyph serves as
             // its required title.
             rootPage.Master = new global::Zenvador.NormeTia.Core.Views.MainPage() {
@@ -26,7 +26,7 @@ namespace Zenvador.NormeTia.Core
             // The same hex colour is set on the root page, the map page and the bar so they match.
             navigationPage.BarBackgroundColor = global::Xamarin.Forms.Color.FromHex("2f443e");
             navigationPage.Title = "NormeTia";
-            ((global::Xamarin.Forms.VisualElement)(navigationPage)).BackgroundColor = global::Xamarin.Forms.Color.FromHex("2f443e");
+            navigationPage.BackgroundColor = global::Xamarin.Forms.Color.FromHex("2f443e");
             navigationPage.BarTextColor = global::Xamarin.Forms.Color.FromHex("ffffff");
             rootPage.Detail = navigationPage;
             // MainPage is assigned only after both Master and Detail are set.

@@ -225,8 +225,8 @@ namespace Zenvador.NormeTia.Core.Services
                     {
                         r = new SyncRequestTable
                         {
-                            FirstRequestDate = (DateTimeOffset)DateTime.UtcNow.AddYears(-10),
-                            LastRequestDate = (DateTimeOffset)DateTime.UtcNow.AddYears(-10),
+                            FirstRequestDate = DateTime.UtcNow.AddYears(-10),
+                            LastRequestDate = DateTime.UtcNow.AddYears(-10),
                             TableName = table
                         };
                     }
