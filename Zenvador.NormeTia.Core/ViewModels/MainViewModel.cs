@@ -179,6 +179,6 @@ namespace Zenvador.NormeTia.Core.ViewModels
         /// <summary>
         /// The season text is fixed; only the version number comes from the installed build.
         /// </summary>
-        public string subTitle { get => "2021/2022 Season - V " + VersionTracking.CurrentVersion; }
+        public string SubTitle { get => "2021/2022 Season - V " + VersionTracking.CurrentVersion; }
     }
 }

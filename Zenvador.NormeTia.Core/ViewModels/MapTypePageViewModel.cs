@@ -41,7 +41,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
             // SetProperty.
             Items = _trailService.GetMapTypes();
         }
-        public void distroy()
+        public void Destroy()
         {
             Items = null;
             _Items = null;

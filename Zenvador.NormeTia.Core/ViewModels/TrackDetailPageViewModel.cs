@@ -47,7 +47,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
         }
 
         private ViewModel _viewModel;
-        public ViewModel viewModel
+        public ViewModel ViewModel
         {
             get { return _viewModel; }
             set { SetProperty(ref _viewModel, value); }
@@ -218,7 +218,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
                 }
                 // The title shows the walk id and the summed section lengths, e.g. "12 - 23.4Km".
                 TrackName = TrackItems.First().WalkId + " - " + trackLength.ToString() + "Km";
-                viewModel = new ViewModel(Data);
+                ViewModel = new ViewModel(Data);
                 // Uses the last style chosen on the map type page, or Google street view when none
                 // was ever saved.
                 if (Application.Current.Properties.ContainsKey("Map_LastTileCode"))

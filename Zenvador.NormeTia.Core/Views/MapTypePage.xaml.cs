@@ -20,7 +20,7 @@ namespace Zenvador.NormeTia.Core.Views
         protected override void OnDisappearing()
         {
             // The view model is torn down before the base handler runs.
-            viewModel.distroy();
+            viewModel.Destroy();
             base.OnDisappearing();
         }
 

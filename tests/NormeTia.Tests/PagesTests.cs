@@ -73,9 +73,9 @@ namespace NormeTia.Tests
             Assert.Contains("- Te Paki Stream to Hukatere | Km 20.9 to 58.5   -   37.6 Total Km | Walking track\n  - Hukatere to", detail);
             Assert.Contains("file=file:///android_asset/Files/Northland-trail-notes.pdf", detail);
             var vm = (TrackDetailPageViewModel)Nav.CurrentPage.BindingContext;
-            Assert.Equal(vm.TrackItems.SelectMany(t => t.Locations.Select(l => l.Elevation)), vm.viewModel.Data.Select(p => p.Elevation));
+            Assert.Equal(vm.TrackItems.SelectMany(t => t.Locations.Select(l => l.Elevation)), vm.ViewModel.Data.Select(p => p.Elevation));
             var (first, second) = (vm.TrackItems[0].Locations[0], vm.TrackItems[0].Locations[1]);
-            Assert.Equal(20.9 + Haversine.Calculate(first.Lat, first.Lng, second.Lat, second.Lng), vm.viewModel.Data[1].KM, 9);
+            Assert.Equal(20.9 + Haversine.Calculate(first.Lat, first.Lng, second.Lat, second.Lng), vm.ViewModel.Data[1].KM, 9);
             Assert.Equal(2, One<Map>().Polylines.Count);
             Assert.Equal(Constants.EntityType.Track, One<CommentControl>().EntityType);
 
