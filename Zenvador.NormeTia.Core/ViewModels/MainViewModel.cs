@@ -36,32 +36,32 @@ namespace Zenvador.NormeTia.Core.ViewModels
                 var nav = mainpage.Detail as NavigationPage;
                 // The argument must be an integer string; int.Parse throws on null or non-numeric
                 // text, and the exception escapes into the messaging callback.
-                TrackStatusDetailPage MainPage = new TrackStatusDetailPage(int.Parse(arg));
-                nav.PushAsync(MainPage);
+                TrackStatusDetailPage detailPage = new TrackStatusDetailPage(int.Parse(arg));
+                nav.PushAsync(detailPage);
             });
 
             MessagingCenter.Subscribe<TrackListItem, string>(this, "page", (s, arg) =>
             {
                 var mainpage = Application.Current.MainPage as MasterDetailPage;
                 var nav = mainpage.Detail as NavigationPage;
-                TrackDetailPage MainPage = new TrackDetailPage(int.Parse(arg));
-                nav.PushAsync(MainPage);
+                TrackDetailPage detailPage = new TrackDetailPage(int.Parse(arg));
+                nav.PushAsync(detailPage);
             });
 
             MessagingCenter.Subscribe<TrackDetailPageViewModel.PDFItem, string>(this, "page", (s, arg) =>
             {
                 var mainpage = Application.Current.MainPage as MasterDetailPage;
                 var nav = mainpage.Detail as NavigationPage;
-                TrailNotesDetailPage MainPage = new TrailNotesDetailPage(arg);
-                nav.PushAsync(MainPage);
+                TrailNotesDetailPage detailPage = new TrailNotesDetailPage(arg);
+                nav.PushAsync(detailPage);
             });
 
             MessagingCenter.Subscribe<LibraryListItem, string>(this, "page", (s, arg) =>
             {
                 var mainpage = Application.Current.MainPage as MasterDetailPage;
                 var nav = mainpage.Detail as NavigationPage;
-                TrailNotesDetailPage MainPage = new TrailNotesDetailPage(arg);
-                nav.PushAsync(MainPage);
+                TrailNotesDetailPage detailPage = new TrailNotesDetailPage(arg);
+                nav.PushAsync(detailPage);
             });
 
             MessagingCenter.Subscribe<TrailNoteItem, string>(this, "page", (s, arg) =>
@@ -72,8 +72,8 @@ namespace Zenvador.NormeTia.Core.ViewModels
                 {
                 var mainpage = Application.Current.MainPage as MasterDetailPage;
                 var nav = mainpage.Detail as NavigationPage;
-                TrailNotesDetailPage MainPage = new TrailNotesDetailPage(arg);
-                nav.PushAsync(MainPage);
+                TrailNotesDetailPage detailPage = new TrailNotesDetailPage(arg);
+                nav.PushAsync(detailPage);
                 }
             });
 

@@ -20,16 +20,16 @@ namespace Zenvador.NormeTia.Core.ViewModels
             // Each call builds a fresh list and the Where is deferred, so every enumeration of
             // these properties yields new items; isLoading changes made through one enumeration
             // are not seen by the next.
-            Notes_NI = GetNorthIslandNotes().Where(n => n.Island == 0);
-            Notes_SI = GetNorthIslandNotes().Where(n => n.Island == 1);
+            Notes_NI = GetTrailNotes().Where(n => n.Island == 0);
+            Notes_SI = GetTrailNotes().Where(n => n.Island == 1);
 
         }
 
         /// <summary>
-        /// Despite the name, returns the notes for both islands; Island 0 goes to Notes_NI and 1 to
+        /// Returns the notes for both islands; Island 0 goes to Notes_NI and 1 to
         /// Notes_SI, any other value to neither.
         /// </summary>
-        public List<TrailNoteItem> GetNorthIslandNotes()
+        public List<TrailNoteItem> GetTrailNotes()
         {
             return new List<TrailNoteItem>
             {

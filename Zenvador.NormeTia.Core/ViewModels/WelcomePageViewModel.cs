@@ -50,7 +50,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
             NavigationCommandSkipEnabled = false;
             // Subscribed in the constructor so that progress and errors from every later
             // SyncAllData call reach the screen.
-            _SyncService.SyncEvent += _SyncService_NumberReached;
+            _SyncService.SyncEvent += _SyncService_SyncEvent;
             NavigationCommandEnabled = false;
             MainMessageText = "Downloading Updates";
 
@@ -60,7 +60,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
         /// On error, the message depends on whether the failure was the connection; otherwise the
         /// event's own message is shown as progress.
         /// </summary>
-        private void _SyncService_NumberReached(object sender, SyncEventArgs e)
+        private void _SyncService_SyncEvent(object sender, SyncEventArgs e)
         {
             if (e.HasError)
             {
