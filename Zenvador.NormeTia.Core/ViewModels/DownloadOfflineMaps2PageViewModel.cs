@@ -43,20 +43,20 @@ namespace Zenvador.NormeTia.Core.ViewModels
 
             // PkId is copied into both FileId and PkId, so the two always hold the same value
             // here.
-            var list = items.Select(pro => new OfflineDownloadItem2
+            var list = items.Select(download => new OfflineDownloadItem2
             {
-                FileId = pro.PkId,
-                URL = pro.URL,
-                FileName = pro.FileName,
-                FileDescription = pro.FileDescription,
-                FileSize = pro.FileSize,
-                PkId = pro.PkId,
-                ItemSubType = pro.ItemSubType,
-                ItemType = pro.ItemType,
-                DisplayOrder = pro.DisplayOrder,
-                PercentDone = localFiles.Where(f => f.PkId == pro.PkId).Select(f => f.PercentDownload).FirstOrDefault(),
-                DownloadStatus = localFiles.Where(f => f.PkId == pro.PkId).Select(f => f.Status).FirstOrDefault() ?? "Not Downloaded",
-                DownloadedLength = localFiles.Where(f => f.PkId == pro.PkId).Select(f => f.DownloadedLength).FirstOrDefault()
+                FileId = download.PkId,
+                URL = download.URL,
+                FileName = download.FileName,
+                FileDescription = download.FileDescription,
+                FileSize = download.FileSize,
+                PkId = download.PkId,
+                ItemSubType = download.ItemSubType,
+                ItemType = download.ItemType,
+                DisplayOrder = download.DisplayOrder,
+                PercentDone = localFiles.Where(f => f.PkId == download.PkId).Select(f => f.PercentDownload).FirstOrDefault(),
+                DownloadStatus = localFiles.Where(f => f.PkId == download.PkId).Select(f => f.Status).FirstOrDefault() ?? "Not Downloaded",
+                DownloadedLength = localFiles.Where(f => f.PkId == download.PkId).Select(f => f.DownloadedLength).FirstOrDefault()
             });
 
             // Assigning a new list raises the change notification; adding to the old list would

@@ -382,8 +382,8 @@ namespace Zenvador.NormeTia.Core.ViewModels
         internal async void PinClicked(object sender, PinClickedEventArgs e)
         {
             var pinTag = (PinTag)e.Pin.Tag;
-            var pOIEntities = await _TrailService.GetPOIEntityItemsAsync();
-            var poi = pOIEntities.Where(p => p.PkId == pinTag.PkId).FirstOrDefault();
+            var poiEntities = await _TrailService.GetPOIEntityItemsAsync();
+            var poi = poiEntities.Where(p => p.PkId == pinTag.PkId).FirstOrDefault();
 
             if (poi != null)
             {

@@ -124,7 +124,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
         /// <summary>
         /// One store instance serves both loading and saving.
         /// </summary>
-        AppSettingsStore tt = new AppSettingsStore();
+        AppSettingsStore appSettings = new AppSettingsStore();
 
 
         /// <summary>
@@ -179,18 +179,18 @@ namespace Zenvador.NormeTia.Core.ViewModels
             MapTypes.Add("NZ Aerial (online only)");
             this.MapTypes = MapTypes;
 
-            ShowKmMarker = tt.ShowKmMarker;
-            ShowHutMarker = tt.ShowHutMarker;
-            ShowWaterMarker = tt.ShowWaterMarker;
-            ShowCampsiteMarker = tt.ShowCampsiteMarker;
-            ShowHolidayParkMarker = tt.ShowHolidayParkMarker;
+            ShowKmMarker = appSettings.ShowKmMarker;
+            ShowHutMarker = appSettings.ShowHutMarker;
+            ShowWaterMarker = appSettings.ShowWaterMarker;
+            ShowCampsiteMarker = appSettings.ShowCampsiteMarker;
+            ShowHolidayParkMarker = appSettings.ShowHolidayParkMarker;
             // PathSize is the picker's index, so entry "1" stands for width 1.
-            PathSize = tt.PathSize - 1;
-            MapType = tt.MapType;
-            PathColorHex = tt.PathColorHex;
+            PathSize = appSettings.PathSize - 1;
+            MapType = appSettings.MapType;
+            PathColorHex = appSettings.PathColorHex;
             PathBoxColor = Color.FromHex(PathColorHex);
-            PathColorPickerPosition = tt.PathColorPosition;
-            PathColorOverride = tt.PathColorOverride;
+            PathColorPickerPosition = appSettings.PathColorPosition;
+            PathColorOverride = appSettings.PathColorOverride;
         }
 
         /// <summary>
@@ -199,16 +199,16 @@ namespace Zenvador.NormeTia.Core.ViewModels
         /// </summary>
         internal void Save()
         {
-            tt.ShowKmMarker = ShowKmMarker;
-            tt.ShowHutMarker = ShowHutMarker;
-            tt.ShowWaterMarker = ShowWaterMarker;
-            tt.ShowCampsiteMarker = ShowCampsiteMarker;
-            tt.ShowHolidayParkMarker = ShowHolidayParkMarker;
-            tt.PathSize = PathSize + 1;
-            tt.MapType = MapType;
-            tt.PathColorHex = PathColorHex;
-            tt.PathColorPosition = PathColorPickerPosition;
-            tt.PathColorOverride = PathColorOverride;
+            appSettings.ShowKmMarker = ShowKmMarker;
+            appSettings.ShowHutMarker = ShowHutMarker;
+            appSettings.ShowWaterMarker = ShowWaterMarker;
+            appSettings.ShowCampsiteMarker = ShowCampsiteMarker;
+            appSettings.ShowHolidayParkMarker = ShowHolidayParkMarker;
+            appSettings.PathSize = PathSize + 1;
+            appSettings.MapType = MapType;
+            appSettings.PathColorHex = PathColorHex;
+            appSettings.PathColorPosition = PathColorPickerPosition;
+            appSettings.PathColorOverride = PathColorOverride;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -46,7 +46,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
         {
             try
             {
-                var UserEventEntity = new UserEventEntity()
+                var userEvent = new UserEventEntity()
                 {
                     CreatedAt = DateTime.UtcNow,
                     EventAt = DateTime.UtcNow,
@@ -58,16 +58,16 @@ namespace Zenvador.NormeTia.Core.ViewModels
                 };
                 // The user id and location are assigned after the initializer so a missing trail
                 // service leaves only the location unset.
-                UserEventEntity.U_Id = appSettings.U_ID;//save
+                userEvent.U_Id = appSettings.U_ID;//save
                 if (_trailService != null)
                 {
                     // Waits synchronously for the location string; false is passed straight to the
                     // service.
-                    UserEventEntity.L_Loc = Task.Run(async () => await _trailService.GetLocString(false)).GetAwaiter().GetResult();// save
+                    userEvent.L_Loc = Task.Run(async () => await _trailService.GetLocString(false)).GetAwaiter().GetResult();// save
                 }
                 // Blocks until the event is saved; any failure lands in the outer catch and the
                 // browser is never opened.
-                Task.Run(async () => await AppService.UserDatabase.SaveUserEventEntityAsync(UserEventEntity, true)).Wait();
+                Task.Run(async () => await AppService.UserDatabase.SaveUserEventEntityAsync(userEvent, true)).Wait();
                 string uri = "https://www.teararoa.org.nz/before-you-go/trail-registration/";
                 // On Android the browser is opened on a worker thread and waited for; other
                 // platforms open it on the main thread.
