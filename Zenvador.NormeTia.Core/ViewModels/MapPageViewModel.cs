@@ -65,7 +65,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
             POIItems = new List<PinDescription>();
             PinsAdded = new Dictionary<int, int>();
             Polylines = new ObservableCollection<Polyline>();
-            _TrailService = IoC.Container.Resolve<ITrailService>() as ITrailService;
+            _TrailService = IoC.Container.Resolve<ITrailService>();
 
             // SettingsPage sends "show" after markers are changed. This reapplies pin visibility
             // to the existing pins without reloading them.

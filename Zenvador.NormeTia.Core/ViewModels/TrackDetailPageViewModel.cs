@@ -160,7 +160,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
                         {
                             PDFItems.Add(new PDFItem
                             {
-                                FileName = item.ToString(),
+                                FileName = item,
                                 Name = item.Replace('-', ' ').Replace(".pdf", "") + " PDF"
                             });
                         }
@@ -169,7 +169,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
                     {
                         PDFItems.Add(new PDFItem
                         {
-                            FileName = TrackItems[0].PDFItems.ToString(),
+                            FileName = TrackItems[0].PDFItems,
                             Name = TrackItems[0].PDFItems.Replace('-', ' ').Replace(".pdf", "") + " PDF"
                         });
                     }
