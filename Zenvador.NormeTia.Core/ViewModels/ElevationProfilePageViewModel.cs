@@ -71,8 +71,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
             double prevLat = 0;
             double prevLng = 0;
             double kmTotal = 0;
-            decimal decTotal;
-            decTotal = 0;
+            decimal decTotal = 0;
             // Segments are walked in TrackOrder so the distances grow along the trail; hazard
             // segments and zero-length segments (FromKm equal to ToKm) are skipped.
             foreach (var item in list.OrderBy(o => o.TrackOrder))

@@ -360,7 +360,6 @@ namespace Zenvador.NormeTia.Core.ViewModels
 
         public ViewModel(List<ElevationPoint> points)
         {
-            Data = new List<ElevationPoint>();
             Data = points;
         }
     }
