@@ -65,7 +65,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
             POIItems = new List<PinDescription>();
             PinsAdded = new Dictionary<int, int>();
             Polylines = new ObservableCollection<Polyline>();
-            _TrailService = IoC.Container.Resolve<ITrailService>() as ITrailService;
+            _TrailService = IoC.Container.Resolve<ITrailService>();
 
             // SettingsPage sends "show" after markers are changed. This reapplies pin visibility
             // to the existing pins without reloading them.
@@ -382,8 +382,8 @@ namespace Zenvador.NormeTia.Core.ViewModels
         internal async void PinClicked(object sender, PinClickedEventArgs e)
         {
             var pinTag = (PinTag)e.Pin.Tag;
-            var pOIEntities = await _TrailService.GetPOIEntityItemsAsync();
-            var poi = pOIEntities.Where(p => p.PkId == pinTag.PkId).FirstOrDefault();
+            var poiEntities = await _TrailService.GetPOIEntityItemsAsync();
+            var poi = poiEntities.Where(p => p.PkId == pinTag.PkId).FirstOrDefault();
 
             if (poi != null)
             {

@@ -47,7 +47,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
         }
 
         private ViewModel _viewModel;
-        public ViewModel viewModel
+        public ViewModel ViewModel
         {
             get { return _viewModel; }
             set { SetProperty(ref _viewModel, value); }
@@ -160,7 +160,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
                         {
                             PDFItems.Add(new PDFItem
                             {
-                                FileName = item.ToString(),
+                                FileName = item,
                                 Name = item.Replace('-', ' ').Replace(".pdf", "") + " PDF"
                             });
                         }
@@ -169,7 +169,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
                     {
                         PDFItems.Add(new PDFItem
                         {
-                            FileName = TrackItems[0].PDFItems.ToString(),
+                            FileName = TrackItems[0].PDFItems,
                             Name = TrackItems[0].PDFItems.Replace('-', ' ').Replace(".pdf", "") + " PDF"
                         });
                     }
@@ -218,7 +218,7 @@ namespace Zenvador.NormeTia.Core.ViewModels
                 }
                 // The title shows the walk id and the summed section lengths, e.g. "12 - 23.4Km".
                 TrackName = TrackItems.First().WalkId + " - " + trackLength.ToString() + "Km";
-                viewModel = new ViewModel(Data);
+                ViewModel = new ViewModel(Data);
                 // Uses the last style chosen on the map type page, or Google street view when none
                 // was ever saved.
                 if (Application.Current.Properties.ContainsKey("Map_LastTileCode"))
@@ -360,7 +360,6 @@ namespace Zenvador.NormeTia.Core.ViewModels
 
         public ViewModel(List<ElevationPoint> points)
         {
-            Data = new List<ElevationPoint>();
             Data = points;
         }
     }
