@@ -5,7 +5,7 @@ namespace Zenvador.NormeTia.Core.Views
 {
     public partial class TrailMaintenanceSurveyPage : ContentPage
     {
-        // The named controls that InitializeComponent (the .3 piece) builds in code.
+        // The named controls that InitializeComponent (TrailMaintenanceSurveyPage.Layout.cs) builds in code.
         private MapHostView map;
         private Image ShowLocationButton;
         private FontImageSource ShowLocationButtonFIS;
