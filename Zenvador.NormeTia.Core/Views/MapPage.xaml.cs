@@ -26,15 +26,15 @@ namespace Zenvador.NormeTia.Core.Views
         private double yHalfPosition;
         private double yFullPosition;
         private double yZeroPosition;
-        private int currentPsotion;
-        private double currentPostionY;
+        private int currentPosition;
+        private double currentPositionY;
         private bool up = false;
         private bool down = false;
         private bool isTurnY = false;
         private double valueY = 0;
         private double y = 0;
         private TileLayer objTile;
-        private bool _NotInit = false;
+        private bool _initialized = false;
 
         public bool NeedsLoading { get; private set; }
         private bool _showTopo { get; set; }
@@ -264,8 +264,8 @@ namespace Zenvador.NormeTia.Core.Views
             }
 
             yZeroPosition = 0;
-            currentPsotion = 1;
-            currentPostionY = yHalfPosition;
+            currentPosition = 1;
+            currentPositionY = yHalfPosition;
             map.Padding = new Thickness(0, 0, 0, 0);
             setElivationLineButton(appSettings.ShowElevationLine);
             SetShowMapLegend(appSettings.ShowMapLegend);
@@ -273,9 +273,9 @@ namespace Zenvador.NormeTia.Core.Views
 
             // Everything in this block runs only on the first appearance; later appearances
             // reapply the settings but do not load tracks or reapply the saved tile type again.
-            if (!_NotInit)
+            if (!_initialized)
             {
-                _NotInit = true;
+                _initialized = true;
                 // An async lambda given to ThreadStart becomes async void, so the thread ends at
                 // the first await and any exception from loading tracks is not observed here.
                 Thread t = new Thread(new ThreadStart(async () =>

@@ -30,8 +30,8 @@ namespace Zenvador.NormeTia.Core.Views
         private double yHalfPosition;
         private double yFullPosition;
         private double yZeroPosition;
-        private int currentPsotion;
-        private double currentPostionY;
+        private int currentPosition;
+        private double currentPositionY;
         private bool up;
         private bool down;
         private bool isTurnY;
@@ -42,7 +42,7 @@ namespace Zenvador.NormeTia.Core.Views
         public bool NeedsLoading { get; private set; }
         private bool _showTopo { get; set; }
         private bool _showLocationStats { get; set; }
-        private bool _NotInit = false;
+        private bool _initialized = false;
         private LatLong _latLong;
         readonly AppSettingsStore appSettings = new AppSettingsStore();
         MapPageViewModel viewModel;
@@ -394,14 +394,14 @@ namespace Zenvador.NormeTia.Core.Views
                     yFullPosition = App.screenHeight - 190;             
             }
             yZeroPosition = 0;
-            currentPsotion = 1;
-            currentPostionY = yHalfPosition;
+            currentPosition = 1;
+            currentPositionY = yHalfPosition;
             base.OnAppearing();
             // Track loading, restoring the tile style and the map UI settings happen only on the
             // first appearance. Later appearances only refresh the location warning.
-            if (_NotInit == false)
+            if (_initialized == false)
             {
-                _NotInit = true;
+                _initialized = true;
                 new System.Threading.Thread(new System.Threading.ThreadStart(async () =>
                 {
                     // Tracks load on a separate thread so that OnAppearing returns without waiting

@@ -27,10 +27,10 @@ namespace Zenvador.NormeTia.Core.Views
         private double yHalfPosition = 0; //Half BottomSheet Y position
         private double yFullPosition = 0; //Full Height BottomSheet Y position
         private double yZeroPosition = 0; //Zero Height BottomSheet Y position
-        //currentPsotion -Shows the info for the current position , 0=closed, 1 = half, 2= full,
-        private int currentPsotion = 0; 
+        //currentPosition -Shows the info for the current position , 0=closed, 1 = half, 2= full,
+        private int currentPosition = 0; 
         //the current position value of the bottom sheet 
-        private double currentPostionY = 0;
+        private double currentPositionY = 0;
         //Pan tuen up
         bool up = false;
         //Pan tuen Down
@@ -42,7 +42,7 @@ namespace Zenvador.NormeTia.Core.Views
         //Orignal Bottom Sheet Y position
         double y = 0;
         private TileLayer objTile;
-        private bool _NotInit;
+        private bool _initialized;
         public bool NeedsLoading { get; private set; }
         private bool _showTopo { get; set; }
         private bool _showLocationStats { get; set; }
@@ -222,7 +222,7 @@ namespace Zenvador.NormeTia.Core.Views
                     // Upper bound 0 keeps the sheet from being dragged below its resting place;
                     // lower bound is -(Height - Height*0.25), so on an 800-high page the sheet can
                     // rise at most 600. The value is computed but the translations below use
-                    // currentPostionY instead.
+                    // currentPositionY instead.
                     double target = Math.Max(Math.Min(0, y + e.TotalY), -Math.Abs(this.Height * .25 - this.Height));
                     //Set the initial y touch position(valueY) to the current e.TotalY at the begining of the torch. 
                     //Monitor the y value change and we dont need to know about the x value
@@ -253,15 +253,15 @@ namespace Zenvador.NormeTia.Core.Views
                         {
                             //Here check the current Y grid position with the Y pan position and see 
                             //if that will go out of screen, if so then translate it to the final destination
-                            //otherwise translate it to pan position. We use 1*(currentPostionY + -1 * e.TotalY) becuase
+                            //otherwise translate it to pan position. We use 1*(currentPositionY + -1 * e.TotalY) becuase
                             //we read it move and get this as possitive while we need the negative value.
-                            if (yFullPosition < currentPostionY + -1 * e.TotalY)
+                            if (yFullPosition < currentPositionY + -1 * e.TotalY)
                             {
                                 bottomSheet.TranslateTo(bottomSheet.X, -yFullPosition, 250);
                             }
                             else
                             {
-                                bottomSheet.TranslateTo(bottomSheet.X, -1 * (currentPostionY + -1 * e.TotalY), 250);
+                                bottomSheet.TranslateTo(bottomSheet.X, -1 * (currentPositionY + -1 * e.TotalY), 250);
                             }
                         }
                         //If the Devise is IOS
@@ -269,9 +269,9 @@ namespace Zenvador.NormeTia.Core.Views
                         {
                             //Here check the current Y grid position with the Y pan position and see 
                             //if that will go out of screen, if so then translate it to the final destination
-                            //otherwise translate it to pan position. We use 1*(currentPostionY + -1 * e.TotalY) becuase
+                            //otherwise translate it to pan position. We use 1*(currentPositionY + -1 * e.TotalY) becuase
                             //we read it move and get this as possitive while we need the negative value.
-                            if (yFullPosition < currentPostionY + -1 * e.TotalY)
+                            if (yFullPosition < currentPositionY + -1 * e.TotalY)
                             {
                                 // iOS uses a 20 ms animation instead of 250 so the sheet keeps up
                                 // with the finger while Running events arrive in quick succession.
@@ -279,7 +279,7 @@ namespace Zenvador.NormeTia.Core.Views
                             }
                             else
                             {
-                                bottomSheet.TranslateTo(bottomSheet.X, -1 * (currentPostionY + -1 * e.TotalY), 20);
+                                bottomSheet.TranslateTo(bottomSheet.X, -1 * (currentPositionY + -1 * e.TotalY), 20);
                             }
                         }
 
@@ -293,13 +293,13 @@ namespace Zenvador.NormeTia.Core.Views
                             //Here check the current Y grid position with the Y pan position and see 
                             //if that will go out of screen, if so then translate it to the final destination
                             //otherwise translate it to pan position.
-                            if (yZeroPosition > currentPostionY - e.TotalY)
+                            if (yZeroPosition > currentPositionY - e.TotalY)
                             {
                                 bottomSheet.TranslateTo(bottomSheet.X, -yZeroPosition, 250);
                             }
                             else
                             {
-                                bottomSheet.TranslateTo(bottomSheet.X, -(currentPostionY - e.TotalY), 250);
+                                bottomSheet.TranslateTo(bottomSheet.X, -(currentPositionY - e.TotalY), 250);
                             }
                         }
                         //If the Devise is IOS
@@ -308,13 +308,13 @@ namespace Zenvador.NormeTia.Core.Views
                             //Here check the current Y grid position with the Y pan position and see 
                             //if that will go out of screen, if so then translate it to the final destination
                             //otherwise translate it to pan position.
-                            if (yZeroPosition > currentPostionY - e.TotalY)
+                            if (yZeroPosition > currentPositionY - e.TotalY)
                             {
                                 bottomSheet.TranslateTo(bottomSheet.X, -yZeroPosition, 20);
                             }
                             else
                             {
-                                bottomSheet.TranslateTo(bottomSheet.X, -(currentPostionY - e.TotalY), 20);
+                                bottomSheet.TranslateTo(bottomSheet.X, -(currentPositionY - e.TotalY), 20);
                             }
                         }
                     }
@@ -329,13 +329,13 @@ namespace Zenvador.NormeTia.Core.Views
                     {
                         // A drag up from half always goes to full, regardless of how far the
                         // finger moved; only a drag from closed picks the nearer stop.
-                        if (currentPsotion == 1)
+                        if (currentPosition == 1)
                         {
                             bottomSheet.TranslateTo(bottomSheet.X, -yFullPosition, 250);
-                            currentPsotion = 2;
-                            currentPostionY = yFullPosition;
+                            currentPosition = 2;
+                            currentPositionY = yFullPosition;
                         }
-                        else if (currentPsotion == 0)
+                        else if (currentPosition == 0)
                         {
                             // Middle turns the negative TranslationY back into a positive height
                             // so it can be compared with the stored positions. The sheet snaps to
@@ -348,27 +348,27 @@ namespace Zenvador.NormeTia.Core.Views
                             {
 
                                 bottomSheet.TranslateTo(bottomSheet.X, -yHalfPosition, 250);
-                                currentPsotion = 1;
-                                currentPostionY = yHalfPosition;
+                                currentPosition = 1;
+                                currentPositionY = yHalfPosition;
                             }
                             else
                             {
                                 bottomSheet.TranslateTo(bottomSheet.X, -yFullPosition, 250);
-                                currentPsotion = 2;
-                                currentPostionY = yFullPosition;
+                                currentPosition = 2;
+                                currentPositionY = yFullPosition;
                             }
                         }
                     }
                     //tile moving down. Decide where to place the bottom sheet
                     else if (down == true)
                     {
-                        if (currentPsotion == 1)
+                        if (currentPosition == 1)
                         {
                             bottomSheet.TranslateTo(bottomSheet.X, -yZeroPosition, 250);
-                            currentPsotion = 0;
-                            currentPostionY = yZeroPosition;
+                            currentPosition = 0;
+                            currentPositionY = yZeroPosition;
                         }
-                        else if (currentPsotion == 2)
+                        else if (currentPosition == 2)
                         {
                             // Same nearest-snap rule on the way down: a tie between half and zero
                             // closes the sheet.
@@ -379,14 +379,14 @@ namespace Zenvador.NormeTia.Core.Views
                             if (half < Zero)
                             {
                                 bottomSheet.TranslateTo(bottomSheet.X, -yHalfPosition, 250);
-                                currentPsotion = 1;
-                                currentPostionY = yHalfPosition;
+                                currentPosition = 1;
+                                currentPositionY = yHalfPosition;
                             }
                             else
                             {
                                 bottomSheet.TranslateTo(bottomSheet.X, -yZeroPosition, 250);
-                                currentPsotion = 0;
-                                currentPostionY = yZeroPosition;
+                                currentPosition = 0;
+                                currentPositionY = yZeroPosition;
                             }
                         }
                     }
@@ -434,10 +434,10 @@ namespace Zenvador.NormeTia.Core.Views
                 yFullPosition = App.screenHeight - 190;
             }
             yZeroPosition = 0;
-            // Position codes: 0 closed, 1 half, 2 full. currentPostionY must be kept in step with
-            // currentPsotion because the pan handler reads both.
-            currentPsotion = 1;
-            currentPostionY = yHalfPosition;
+            // Position codes: 0 closed, 1 half, 2 full. currentPositionY must be kept in step with
+            // currentPosition because the pan handler reads both.
+            currentPosition = 1;
+            currentPositionY = yHalfPosition;
 
             bottomSheet.TranslateTo(bottomSheet.X, -yHalfPosition, 250);
             map.GoogleMapReference.Padding = new Thickness(0, 35, 0, 35);
@@ -445,12 +445,12 @@ namespace Zenvador.NormeTia.Core.Views
             setElivationLineButton(appSettings.ShowElevationLine);
             SetShowMapLegend(appSettings.ShowMapLegend);
             setKmButton(appSettings.ShowKmMarker);
-            // _NotInit guards one-time work so that tracks are loaded, the saved tile type is
+            // _initialized guards one-time work so that tracks are loaded, the saved tile type is
             // applied and the view model is started only on the first appearance, not every time
             // the page is shown again.
-            if (_NotInit == false)
+            if (_initialized == false)
             {
-                _NotInit = true;
+                _initialized = true;
                 new Thread(async () => await LoadTracksAsync()).Start();
                 if (Application.Current.Properties.Keys.Contains("Map_LastTileCode"))
                 {
