@@ -50,8 +50,8 @@ namespace Zenvador.NormeTia.Core.Views
             viewModel.MyEvent += ViewModel_MyEvent;
             map.GoogleMapReference.PropertyChanged += Map_PropertyChanged;
             map.GoogleMapReference.CameraIdled += GoogleMapReference_CameraIdled;
-            setElivationLineButton(appSettings.ShowElevationLine);
-            setKmButton(appSettings.ShowKmMarker);
+            SetElevationLineButton(appSettings.ShowElevationLine);
+            SetKmButton(appSettings.ShowKmMarker);
             SetShowMapLegend(appSettings.ShowMapLegend);
             SetLocationSettingsWarning();
 
@@ -267,9 +267,9 @@ namespace Zenvador.NormeTia.Core.Views
             currentPosition = 1;
             currentPositionY = yHalfPosition;
             map.Padding = new Thickness(0, 0, 0, 0);
-            setElivationLineButton(appSettings.ShowElevationLine);
+            SetElevationLineButton(appSettings.ShowElevationLine);
             SetShowMapLegend(appSettings.ShowMapLegend);
-            setKmButton(appSettings.ShowKmMarker);
+            SetKmButton(appSettings.ShowKmMarker);
 
             // Everything in this block runs only on the first appearance; later appearances
             // reapply the settings but do not load tracks or reapply the saved tile type again.
@@ -401,14 +401,14 @@ namespace Zenvador.NormeTia.Core.Views
 
         void OnKmTapped(object sender, EventArgs args)
         {
-            setKmButton(!map.ShowMapKmMarkers);
+            SetKmButton(!map.ShowMapKmMarkers);
         }
 
         void OnElevationTapped(object sender, EventArgs args)
         {
             try
             {
-                setElivationLineButton(!map.ShowMapElevationLine);
+                SetElevationLineButton(!map.ShowMapElevationLine);
             }
             catch (Exception ex)
             {
@@ -425,7 +425,7 @@ namespace Zenvador.NormeTia.Core.Views
         /// The value read back from the map is the one stored in settings, so the saved setting and
         /// the map stay the same; a white icon means on and black means off.
         /// </summary>
-        private void setKmButton(bool show)
+        private void SetKmButton(bool show)
         {
             map.ShowMapKmMarkers = show;
             appSettings.ShowKmMarker = map.ShowMapKmMarkers;
@@ -455,10 +455,10 @@ namespace Zenvador.NormeTia.Core.Views
         }
 
         /// <summary>
-        /// Set the elivation line indicator
+        /// Set the elevation line indicator
         /// </summary>
         /// <param name="show">true or false</param>
-        private void setElivationLineButton(bool show){try
+        private void SetElevationLineButton(bool show){try
             {
                 // The line colour and width are reapplied on every toggle so a change made on the
                 // settings page shows without reopening this page.

@@ -66,8 +66,8 @@ namespace Zenvador.NormeTia.Core.Views
             map.GoogleMapReference.CameraIdled += GoogleMapReference_CameraIdled;
 
             // App Settings
-            setElivationLineButton(appSettings.ShowElevationLine);
-            setKmButton(appSettings.ShowKmMarker);
+            SetElevationLineButton(appSettings.ShowElevationLine);
+            SetKmButton(appSettings.ShowKmMarker);
             SetShowMapLegend(appSettings.ShowMapLegend);
             SetLocationSettingsWarning();
             map.ShowCenterCrossPoint = true;
@@ -113,7 +113,7 @@ namespace Zenvador.NormeTia.Core.Views
         /// The value the map ends up with is written back, so the stored setting always matches
         /// what is shown.
         /// </summary>
-        private void setKmButton(bool show)
+        private void SetKmButton(bool show)
         {
             // KM
             map.ShowMapKmMarkers = show;
@@ -127,7 +127,7 @@ namespace Zenvador.NormeTia.Core.Views
             appSettings.ShowMapLegend = (map.ShowMapLegend);
         }
 
-        private void setElivationLineButton(bool show)
+        private void SetElevationLineButton(bool show)
         {
 
             // Any exception here, such as a bad hex colour, skips the remaining steps. Width and
@@ -148,7 +148,7 @@ namespace Zenvador.NormeTia.Core.Views
                 map.DefaultLineWidth = appSettings.PathSize;
 
 
-                // Elivation Line
+                // Elevation Line
                 map.ShowMapElevationLine = show;
                 appSettings.ShowElevationLine = show;
             }

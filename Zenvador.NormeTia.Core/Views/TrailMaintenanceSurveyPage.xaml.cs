@@ -57,8 +57,8 @@ namespace Zenvador.NormeTia.Core.Views
             viewModel.MyEvent += ViewModel_MyEvent;
             map.GoogleMapReference.PropertyChanged += Map_PropertyChanged;     
             map.GoogleMapReference.CameraIdled += GoogleMapReference_CameraIdled;
-            setElivationLineButton(appSettings.ShowElevationLine);
-            setKmButton(appSettings.ShowKmMarker);
+            SetElevationLineButton(appSettings.ShowElevationLine);
+            SetKmButton(appSettings.ShowKmMarker);
             SetShowMapLegend(appSettings.ShowMapLegend);
             SetLocationSettingsWarning();
             map.ShowCenterCrossPoint = true;
@@ -442,9 +442,9 @@ namespace Zenvador.NormeTia.Core.Views
             bottomSheet.TranslateTo(bottomSheet.X, -yHalfPosition, 250);
             map.GoogleMapReference.Padding = new Thickness(0, 35, 0, 35);
             base.OnAppearing();
-            setElivationLineButton(appSettings.ShowElevationLine);
+            SetElevationLineButton(appSettings.ShowElevationLine);
             SetShowMapLegend(appSettings.ShowMapLegend);
-            setKmButton(appSettings.ShowKmMarker);
+            SetKmButton(appSettings.ShowKmMarker);
             // _initialized guards one-time work so that tracks are loaded, the saved tile type is
             // applied and the view model is started only on the first appearance, not every time
             // the page is shown again.
@@ -571,13 +571,13 @@ namespace Zenvador.NormeTia.Core.Views
         }
         void OnKmTapped(object sender, EventArgs args)
         {
-            setKmButton(!map.ShowMapKmMarkers);
+            SetKmButton(!map.ShowMapKmMarkers);
         }
         void OnElevationTapped(object sender, EventArgs args)
         {
             try
             {
-                setElivationLineButton(!map.ShowMapElevationLine);
+                SetElevationLineButton(!map.ShowMapElevationLine);
             }
             catch(Exception ex)
 			{
@@ -588,7 +588,7 @@ namespace Zenvador.NormeTia.Core.Views
         {
             SetShowMapLegend(!map.ShowMapLegend);
         }
-        private void setKmButton(bool show)
+        private void SetKmButton(bool show)
         {
             // Each toggle also writes the setting back, so the choice is restored the next time
             // the page is built. White marks on and black marks off.
@@ -616,7 +616,7 @@ namespace Zenvador.NormeTia.Core.Views
                 ShowMapLegendButtonFIS.Color = Color.Black;
             }
         }
-        private void setElivationLineButton(bool show)
+        private void SetElevationLineButton(bool show)
         {
             try
             {
