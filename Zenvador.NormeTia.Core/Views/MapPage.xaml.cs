@@ -57,7 +57,7 @@ namespace Zenvador.NormeTia.Core.Views
 
             Xamarin.Forms.MessagingCenter.Subscribe<ViewModels.MapListItem, string>(this, "mapType", (sender, arg) =>
             {
-                ChangeTypeTypeAsync(arg);
+                ChangeMapTypeAsync(arg);
                 (((Application.Current.MainPage as MasterDetailPage).Detail as NavigationPage)).PopAsync();
             }, null);
             // Removing before adding keeps a single subscription, because OnAppearing and OnResume
@@ -285,10 +285,10 @@ namespace Zenvador.NormeTia.Core.Views
                 t.Start();
 
                 // Restores the tile type chosen last time; the value is written by
-                // ChangeTypeTypeAsync.
+                // ChangeMapTypeAsync.
                 if (Xamarin.Forms.Application.Current.Properties.Keys.Contains("Map_LastTileCode"))
                 {
-                    ChangeTypeTypeAsync(Xamarin.Forms.Application.Current.Properties["Map_LastTileCode"].ToString());
+                    ChangeMapTypeAsync(Xamarin.Forms.Application.Current.Properties["Map_LastTileCode"].ToString());
                 }
 
                 viewModel.OnAppearing();
@@ -489,7 +489,7 @@ namespace Zenvador.NormeTia.Core.Views
             }
         }
 
-        void OnWarningTapped(object sender, EventArgs args)
+        void OnMapTypeTapped(object sender, EventArgs args)
         {try
             {
                 var mainPage = Xamarin.Forms.Application.Current.MainPage as MasterDetailPage;
@@ -580,7 +580,7 @@ namespace Zenvador.NormeTia.Core.Views
                         break;
                 }
 
-                ChangeTypeTypeAsync(selectedItem);
+                ChangeMapTypeAsync(selectedItem);
             }
             catch (Exception ex)
             {
@@ -591,7 +591,7 @@ namespace Zenvador.NormeTia.Core.Views
         /// <summary>
         /// An empty code does nothing and keeps the current tiles and the saved tile code.
         /// </summary>
-        private async void ChangeTypeTypeAsync( string SelectedMapType)
+        private async void ChangeMapTypeAsync( string SelectedMapType)
         {
             if (SelectedMapType != "")
             {

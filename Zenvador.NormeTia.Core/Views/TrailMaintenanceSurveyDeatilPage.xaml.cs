@@ -74,7 +74,7 @@ namespace Zenvador.NormeTia.Core.Views
 
             // This assumes the main page is a MasterDetailPage whose Detail is a NavigationPage.
             // After applying the chosen map type, it pops the map list page.
-            MessagingCenter.Subscribe<MapListItem, String>(this, "mapType", (s, arg) => { ChangeTypeTypeAsync(arg); (((Application.Current.MainPage as MasterDetailPage).Detail as NavigationPage)).PopAsync(); });
+            MessagingCenter.Subscribe<MapListItem, String>(this, "mapType", (s, arg) => { ChangeMapTypeAsync(arg); (((Application.Current.MainPage as MasterDetailPage).Detail as NavigationPage)).PopAsync(); });
             // Map events
             map.GoogleMapReference.CameraIdled -= Map_CameraChangedAsync;
             // CameraIdled has two handlers here: this one loads pins and the other refreshes track
@@ -409,11 +409,11 @@ namespace Zenvador.NormeTia.Core.Views
                     await LoadTracksAsync();
                 })).Start();
 
-                // This reapplies the map style that was saved last time. ChangeTypeTypeAsync saves
+                // This reapplies the map style that was saved last time. ChangeMapTypeAsync saves
                 // the code again only if it differs.
                 if (Application.Current.Properties.Keys.Contains("Map_LastTileCode"))
                 {
-                    ChangeTypeTypeAsync(Application.Current.Properties["Map_LastTileCode"].ToString());
+                    ChangeMapTypeAsync(Application.Current.Properties["Map_LastTileCode"].ToString());
             }
 
                 viewModel.OnAppearing();
@@ -506,7 +506,7 @@ namespace Zenvador.NormeTia.Core.Views
         }
 
 
-        private async void ChangeTypeTypeAsync(string SelectedMapType)
+        private async void ChangeMapTypeAsync(string SelectedMapType)
         {
             // An empty code is ignored, which leaves the current layers and the saved code
             // unchanged.

@@ -75,8 +75,8 @@ namespace Zenvador.NormeTia.Core.Views
             var elevationButton = CreateIconButton(elevationIcon, "\uF1FE", Color.Black, 0, OnElevationTapped);
             buttonStack.Children.Add(elevationButton);
 
-            var warningButton = CreateIconButton(new FontImageSource(), "\uF279", Color.Black, 55, OnWarningTapped);
-            buttonStack.Children.Add(warningButton);
+            var mapTypeButton = CreateIconButton(new FontImageSource(), "\uF279", Color.Black, 55, OnMapTypeTapped);
+            buttonStack.Children.Add(mapTypeButton);
 
             var settingsButton = CreateIconButton(new FontImageSource(), "\uF013", Color.Black, 55, OnSettingsTapped);
             buttonStack.Children.Add(settingsButton);

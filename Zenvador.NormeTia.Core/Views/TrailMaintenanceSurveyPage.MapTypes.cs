@@ -45,7 +45,7 @@ namespace Zenvador.NormeTia.Core.Views
 
                 // Not awaited; the map change and the save of the choice go on after this handler
                 // returns.
-                ChangeTypeTypeAsync(tileType);
+                ChangeMapTypeAsync(tileType);
             }
             catch (Exception)
             {
@@ -53,7 +53,7 @@ namespace Zenvador.NormeTia.Core.Views
             }
         }
 
-        async void ChangeTypeTypeAsync(string SelectedMapType)
+        async void ChangeMapTypeAsync(string SelectedMapType)
         {
             // An empty code leaves the map and the saved choice as they are.
             if (SelectedMapType != "")

@@ -64,7 +64,7 @@ namespace Zenvador.NormeTia.Core.Views
             map.ShowCenterCrossPoint = true;
             MessagingCenter.Subscribe<MapListItem, string>(this, "mapType", (sender, arg) =>
             {
-                ChangeTypeTypeAsync(arg);
+                ChangeMapTypeAsync(arg);
                 // The map page under this one also gets "mapType" and pops the Map types page.
             });
             // Removing before adding keeps exactly one subscription, because the same handler is
@@ -454,7 +454,7 @@ namespace Zenvador.NormeTia.Core.Views
                 new Thread(async () => await LoadTracksAsync()).Start();
                 if (Application.Current.Properties.Keys.Contains("Map_LastTileCode"))
                 {
-                    ChangeTypeTypeAsync(Application.Current.Properties["Map_LastTileCode"].ToString());
+                    ChangeMapTypeAsync(Application.Current.Properties["Map_LastTileCode"].ToString());
                 }
                 viewModel.OnAppearing();
                 // Read after InitialCameraUpdate was set in the constructor, so the view model
@@ -647,7 +647,7 @@ namespace Zenvador.NormeTia.Core.Views
                 throw ex;
             }
         }
-        void OnWarningTapped(object sender, EventArgs args)
+        void OnMapTypeTapped(object sender, EventArgs args)
         {
             try
             {
