@@ -108,9 +108,9 @@ namespace Zenvador.NormeTia.Core.Views
                 // NewStart marks each polyline as its own segment, so separate tracks are not
                 // joined into one continuous line.
                 nt.NewStart = true;
-                // Each point is coloured by its own elevation through pl, and the Elevation value
-                // is also kept on the Position for later use by the map.
-                nt.Points = track.Positions.Select(x => new Xamarin.Forms.GoogleMaps.PinDescription() { Position = new Position(x.Latitude, x.Longitude, x.Elevation), MapPointColor = pl(x.Elevation).Value }).ToArray();
+                // Each point is coloured by its own elevation through GetSpeedColor, and the
+                // Elevation value is also kept on the Position for later use by the map.
+                nt.Points = track.Positions.Select(x => new Xamarin.Forms.GoogleMaps.PinDescription() { Position = new Position(x.Latitude, x.Longitude, x.Elevation), MapPointColor = GetSpeedColor(x.Elevation).Value }).ToArray();
                 nt.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(nt.Points);
                 t.Add(nt);
             }
@@ -122,10 +122,10 @@ namespace Zenvador.NormeTia.Core.Views
             });
 
             // Builds a 400-step palette with each step 5 units apart, so it covers inputs 0 to
-            // 1995; step 0 passes 0 to pl, which raises it to 1.
+            // 1995; step 0 passes 0 to GetSpeedColor, which raises it to 1.
             for (int i = 0; i < 400; i++)
             {
-                cols.Add(pl((int)(i * 5)).Value.ToSKColor());
+                cols.Add(GetSpeedColor((int)(i * 5)).Value.ToSKColor());
             }
 
             Device.BeginInvokeOnMainThread(() => map.ElevationProfile = cols);
@@ -775,7 +775,7 @@ namespace Zenvador.NormeTia.Core.Views
         /// Inputs below 1, including zero and negative values, are raised to 1 before the lookup,
         /// always against a maximum of 2000.
         /// </summary>
-        internal static Xamarin.Forms.Color? pl(double point)
+        internal static Xamarin.Forms.Color? GetSpeedColor(double point)
         {
             if (point < 1)
             {

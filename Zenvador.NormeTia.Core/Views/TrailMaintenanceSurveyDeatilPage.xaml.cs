@@ -305,12 +305,12 @@ namespace Zenvador.NormeTia.Core.Views
                 {
                     Track pTrack = new Track();
                     pTrack.NewStart = true;
-                    // Each point is coloured by its elevation through sz, which always returns a
-                    // value, so .Value cannot throw here.
+                    // Each point is coloured by its elevation through GetSpeedColor, which always
+                    // returns a value, so .Value cannot throw here.
                     pTrack.Points = track.Positions.Select(x => new PinDescription
                         {
                             Position = new Position(x.Latitude, x.Longitude, x.Elevation),
-                            MapPointColor = sz(x.Elevation).Value
+                            MapPointColor = GetSpeedColor(x.Elevation).Value
                         }).ToArray();
                     pTrack.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(pTrack.Points);
                     fullTrailPath.Add(pTrack);
@@ -324,10 +324,10 @@ namespace Zenvador.NormeTia.Core.Views
             map.GoogleMapReference.Tracks = viewModel.TrackItems;
 
             // This builds 400 legend colours sampled every 5 units, covering 0 to 1995. The first
-            // sample, 0, is raised to 1 by sz.
+            // sample, 0, is raised to 1 by GetSpeedColor.
             for (int i = 0; i < 400; i++)
             {
-                elevationProfile.Add((sz(i * 5).Value).ToSKColor());
+                elevationProfile.Add((GetSpeedColor(i * 5).Value).ToSKColor());
             }
             map.ElevationProfile = elevationProfile;
 
@@ -658,7 +658,7 @@ namespace Zenvador.NormeTia.Core.Views
         /// Values below 1 are raised to 1, so 0 and -20 both colour as 1. Everything from 1 upward
         /// is passed through unchanged.
         /// </summary>
-        internal static Color? sz(double point)
+        internal static Color? GetSpeedColor(double point)
         {
             if (point < 1)
                 point = 1;
