@@ -27,7 +27,7 @@ namespace Zenvador.NormeTia.Core.Views
             viewModel.OnAppearing();
         }
 
-        private void Button_Unfocused_1(object sender, FocusEventArgs e)
+        private void Button_Unfocused(object sender, FocusEventArgs e)
         {
 
         }
