@@ -82,11 +82,11 @@ namespace Zenvador.NormeTia.Core.Views
             if (Xamarin.Forms.Application.Current.Properties.Keys.Contains("Map_LastCameraPosition"))
             {
                 // set initial camera position based on last time opening
-                Zenvador.NormeTia.Core.ViewModels.MapPageViewModel.CamPos b = JsonConvert.DeserializeObject<Zenvador.NormeTia.Core.ViewModels.MapPageViewModel.CamPos>(Xamarin.Forms.Application.Current.Properties["Map_LastCameraPosition"].ToString());
+                Zenvador.NormeTia.Core.ViewModels.MapPageViewModel.CamPos lastCameraPosition = JsonConvert.DeserializeObject<Zenvador.NormeTia.Core.ViewModels.MapPageViewModel.CamPos>(Xamarin.Forms.Application.Current.Properties["Map_LastCameraPosition"].ToString());
                 // A saved camera position wins over the default target and zoom; the map only
                 // reads InitialCameraUpdate before it first shows, so setting it later in the page
                 // lifetime has no effect.
-                map.GoogleMapReference.InitialCameraUpdate = CameraUpdateFactory.NewCameraPosition(new CameraPosition(b.Target, b.Zoom));
+                map.GoogleMapReference.InitialCameraUpdate = CameraUpdateFactory.NewCameraPosition(new CameraPosition(lastCameraPosition.Target, lastCameraPosition.Zoom));
             }
             else
             {
@@ -100,24 +100,24 @@ namespace Zenvador.NormeTia.Core.Views
 
         public void dispTracks()
         {
-            List<Xamarin.Forms.GoogleMaps.Track> t = new List<Xamarin.Forms.GoogleMaps.Track>();
-            List<SKColor> cols = new List<SKColor>();
+            List<Xamarin.Forms.GoogleMaps.Track> fullTrailPath = new List<Xamarin.Forms.GoogleMaps.Track>();
+            List<SKColor> elevationProfile = new List<SKColor>();
             foreach (Polyline track in viewModel.TrackItems)
             {                if (track.Positions.Count == 0) continue;
-                Xamarin.Forms.GoogleMaps.Track nt = new Xamarin.Forms.GoogleMaps.Track();
+                Xamarin.Forms.GoogleMaps.Track pTrack = new Xamarin.Forms.GoogleMaps.Track();
                 // NewStart marks each polyline as its own segment, so separate tracks are not
                 // joined into one continuous line.
-                nt.NewStart = true;
+                pTrack.NewStart = true;
                 // Each point is coloured by its own elevation through GetSpeedColor, and the
                 // Elevation value is also kept on the Position for later use by the map.
-                nt.Points = track.Positions.Select(x => new Xamarin.Forms.GoogleMaps.PinDescription() { Position = new Position(x.Latitude, x.Longitude, x.Elevation), MapPointColor = GetSpeedColor(x.Elevation).Value }).ToArray();
-                nt.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(nt.Points);
-                t.Add(nt);
+                pTrack.Points = track.Positions.Select(x => new Xamarin.Forms.GoogleMaps.PinDescription() { Position = new Position(x.Latitude, x.Longitude, x.Elevation), MapPointColor = GetSpeedColor(x.Elevation).Value }).ToArray();
+                pTrack.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(pTrack.Points);
+                fullTrailPath.Add(pTrack);
             }
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                map.GoogleMapReference.FullTrailPath = t;
+                map.GoogleMapReference.FullTrailPath = fullTrailPath;
                 map.GoogleMapReference.Tracks = viewModel.TrackItems;
             });
 
@@ -125,10 +125,10 @@ namespace Zenvador.NormeTia.Core.Views
             // 1995; step 0 passes 0 to GetSpeedColor, which raises it to 1.
             for (int i = 0; i < 400; i++)
             {
-                cols.Add(GetSpeedColor((int)(i * 5)).Value.ToSKColor());
+                elevationProfile.Add(GetSpeedColor((int)(i * 5)).Value.ToSKColor());
             }
 
-            Device.BeginInvokeOnMainThread(() => map.ElevationProfile = cols);
+            Device.BeginInvokeOnMainThread(() => map.ElevationProfile = elevationProfile);
         }
 
         /// <summary>

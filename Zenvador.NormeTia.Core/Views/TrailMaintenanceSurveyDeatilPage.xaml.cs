@@ -97,8 +97,8 @@ namespace Zenvador.NormeTia.Core.Views
             // the constructor and never in OnAppearing.
             if (Application.Current.Properties.Keys.Contains("Map_LastCameraPosition"))
             {
-                var c = JsonConvert.DeserializeObject<MapPageViewModel.CamPos>(Application.Current.Properties["Map_LastCameraPosition"].ToString());
-                map.GoogleMapReference.InitialCameraUpdate = CameraUpdateFactory.NewCameraPosition(new CameraPosition(c.Target, c.Zoom));
+                var lastCameraPosition = JsonConvert.DeserializeObject<MapPageViewModel.CamPos>(Application.Current.Properties["Map_LastCameraPosition"].ToString());
+                map.GoogleMapReference.InitialCameraUpdate = CameraUpdateFactory.NewCameraPosition(new CameraPosition(lastCameraPosition.Target, lastCameraPosition.Zoom));
             }
             else
             {

@@ -97,31 +97,31 @@ namespace Zenvador.NormeTia.Core.Views
         }
         public void dispTracks()
         {
-            List<Track> ntl = new List<Track>();
-            List<SKColor> mColors = new List<SKColor>();
-            foreach (Polyline p in viewModel.TrackItems)
+            List<Track> fullTrailPath = new List<Track>();
+            List<SKColor> elevationProfile = new List<SKColor>();
+            foreach (Polyline track in viewModel.TrackItems)
             {
                 // Polylines with no positions are skipped so that no track gets empty bounds.
-                if (p.Positions.Count > 0)
+                if (track.Positions.Count > 0)
                 {
-                    Track t = new Track();
+                    Track pTrack = new Track();
                     // NewStart marks each polyline as a separate segment so paths are not joined
                     // end to end.
-                    t.NewStart = true;
-                    t.Points = p.Positions.Select(x => new PinDescription() { Position = new Position(x.Latitude, x.Longitude, x.Elevation), MapPointColor = ColorBaseValueSelector(x.Elevation).Value }).ToArray();
-                    t.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(t.Points.ToArray());
-                    ntl.Add(t);
+                    pTrack.NewStart = true;
+                    pTrack.Points = track.Positions.Select(x => new PinDescription() { Position = new Position(x.Latitude, x.Longitude, x.Elevation), MapPointColor = ColorBaseValueSelector(x.Elevation).Value }).ToArray();
+                    pTrack.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(pTrack.Points.ToArray());
+                    fullTrailPath.Add(pTrack);
                 }
             }
-            map.GoogleMapReference.FullTrailPath = ntl;
+            map.GoogleMapReference.FullTrailPath = fullTrailPath;
             map.GoogleMapReference.Tracks = viewModel.TrackItems;
             // Builds a 400-entry colour ramp in 5-unit steps of elevation, from 0 up to 1995;
             // entry i is the colour for elevation i*5.
             for (int x = 0; x < 400; x++)
             {
-                mColors.Add(ColorBaseValueSelector(x * 5).Value.ToSKColor());
+                elevationProfile.Add(ColorBaseValueSelector(x * 5).Value.ToSKColor());
             }
-            map.ElevationProfile = mColors;
+            map.ElevationProfile = elevationProfile;
         }
         private void Map_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -651,16 +651,16 @@ namespace Zenvador.NormeTia.Core.Views
         {
             try
             {
-                var mdp = Application.Current.MainPage as MasterDetailPage;
-                var mp = mdp.Detail as NavigationPage;
+                var mainPage = Application.Current.MainPage as MasterDetailPage;
+                var navPage = mainPage.Detail as NavigationPage;
                 // The side menu is closed before pushing so the new page is not hidden behind it.
-                mdp.IsPresented = false;
+                mainPage.IsPresented = false;
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Page Change",
                     new Dictionary<string, string> {
                         { "Page", "MapTypePage" },
                         { "UID", appSettings.U_ID }
                           });
-                mp.PushAsync(new MapTypePage());
+                navPage.PushAsync(new MapTypePage());
             }
             catch (Exception ex)
             {
@@ -671,15 +671,15 @@ namespace Zenvador.NormeTia.Core.Views
         {
             try
             {
-                var mdp = Application.Current.MainPage as MasterDetailPage;
-                var mp = mdp.Detail as NavigationPage;
-                mdp.IsPresented = false;
+                var mainPage = Application.Current.MainPage as MasterDetailPage;
+                var navPage = mainPage.Detail as NavigationPage;
+                mainPage.IsPresented = false;
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Page Change",
                     new Dictionary<string, string> {
                         { "Page", "SettingsPage" },
                         { "UID", appSettings.U_ID }
                           });
-                mp.PushAsync(new SettingsPage());
+                navPage.PushAsync(new SettingsPage());
             }
             catch (Exception ex)
             {

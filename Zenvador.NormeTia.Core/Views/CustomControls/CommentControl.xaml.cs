@@ -228,7 +228,7 @@ namespace Zenvador.NormeTia.Core.Views.CustomControls
             // are filtered to this entity.
             var commentData = await AppService.UserDatabase.GetAllTrailUserCommentEntityForCommentControlAsync(_EntityType, _EntityId);
 
-            var commentData2 =await AppService.Database.GetAllLocalTrailUserCommentEntityForCommentControlAsync(_EntityType, _EntityId);
+            var localCommentData =await AppService.Database.GetAllLocalTrailUserCommentEntityForCommentControlAsync(_EntityType, _EntityId);
 
             var itemList = new List<CommentViewModel>();
 
@@ -241,7 +241,7 @@ namespace Zenvador.NormeTia.Core.Views.CustomControls
                     UserName = c.A_TrailName
                 });
 
-            foreach (var c in commentData2)
+            foreach (var c in localCommentData)
                 itemList.Add(new CommentViewModel
                 {
                     CreatedAt = c.CreatedAt,
