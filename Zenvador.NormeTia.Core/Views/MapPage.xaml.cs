@@ -71,8 +71,7 @@ namespace Zenvador.NormeTia.Core.Views
             if (Xamarin.Forms.Application.Current.Properties.Keys.Contains("Map_LastCameraBounds"))
             {
                 // set initial camera position based on last time opening
-                Bounds b = JsonConvert.DeserializeObject<Bounds>(Xamarin.Forms.Application.Current.Properties["Map_LastCameraBounds"].ToString());
-                viewModel.CurrentBounds = b;
+                viewModel.CurrentBounds = JsonConvert.DeserializeObject<Bounds>(Xamarin.Forms.Application.Current.Properties["Map_LastCameraBounds"].ToString());
             }
             else
             {
@@ -228,7 +227,7 @@ namespace Zenvador.NormeTia.Core.Views
         }
 
         private void GoogleMapReference_CameraIdled(object sender, CameraIdledEventArgs e)
-        {            var b = _showLocationStats;
+        {
 
         }
 

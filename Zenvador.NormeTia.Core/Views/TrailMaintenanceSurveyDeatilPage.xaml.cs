@@ -85,8 +85,7 @@ namespace Zenvador.NormeTia.Core.Views
             // back into Bounds. When no bounds were saved, the fixed box below is used instead.
             if (Application.Current.Properties.Keys.Contains("Map_LastCameraBounds"))
             {
-                var b = JsonConvert.DeserializeObject<Bounds>(Application.Current.Properties["Map_LastCameraBounds"].ToString());
-                viewModel.CurrentBounds = b;
+                viewModel.CurrentBounds = JsonConvert.DeserializeObject<Bounds>(Application.Current.Properties["Map_LastCameraBounds"].ToString());
             }
             else
             {

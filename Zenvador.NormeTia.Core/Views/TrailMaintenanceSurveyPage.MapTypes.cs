@@ -161,8 +161,7 @@ namespace Zenvador.NormeTia.Core.Views
             {
                 // Bounds are built from the near-left and far-right corners of the visible region
                 // and stored so a later callback with no Region can reuse them.
-                var overideBounds = new Bounds(map.GoogleMapReference.Region.NearLeft, map.GoogleMapReference.Region.FarRight);
-                viewModel.CurrentBounds = overideBounds;
+                viewModel.CurrentBounds = new Bounds(map.GoogleMapReference.Region.NearLeft, map.GoogleMapReference.Region.FarRight);
                 await viewModel.ShowPinsByViewAsync(viewModel.CurrentBounds, e.Position.Zoom);
             }
 

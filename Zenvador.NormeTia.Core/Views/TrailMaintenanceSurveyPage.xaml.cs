@@ -75,8 +75,7 @@ namespace Zenvador.NormeTia.Core.Views
             // without them fixed default coordinates are used.
             if (Application.Current.Properties.Keys.Contains("Map_LastCameraBounds"))
             {
-                Bounds resultBounds = JsonConvert.DeserializeObject<Bounds>(Application.Current.Properties["Map_LastCameraBounds"].ToString());
-                viewModel.CurrentBounds = resultBounds;
+                viewModel.CurrentBounds = JsonConvert.DeserializeObject<Bounds>(Application.Current.Properties["Map_LastCameraBounds"].ToString());
             }
             else
             {
