@@ -124,7 +124,7 @@ namespace Zenvador.NormeTia.Core.Views
             // 1995; step 0 passes 0 to GetSpeedColor, which raises it to 1.
             for (int i = 0; i < 400; i++)
             {
-                elevationProfile.Add(GetSpeedColor((int)(i * 5)).Value.ToSKColor());
+                elevationProfile.Add(GetSpeedColor(i * 5).Value.ToSKColor());
             }
 
             Device.BeginInvokeOnMainThread(() => map.ElevationProfile = elevationProfile);
@@ -340,7 +340,7 @@ namespace Zenvador.NormeTia.Core.Views
         {
             var status = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
 
-            var data = null as Xamarin.Essentials.Location;
+            Xamarin.Essentials.Location data = null;
             // With permission granted, the warning strip and the custom location button are hidden
             // and the map's own location layer and button take over.
             if (status == PermissionStatus.Granted)

@@ -61,7 +61,7 @@ namespace Zenvador.NormeTia.Core.Views
 
             this.viewModel.MyEvent += this.ViewModel_MyEvent;
 
-            ((map.GoogleMapReference) as BindableObject).PropertyChanged += Map_PropertyChanged;
+            map.GoogleMapReference.PropertyChanged += Map_PropertyChanged;
 
             map.GoogleMapReference.CameraIdled += GoogleMapReference_CameraIdled;
 

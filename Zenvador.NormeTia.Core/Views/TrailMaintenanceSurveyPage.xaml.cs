@@ -108,7 +108,7 @@ namespace Zenvador.NormeTia.Core.Views
                     // end to end.
                     pTrack.NewStart = true;
                     pTrack.Points = track.Positions.Select(x => new PinDescription() { Position = new Position(x.Latitude, x.Longitude, x.Elevation), MapPointColor = ColorBaseValueSelector(x.Elevation).Value }).ToArray();
-                    pTrack.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(pTrack.Points.ToArray());
+                    pTrack.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(pTrack.Points);
                     fullTrailPath.Add(pTrack);
                 }
             }
