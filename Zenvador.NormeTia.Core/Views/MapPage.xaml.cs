@@ -26,15 +26,15 @@ namespace Zenvador.NormeTia.Core.Views
         private double yHalfPosition;
         private double yFullPosition;
         private double yZeroPosition;
-        private int currentPsotion;
-        private double currentPostionY;
+        private int currentPosition;
+        private double currentPositionY;
         private bool up = false;
         private bool down = false;
         private bool isTurnY = false;
         private double valueY = 0;
         private double y = 0;
         private TileLayer objTile;
-        private bool _NotInit = false;
+        private bool _initialized = false;
 
         public bool NeedsLoading { get; private set; }
         private bool _showTopo { get; set; }
@@ -50,14 +50,14 @@ namespace Zenvador.NormeTia.Core.Views
             viewModel.MyEvent += ViewModel_MyEvent;
             map.GoogleMapReference.PropertyChanged += Map_PropertyChanged;
             map.GoogleMapReference.CameraIdled += GoogleMapReference_CameraIdled;
-            setElivationLineButton(appSettings.ShowElevationLine);
-            setKmButton(appSettings.ShowKmMarker);
+            SetElevationLineButton(appSettings.ShowElevationLine);
+            SetKmButton(appSettings.ShowKmMarker);
             SetShowMapLegend(appSettings.ShowMapLegend);
             SetLocationSettingsWarning();
 
             Xamarin.Forms.MessagingCenter.Subscribe<ViewModels.MapListItem, string>(this, "mapType", (sender, arg) =>
             {
-                ChangeTypeTypeAsync(arg);
+                ChangeMapTypeAsync(arg);
                 (((Application.Current.MainPage as MasterDetailPage).Detail as NavigationPage)).PopAsync();
             }, null);
             // Removing before adding keeps a single subscription, because OnAppearing and OnResume
@@ -71,8 +71,7 @@ namespace Zenvador.NormeTia.Core.Views
             if (Xamarin.Forms.Application.Current.Properties.Keys.Contains("Map_LastCameraBounds"))
             {
                 // set initial camera position based on last time opening
-                Bounds b = JsonConvert.DeserializeObject<Bounds>(Xamarin.Forms.Application.Current.Properties["Map_LastCameraBounds"].ToString());
-                viewModel.CurrentBounds = b;
+                viewModel.CurrentBounds = JsonConvert.DeserializeObject<Bounds>(Xamarin.Forms.Application.Current.Properties["Map_LastCameraBounds"].ToString());
             }
             else
             {
@@ -82,11 +81,11 @@ namespace Zenvador.NormeTia.Core.Views
             if (Xamarin.Forms.Application.Current.Properties.Keys.Contains("Map_LastCameraPosition"))
             {
                 // set initial camera position based on last time opening
-                Zenvador.NormeTia.Core.ViewModels.MapPageViewModel.CamPos b = JsonConvert.DeserializeObject<Zenvador.NormeTia.Core.ViewModels.MapPageViewModel.CamPos>(Xamarin.Forms.Application.Current.Properties["Map_LastCameraPosition"].ToString());
+                Zenvador.NormeTia.Core.ViewModels.MapPageViewModel.CamPos lastCameraPosition = JsonConvert.DeserializeObject<Zenvador.NormeTia.Core.ViewModels.MapPageViewModel.CamPos>(Xamarin.Forms.Application.Current.Properties["Map_LastCameraPosition"].ToString());
                 // A saved camera position wins over the default target and zoom; the map only
                 // reads InitialCameraUpdate before it first shows, so setting it later in the page
                 // lifetime has no effect.
-                map.GoogleMapReference.InitialCameraUpdate = CameraUpdateFactory.NewCameraPosition(new CameraPosition(b.Target, b.Zoom));
+                map.GoogleMapReference.InitialCameraUpdate = CameraUpdateFactory.NewCameraPosition(new CameraPosition(lastCameraPosition.Target, lastCameraPosition.Zoom));
             }
             else
             {
@@ -100,35 +99,35 @@ namespace Zenvador.NormeTia.Core.Views
 
         public void dispTracks()
         {
-            List<Xamarin.Forms.GoogleMaps.Track> t = new List<Xamarin.Forms.GoogleMaps.Track>();
-            List<SKColor> cols = new List<SKColor>();
+            List<Xamarin.Forms.GoogleMaps.Track> fullTrailPath = new List<Xamarin.Forms.GoogleMaps.Track>();
+            List<SKColor> elevationProfile = new List<SKColor>();
             foreach (Polyline track in viewModel.TrackItems)
             {                if (track.Positions.Count == 0) continue;
-                Xamarin.Forms.GoogleMaps.Track nt = new Xamarin.Forms.GoogleMaps.Track();
+                Xamarin.Forms.GoogleMaps.Track pTrack = new Xamarin.Forms.GoogleMaps.Track();
                 // NewStart marks each polyline as its own segment, so separate tracks are not
                 // joined into one continuous line.
-                nt.NewStart = true;
-                // Each point is coloured by its own elevation through pl, and the Elevation value
-                // is also kept on the Position for later use by the map.
-                nt.Points = track.Positions.Select(x => new Xamarin.Forms.GoogleMaps.PinDescription() { Position = new Position(x.Latitude, x.Longitude, x.Elevation), MapPointColor = pl(x.Elevation).Value }).ToArray();
-                nt.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(nt.Points);
-                t.Add(nt);
+                pTrack.NewStart = true;
+                // Each point is coloured by its own elevation through GetSpeedColor, and the
+                // Elevation value is also kept on the Position for later use by the map.
+                pTrack.Points = track.Positions.Select(x => new Xamarin.Forms.GoogleMaps.PinDescription() { Position = new Position(x.Latitude, x.Longitude, x.Elevation), MapPointColor = GetSpeedColor(x.Elevation).Value }).ToArray();
+                pTrack.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(pTrack.Points);
+                fullTrailPath.Add(pTrack);
             }
 
             Device.BeginInvokeOnMainThread(() =>
             {
-                map.GoogleMapReference.FullTrailPath = t;
+                map.GoogleMapReference.FullTrailPath = fullTrailPath;
                 map.GoogleMapReference.Tracks = viewModel.TrackItems;
             });
 
             // Builds a 400-step palette with each step 5 units apart, so it covers inputs 0 to
-            // 1995; step 0 passes 0 to pl, which raises it to 1.
+            // 1995; step 0 passes 0 to GetSpeedColor, which raises it to 1.
             for (int i = 0; i < 400; i++)
             {
-                cols.Add(pl((int)(i * 5)).Value.ToSKColor());
+                elevationProfile.Add(GetSpeedColor(i * 5).Value.ToSKColor());
             }
 
-            Device.BeginInvokeOnMainThread(() => map.ElevationProfile = cols);
+            Device.BeginInvokeOnMainThread(() => map.ElevationProfile = elevationProfile);
         }
 
         /// <summary>
@@ -228,7 +227,7 @@ namespace Zenvador.NormeTia.Core.Views
         }
 
         private void GoogleMapReference_CameraIdled(object sender, CameraIdledEventArgs e)
-        {            var b = _showLocationStats;
+        {
 
         }
 
@@ -264,18 +263,18 @@ namespace Zenvador.NormeTia.Core.Views
             }
 
             yZeroPosition = 0;
-            currentPsotion = 1;
-            currentPostionY = yHalfPosition;
+            currentPosition = 1;
+            currentPositionY = yHalfPosition;
             map.Padding = new Thickness(0, 0, 0, 0);
-            setElivationLineButton(appSettings.ShowElevationLine);
+            SetElevationLineButton(appSettings.ShowElevationLine);
             SetShowMapLegend(appSettings.ShowMapLegend);
-            setKmButton(appSettings.ShowKmMarker);
+            SetKmButton(appSettings.ShowKmMarker);
 
             // Everything in this block runs only on the first appearance; later appearances
             // reapply the settings but do not load tracks or reapply the saved tile type again.
-            if (!_NotInit)
+            if (!_initialized)
             {
-                _NotInit = true;
+                _initialized = true;
                 // An async lambda given to ThreadStart becomes async void, so the thread ends at
                 // the first await and any exception from loading tracks is not observed here.
                 Thread t = new Thread(new ThreadStart(async () =>
@@ -285,10 +284,10 @@ namespace Zenvador.NormeTia.Core.Views
                 t.Start();
 
                 // Restores the tile type chosen last time; the value is written by
-                // ChangeTypeTypeAsync.
+                // ChangeMapTypeAsync.
                 if (Xamarin.Forms.Application.Current.Properties.Keys.Contains("Map_LastTileCode"))
                 {
-                    ChangeTypeTypeAsync(Xamarin.Forms.Application.Current.Properties["Map_LastTileCode"].ToString());
+                    ChangeMapTypeAsync(Xamarin.Forms.Application.Current.Properties["Map_LastTileCode"].ToString());
                 }
 
                 viewModel.OnAppearing();
@@ -341,7 +340,7 @@ namespace Zenvador.NormeTia.Core.Views
         {
             var status = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
 
-            var data = null as Xamarin.Essentials.Location;
+            Xamarin.Essentials.Location data = null;
             // With permission granted, the warning strip and the custom location button are hidden
             // and the map's own location layer and button take over.
             if (status == PermissionStatus.Granted)
@@ -401,14 +400,14 @@ namespace Zenvador.NormeTia.Core.Views
 
         void OnKmTapped(object sender, EventArgs args)
         {
-            setKmButton(!map.ShowMapKmMarkers);
+            SetKmButton(!map.ShowMapKmMarkers);
         }
 
         void OnElevationTapped(object sender, EventArgs args)
         {
             try
             {
-                setElivationLineButton(!map.ShowMapElevationLine);
+                SetElevationLineButton(!map.ShowMapElevationLine);
             }
             catch (Exception ex)
             {
@@ -425,7 +424,7 @@ namespace Zenvador.NormeTia.Core.Views
         /// The value read back from the map is the one stored in settings, so the saved setting and
         /// the map stay the same; a white icon means on and black means off.
         /// </summary>
-        private void setKmButton(bool show)
+        private void SetKmButton(bool show)
         {
             map.ShowMapKmMarkers = show;
             appSettings.ShowKmMarker = map.ShowMapKmMarkers;
@@ -455,10 +454,10 @@ namespace Zenvador.NormeTia.Core.Views
         }
 
         /// <summary>
-        /// Set the elivation line indicator
+        /// Set the elevation line indicator
         /// </summary>
         /// <param name="show">true or false</param>
-        private void setElivationLineButton(bool show){try
+        private void SetElevationLineButton(bool show){try
             {
                 // The line colour and width are reapplied on every toggle so a change made on the
                 // settings page shows without reopening this page.
@@ -489,7 +488,7 @@ namespace Zenvador.NormeTia.Core.Views
             }
         }
 
-        void OnWarningTapped(object sender, EventArgs args)
+        void OnMapTypeTapped(object sender, EventArgs args)
         {try
             {
                 var mainPage = Xamarin.Forms.Application.Current.MainPage as MasterDetailPage;
@@ -580,7 +579,7 @@ namespace Zenvador.NormeTia.Core.Views
                         break;
                 }
 
-                ChangeTypeTypeAsync(selectedItem);
+                ChangeMapTypeAsync(selectedItem);
             }
             catch (Exception ex)
             {
@@ -591,7 +590,7 @@ namespace Zenvador.NormeTia.Core.Views
         /// <summary>
         /// An empty code does nothing and keeps the current tiles and the saved tile code.
         /// </summary>
-        private async void ChangeTypeTypeAsync( string SelectedMapType)
+        private async void ChangeMapTypeAsync( string SelectedMapType)
         {
             if (SelectedMapType != "")
             {
@@ -775,7 +774,7 @@ namespace Zenvador.NormeTia.Core.Views
         /// Inputs below 1, including zero and negative values, are raised to 1 before the lookup,
         /// always against a maximum of 2000.
         /// </summary>
-        internal static Xamarin.Forms.Color? pl(double point)
+        internal static Xamarin.Forms.Color? GetSpeedColor(double point)
         {
             if (point < 1)
             {

@@ -30,8 +30,8 @@ namespace Zenvador.NormeTia.Core.Views
         private double yHalfPosition;
         private double yFullPosition;
         private double yZeroPosition;
-        private int currentPsotion;
-        private double currentPostionY;
+        private int currentPosition;
+        private double currentPositionY;
         private bool up;
         private bool down;
         private bool isTurnY;
@@ -42,7 +42,7 @@ namespace Zenvador.NormeTia.Core.Views
         public bool NeedsLoading { get; private set; }
         private bool _showTopo { get; set; }
         private bool _showLocationStats { get; set; }
-        private bool _NotInit = false;
+        private bool _initialized = false;
         private LatLong _latLong;
         readonly AppSettingsStore appSettings = new AppSettingsStore();
         MapPageViewModel viewModel;
@@ -61,20 +61,20 @@ namespace Zenvador.NormeTia.Core.Views
 
             this.viewModel.MyEvent += this.ViewModel_MyEvent;
 
-            ((map.GoogleMapReference) as BindableObject).PropertyChanged += Map_PropertyChanged;
+            map.GoogleMapReference.PropertyChanged += Map_PropertyChanged;
 
             map.GoogleMapReference.CameraIdled += GoogleMapReference_CameraIdled;
 
             // App Settings
-            setElivationLineButton(appSettings.ShowElevationLine);
-            setKmButton(appSettings.ShowKmMarker);
+            SetElevationLineButton(appSettings.ShowElevationLine);
+            SetKmButton(appSettings.ShowKmMarker);
             SetShowMapLegend(appSettings.ShowMapLegend);
             SetLocationSettingsWarning();
             map.ShowCenterCrossPoint = true;
 
             // This assumes the main page is a MasterDetailPage whose Detail is a NavigationPage.
             // After applying the chosen map type, it pops the map list page.
-            MessagingCenter.Subscribe<MapListItem, String>(this, "mapType", (s, arg) => { ChangeTypeTypeAsync(arg); (((Application.Current.MainPage as MasterDetailPage).Detail as NavigationPage)).PopAsync(); });
+            MessagingCenter.Subscribe<MapListItem, String>(this, "mapType", (s, arg) => { ChangeMapTypeAsync(arg); (((Application.Current.MainPage as MasterDetailPage).Detail as NavigationPage)).PopAsync(); });
             // Map events
             map.GoogleMapReference.CameraIdled -= Map_CameraChangedAsync;
             // CameraIdled has two handlers here: this one loads pins and the other refreshes track
@@ -85,8 +85,7 @@ namespace Zenvador.NormeTia.Core.Views
             // back into Bounds. When no bounds were saved, the fixed box below is used instead.
             if (Application.Current.Properties.Keys.Contains("Map_LastCameraBounds"))
             {
-                var b = JsonConvert.DeserializeObject<Bounds>(Application.Current.Properties["Map_LastCameraBounds"].ToString());
-                viewModel.CurrentBounds = b;
+                viewModel.CurrentBounds = JsonConvert.DeserializeObject<Bounds>(Application.Current.Properties["Map_LastCameraBounds"].ToString());
             }
             else
             {
@@ -97,8 +96,8 @@ namespace Zenvador.NormeTia.Core.Views
             // the constructor and never in OnAppearing.
             if (Application.Current.Properties.Keys.Contains("Map_LastCameraPosition"))
             {
-                var c = JsonConvert.DeserializeObject<MapPageViewModel.CamPos>(Application.Current.Properties["Map_LastCameraPosition"].ToString());
-                map.GoogleMapReference.InitialCameraUpdate = CameraUpdateFactory.NewCameraPosition(new CameraPosition(c.Target, c.Zoom));
+                var lastCameraPosition = JsonConvert.DeserializeObject<MapPageViewModel.CamPos>(Application.Current.Properties["Map_LastCameraPosition"].ToString());
+                map.GoogleMapReference.InitialCameraUpdate = CameraUpdateFactory.NewCameraPosition(new CameraPosition(lastCameraPosition.Target, lastCameraPosition.Zoom));
             }
             else
             {
@@ -113,7 +112,7 @@ namespace Zenvador.NormeTia.Core.Views
         /// The value the map ends up with is written back, so the stored setting always matches
         /// what is shown.
         /// </summary>
-        private void setKmButton(bool show)
+        private void SetKmButton(bool show)
         {
             // KM
             map.ShowMapKmMarkers = show;
@@ -127,7 +126,7 @@ namespace Zenvador.NormeTia.Core.Views
             appSettings.ShowMapLegend = (map.ShowMapLegend);
         }
 
-        private void setElivationLineButton(bool show)
+        private void SetElevationLineButton(bool show)
         {
 
             // Any exception here, such as a bad hex colour, skips the remaining steps. Width and
@@ -148,7 +147,7 @@ namespace Zenvador.NormeTia.Core.Views
                 map.DefaultLineWidth = appSettings.PathSize;
 
 
-                // Elivation Line
+                // Elevation Line
                 map.ShowMapElevationLine = show;
                 appSettings.ShowElevationLine = show;
             }
@@ -305,12 +304,12 @@ namespace Zenvador.NormeTia.Core.Views
                 {
                     Track pTrack = new Track();
                     pTrack.NewStart = true;
-                    // Each point is coloured by its elevation through sz, which always returns a
-                    // value, so .Value cannot throw here.
+                    // Each point is coloured by its elevation through GetSpeedColor, which always
+                    // returns a value, so .Value cannot throw here.
                     pTrack.Points = track.Positions.Select(x => new PinDescription
                         {
                             Position = new Position(x.Latitude, x.Longitude, x.Elevation),
-                            MapPointColor = sz(x.Elevation).Value
+                            MapPointColor = GetSpeedColor(x.Elevation).Value
                         }).ToArray();
                     pTrack.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(pTrack.Points);
                     fullTrailPath.Add(pTrack);
@@ -324,10 +323,10 @@ namespace Zenvador.NormeTia.Core.Views
             map.GoogleMapReference.Tracks = viewModel.TrackItems;
 
             // This builds 400 legend colours sampled every 5 units, covering 0 to 1995. The first
-            // sample, 0, is raised to 1 by sz.
+            // sample, 0, is raised to 1 by GetSpeedColor.
             for (int i = 0; i < 400; i++)
             {
-                elevationProfile.Add((sz(i * 5).Value).ToSKColor());
+                elevationProfile.Add((GetSpeedColor(i * 5).Value).ToSKColor());
             }
             map.ElevationProfile = elevationProfile;
 
@@ -394,14 +393,14 @@ namespace Zenvador.NormeTia.Core.Views
                     yFullPosition = App.screenHeight - 190;             
             }
             yZeroPosition = 0;
-            currentPsotion = 1;
-            currentPostionY = yHalfPosition;
+            currentPosition = 1;
+            currentPositionY = yHalfPosition;
             base.OnAppearing();
             // Track loading, restoring the tile style and the map UI settings happen only on the
             // first appearance. Later appearances only refresh the location warning.
-            if (_NotInit == false)
+            if (_initialized == false)
             {
-                _NotInit = true;
+                _initialized = true;
                 new System.Threading.Thread(new System.Threading.ThreadStart(async () =>
                 {
                     // Tracks load on a separate thread so that OnAppearing returns without waiting
@@ -409,11 +408,11 @@ namespace Zenvador.NormeTia.Core.Views
                     await LoadTracksAsync();
                 })).Start();
 
-                // This reapplies the map style that was saved last time. ChangeTypeTypeAsync saves
+                // This reapplies the map style that was saved last time. ChangeMapTypeAsync saves
                 // the code again only if it differs.
                 if (Application.Current.Properties.Keys.Contains("Map_LastTileCode"))
                 {
-                    ChangeTypeTypeAsync(Application.Current.Properties["Map_LastTileCode"].ToString());
+                    ChangeMapTypeAsync(Application.Current.Properties["Map_LastTileCode"].ToString());
             }
 
                 viewModel.OnAppearing();
@@ -506,7 +505,7 @@ namespace Zenvador.NormeTia.Core.Views
         }
 
 
-        private async void ChangeTypeTypeAsync(string SelectedMapType)
+        private async void ChangeMapTypeAsync(string SelectedMapType)
         {
             // An empty code is ignored, which leaves the current layers and the saved code
             // unchanged.
@@ -658,7 +657,7 @@ namespace Zenvador.NormeTia.Core.Views
         /// Values below 1 are raised to 1, so 0 and -20 both colour as 1. Everything from 1 upward
         /// is passed through unchanged.
         /// </summary>
-        internal static Color? sz(double point)
+        internal static Color? GetSpeedColor(double point)
         {
             if (point < 1)
                 point = 1;

@@ -27,10 +27,10 @@ namespace Zenvador.NormeTia.Core.Views
         private double yHalfPosition = 0; //Half BottomSheet Y position
         private double yFullPosition = 0; //Full Height BottomSheet Y position
         private double yZeroPosition = 0; //Zero Height BottomSheet Y position
-        //currentPsotion -Shows the info for the current position , 0=closed, 1 = half, 2= full,
-        private int currentPsotion = 0; 
+        //currentPosition -Shows the info for the current position , 0=closed, 1 = half, 2= full,
+        private int currentPosition = 0; 
         //the current position value of the bottom sheet 
-        private double currentPostionY = 0;
+        private double currentPositionY = 0;
         //Pan tuen up
         bool up = false;
         //Pan tuen Down
@@ -42,7 +42,7 @@ namespace Zenvador.NormeTia.Core.Views
         //Orignal Bottom Sheet Y position
         double y = 0;
         private TileLayer objTile;
-        private bool _NotInit;
+        private bool _initialized;
         public bool NeedsLoading { get; private set; }
         private bool _showTopo { get; set; }
         private bool _showLocationStats { get; set; }
@@ -57,14 +57,14 @@ namespace Zenvador.NormeTia.Core.Views
             viewModel.MyEvent += ViewModel_MyEvent;
             map.GoogleMapReference.PropertyChanged += Map_PropertyChanged;     
             map.GoogleMapReference.CameraIdled += GoogleMapReference_CameraIdled;
-            setElivationLineButton(appSettings.ShowElevationLine);
-            setKmButton(appSettings.ShowKmMarker);
+            SetElevationLineButton(appSettings.ShowElevationLine);
+            SetKmButton(appSettings.ShowKmMarker);
             SetShowMapLegend(appSettings.ShowMapLegend);
             SetLocationSettingsWarning();
             map.ShowCenterCrossPoint = true;
             MessagingCenter.Subscribe<MapListItem, string>(this, "mapType", (sender, arg) =>
             {
-                ChangeTypeTypeAsync(arg);
+                ChangeMapTypeAsync(arg);
                 // The map page under this one also gets "mapType" and pops the Map types page.
             });
             // Removing before adding keeps exactly one subscription, because the same handler is
@@ -75,8 +75,7 @@ namespace Zenvador.NormeTia.Core.Views
             // without them fixed default coordinates are used.
             if (Application.Current.Properties.Keys.Contains("Map_LastCameraBounds"))
             {
-                Bounds resultBounds = JsonConvert.DeserializeObject<Bounds>(Application.Current.Properties["Map_LastCameraBounds"].ToString());
-                viewModel.CurrentBounds = resultBounds;
+                viewModel.CurrentBounds = JsonConvert.DeserializeObject<Bounds>(Application.Current.Properties["Map_LastCameraBounds"].ToString());
             }
             else
             {
@@ -97,31 +96,31 @@ namespace Zenvador.NormeTia.Core.Views
         }
         public void dispTracks()
         {
-            List<Track> ntl = new List<Track>();
-            List<SKColor> mColors = new List<SKColor>();
-            foreach (Polyline p in viewModel.TrackItems)
+            List<Track> fullTrailPath = new List<Track>();
+            List<SKColor> elevationProfile = new List<SKColor>();
+            foreach (Polyline track in viewModel.TrackItems)
             {
                 // Polylines with no positions are skipped so that no track gets empty bounds.
-                if (p.Positions.Count > 0)
+                if (track.Positions.Count > 0)
                 {
-                    Track t = new Track();
+                    Track pTrack = new Track();
                     // NewStart marks each polyline as a separate segment so paths are not joined
                     // end to end.
-                    t.NewStart = true;
-                    t.Points = p.Positions.Select(x => new PinDescription() { Position = new Position(x.Latitude, x.Longitude, x.Elevation), MapPointColor = ColorBaseValueSelector(x.Elevation).Value }).ToArray();
-                    t.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(t.Points.ToArray());
-                    ntl.Add(t);
+                    pTrack.NewStart = true;
+                    pTrack.Points = track.Positions.Select(x => new PinDescription() { Position = new Position(x.Latitude, x.Longitude, x.Elevation), MapPointColor = ColorBaseValueSelector(x.Elevation).Value }).ToArray();
+                    pTrack.Bounds = Xamarin.Forms.GoogleMaps.Bounds.FromPinDescriptions(pTrack.Points);
+                    fullTrailPath.Add(pTrack);
                 }
             }
-            map.GoogleMapReference.FullTrailPath = ntl;
+            map.GoogleMapReference.FullTrailPath = fullTrailPath;
             map.GoogleMapReference.Tracks = viewModel.TrackItems;
             // Builds a 400-entry colour ramp in 5-unit steps of elevation, from 0 up to 1995;
             // entry i is the colour for elevation i*5.
             for (int x = 0; x < 400; x++)
             {
-                mColors.Add(ColorBaseValueSelector(x * 5).Value.ToSKColor());
+                elevationProfile.Add(ColorBaseValueSelector(x * 5).Value.ToSKColor());
             }
-            map.ElevationProfile = mColors;
+            map.ElevationProfile = elevationProfile;
         }
         private void Map_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -222,7 +221,7 @@ namespace Zenvador.NormeTia.Core.Views
                     // Upper bound 0 keeps the sheet from being dragged below its resting place;
                     // lower bound is -(Height - Height*0.25), so on an 800-high page the sheet can
                     // rise at most 600. The value is computed but the translations below use
-                    // currentPostionY instead.
+                    // currentPositionY instead.
                     double target = Math.Max(Math.Min(0, y + e.TotalY), -Math.Abs(this.Height * .25 - this.Height));
                     //Set the initial y touch position(valueY) to the current e.TotalY at the begining of the torch. 
                     //Monitor the y value change and we dont need to know about the x value
@@ -253,15 +252,15 @@ namespace Zenvador.NormeTia.Core.Views
                         {
                             //Here check the current Y grid position with the Y pan position and see 
                             //if that will go out of screen, if so then translate it to the final destination
-                            //otherwise translate it to pan position. We use 1*(currentPostionY + -1 * e.TotalY) becuase
+                            //otherwise translate it to pan position. We use 1*(currentPositionY + -1 * e.TotalY) becuase
                             //we read it move and get this as possitive while we need the negative value.
-                            if (yFullPosition < currentPostionY + -1 * e.TotalY)
+                            if (yFullPosition < currentPositionY + -1 * e.TotalY)
                             {
                                 bottomSheet.TranslateTo(bottomSheet.X, -yFullPosition, 250);
                             }
                             else
                             {
-                                bottomSheet.TranslateTo(bottomSheet.X, -1 * (currentPostionY + -1 * e.TotalY), 250);
+                                bottomSheet.TranslateTo(bottomSheet.X, -1 * (currentPositionY + -1 * e.TotalY), 250);
                             }
                         }
                         //If the Devise is IOS
@@ -269,9 +268,9 @@ namespace Zenvador.NormeTia.Core.Views
                         {
                             //Here check the current Y grid position with the Y pan position and see 
                             //if that will go out of screen, if so then translate it to the final destination
-                            //otherwise translate it to pan position. We use 1*(currentPostionY + -1 * e.TotalY) becuase
+                            //otherwise translate it to pan position. We use 1*(currentPositionY + -1 * e.TotalY) becuase
                             //we read it move and get this as possitive while we need the negative value.
-                            if (yFullPosition < currentPostionY + -1 * e.TotalY)
+                            if (yFullPosition < currentPositionY + -1 * e.TotalY)
                             {
                                 // iOS uses a 20 ms animation instead of 250 so the sheet keeps up
                                 // with the finger while Running events arrive in quick succession.
@@ -279,7 +278,7 @@ namespace Zenvador.NormeTia.Core.Views
                             }
                             else
                             {
-                                bottomSheet.TranslateTo(bottomSheet.X, -1 * (currentPostionY + -1 * e.TotalY), 20);
+                                bottomSheet.TranslateTo(bottomSheet.X, -1 * (currentPositionY + -1 * e.TotalY), 20);
                             }
                         }
 
@@ -293,13 +292,13 @@ namespace Zenvador.NormeTia.Core.Views
                             //Here check the current Y grid position with the Y pan position and see 
                             //if that will go out of screen, if so then translate it to the final destination
                             //otherwise translate it to pan position.
-                            if (yZeroPosition > currentPostionY - e.TotalY)
+                            if (yZeroPosition > currentPositionY - e.TotalY)
                             {
                                 bottomSheet.TranslateTo(bottomSheet.X, -yZeroPosition, 250);
                             }
                             else
                             {
-                                bottomSheet.TranslateTo(bottomSheet.X, -(currentPostionY - e.TotalY), 250);
+                                bottomSheet.TranslateTo(bottomSheet.X, -(currentPositionY - e.TotalY), 250);
                             }
                         }
                         //If the Devise is IOS
@@ -308,13 +307,13 @@ namespace Zenvador.NormeTia.Core.Views
                             //Here check the current Y grid position with the Y pan position and see 
                             //if that will go out of screen, if so then translate it to the final destination
                             //otherwise translate it to pan position.
-                            if (yZeroPosition > currentPostionY - e.TotalY)
+                            if (yZeroPosition > currentPositionY - e.TotalY)
                             {
                                 bottomSheet.TranslateTo(bottomSheet.X, -yZeroPosition, 20);
                             }
                             else
                             {
-                                bottomSheet.TranslateTo(bottomSheet.X, -(currentPostionY - e.TotalY), 20);
+                                bottomSheet.TranslateTo(bottomSheet.X, -(currentPositionY - e.TotalY), 20);
                             }
                         }
                     }
@@ -329,13 +328,13 @@ namespace Zenvador.NormeTia.Core.Views
                     {
                         // A drag up from half always goes to full, regardless of how far the
                         // finger moved; only a drag from closed picks the nearer stop.
-                        if (currentPsotion == 1)
+                        if (currentPosition == 1)
                         {
                             bottomSheet.TranslateTo(bottomSheet.X, -yFullPosition, 250);
-                            currentPsotion = 2;
-                            currentPostionY = yFullPosition;
+                            currentPosition = 2;
+                            currentPositionY = yFullPosition;
                         }
-                        else if (currentPsotion == 0)
+                        else if (currentPosition == 0)
                         {
                             // Middle turns the negative TranslationY back into a positive height
                             // so it can be compared with the stored positions. The sheet snaps to
@@ -348,27 +347,27 @@ namespace Zenvador.NormeTia.Core.Views
                             {
 
                                 bottomSheet.TranslateTo(bottomSheet.X, -yHalfPosition, 250);
-                                currentPsotion = 1;
-                                currentPostionY = yHalfPosition;
+                                currentPosition = 1;
+                                currentPositionY = yHalfPosition;
                             }
                             else
                             {
                                 bottomSheet.TranslateTo(bottomSheet.X, -yFullPosition, 250);
-                                currentPsotion = 2;
-                                currentPostionY = yFullPosition;
+                                currentPosition = 2;
+                                currentPositionY = yFullPosition;
                             }
                         }
                     }
                     //tile moving down. Decide where to place the bottom sheet
                     else if (down == true)
                     {
-                        if (currentPsotion == 1)
+                        if (currentPosition == 1)
                         {
                             bottomSheet.TranslateTo(bottomSheet.X, -yZeroPosition, 250);
-                            currentPsotion = 0;
-                            currentPostionY = yZeroPosition;
+                            currentPosition = 0;
+                            currentPositionY = yZeroPosition;
                         }
-                        else if (currentPsotion == 2)
+                        else if (currentPosition == 2)
                         {
                             // Same nearest-snap rule on the way down: a tie between half and zero
                             // closes the sheet.
@@ -379,14 +378,14 @@ namespace Zenvador.NormeTia.Core.Views
                             if (half < Zero)
                             {
                                 bottomSheet.TranslateTo(bottomSheet.X, -yHalfPosition, 250);
-                                currentPsotion = 1;
-                                currentPostionY = yHalfPosition;
+                                currentPosition = 1;
+                                currentPositionY = yHalfPosition;
                             }
                             else
                             {
                                 bottomSheet.TranslateTo(bottomSheet.X, -yZeroPosition, 250);
-                                currentPsotion = 0;
-                                currentPostionY = yZeroPosition;
+                                currentPosition = 0;
+                                currentPositionY = yZeroPosition;
                             }
                         }
                     }
@@ -434,27 +433,27 @@ namespace Zenvador.NormeTia.Core.Views
                 yFullPosition = App.screenHeight - 190;
             }
             yZeroPosition = 0;
-            // Position codes: 0 closed, 1 half, 2 full. currentPostionY must be kept in step with
-            // currentPsotion because the pan handler reads both.
-            currentPsotion = 1;
-            currentPostionY = yHalfPosition;
+            // Position codes: 0 closed, 1 half, 2 full. currentPositionY must be kept in step with
+            // currentPosition because the pan handler reads both.
+            currentPosition = 1;
+            currentPositionY = yHalfPosition;
 
             bottomSheet.TranslateTo(bottomSheet.X, -yHalfPosition, 250);
             map.GoogleMapReference.Padding = new Thickness(0, 35, 0, 35);
             base.OnAppearing();
-            setElivationLineButton(appSettings.ShowElevationLine);
+            SetElevationLineButton(appSettings.ShowElevationLine);
             SetShowMapLegend(appSettings.ShowMapLegend);
-            setKmButton(appSettings.ShowKmMarker);
-            // _NotInit guards one-time work so that tracks are loaded, the saved tile type is
+            SetKmButton(appSettings.ShowKmMarker);
+            // _initialized guards one-time work so that tracks are loaded, the saved tile type is
             // applied and the view model is started only on the first appearance, not every time
             // the page is shown again.
-            if (_NotInit == false)
+            if (_initialized == false)
             {
-                _NotInit = true;
+                _initialized = true;
                 new Thread(async () => await LoadTracksAsync()).Start();
                 if (Application.Current.Properties.Keys.Contains("Map_LastTileCode"))
                 {
-                    ChangeTypeTypeAsync(Application.Current.Properties["Map_LastTileCode"].ToString());
+                    ChangeMapTypeAsync(Application.Current.Properties["Map_LastTileCode"].ToString());
                 }
                 viewModel.OnAppearing();
                 // Read after InitialCameraUpdate was set in the constructor, so the view model
@@ -571,13 +570,13 @@ namespace Zenvador.NormeTia.Core.Views
         }
         void OnKmTapped(object sender, EventArgs args)
         {
-            setKmButton(!map.ShowMapKmMarkers);
+            SetKmButton(!map.ShowMapKmMarkers);
         }
         void OnElevationTapped(object sender, EventArgs args)
         {
             try
             {
-                setElivationLineButton(!map.ShowMapElevationLine);
+                SetElevationLineButton(!map.ShowMapElevationLine);
             }
             catch(Exception ex)
 			{
@@ -588,7 +587,7 @@ namespace Zenvador.NormeTia.Core.Views
         {
             SetShowMapLegend(!map.ShowMapLegend);
         }
-        private void setKmButton(bool show)
+        private void SetKmButton(bool show)
         {
             // Each toggle also writes the setting back, so the choice is restored the next time
             // the page is built. White marks on and black marks off.
@@ -616,7 +615,7 @@ namespace Zenvador.NormeTia.Core.Views
                 ShowMapLegendButtonFIS.Color = Color.Black;
             }
         }
-        private void setElivationLineButton(bool show)
+        private void SetElevationLineButton(bool show)
         {
             try
             {
@@ -647,20 +646,20 @@ namespace Zenvador.NormeTia.Core.Views
                 throw ex;
             }
         }
-        void OnWarningTapped(object sender, EventArgs args)
+        void OnMapTypeTapped(object sender, EventArgs args)
         {
             try
             {
-                var mdp = Application.Current.MainPage as MasterDetailPage;
-                var mp = mdp.Detail as NavigationPage;
+                var mainPage = Application.Current.MainPage as MasterDetailPage;
+                var navPage = mainPage.Detail as NavigationPage;
                 // The side menu is closed before pushing so the new page is not hidden behind it.
-                mdp.IsPresented = false;
+                mainPage.IsPresented = false;
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Page Change",
                     new Dictionary<string, string> {
                         { "Page", "MapTypePage" },
                         { "UID", appSettings.U_ID }
                           });
-                mp.PushAsync(new MapTypePage());
+                navPage.PushAsync(new MapTypePage());
             }
             catch (Exception ex)
             {
@@ -671,15 +670,15 @@ namespace Zenvador.NormeTia.Core.Views
         {
             try
             {
-                var mdp = Application.Current.MainPage as MasterDetailPage;
-                var mp = mdp.Detail as NavigationPage;
-                mdp.IsPresented = false;
+                var mainPage = Application.Current.MainPage as MasterDetailPage;
+                var navPage = mainPage.Detail as NavigationPage;
+                mainPage.IsPresented = false;
                 Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Page Change",
                     new Dictionary<string, string> {
                         { "Page", "SettingsPage" },
                         { "UID", appSettings.U_ID }
                           });
-                mp.PushAsync(new SettingsPage());
+                navPage.PushAsync(new SettingsPage());
             }
             catch (Exception ex)
             {

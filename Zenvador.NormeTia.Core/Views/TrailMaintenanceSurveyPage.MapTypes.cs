@@ -45,7 +45,7 @@ namespace Zenvador.NormeTia.Core.Views
 
                 // Not awaited; the map change and the save of the choice go on after this handler
                 // returns.
-                ChangeTypeTypeAsync(tileType);
+                ChangeMapTypeAsync(tileType);
             }
             catch (Exception)
             {
@@ -53,7 +53,7 @@ namespace Zenvador.NormeTia.Core.Views
             }
         }
 
-        async void ChangeTypeTypeAsync(string SelectedMapType)
+        async void ChangeMapTypeAsync(string SelectedMapType)
         {
             // An empty code leaves the map and the saved choice as they are.
             if (SelectedMapType != "")
@@ -161,8 +161,7 @@ namespace Zenvador.NormeTia.Core.Views
             {
                 // Bounds are built from the near-left and far-right corners of the visible region
                 // and stored so a later callback with no Region can reuse them.
-                var overideBounds = new Bounds(map.GoogleMapReference.Region.NearLeft, map.GoogleMapReference.Region.FarRight);
-                viewModel.CurrentBounds = overideBounds;
+                viewModel.CurrentBounds = new Bounds(map.GoogleMapReference.Region.NearLeft, map.GoogleMapReference.Region.FarRight);
                 await viewModel.ShowPinsByViewAsync(viewModel.CurrentBounds, e.Position.Zoom);
             }
 
